@@ -1,5 +1,4 @@
-using CommunityToolkit.Maui.Storage;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Model;
 using System.Security.Cryptography.X509Certificates;
 

@@ -1,5 +1,5 @@
 using sysaRen.Mobile.Class.Helper;
-using sysaRen.Mobile.Class.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using System;
 using System.Collections.Generic;
 using System.Text;

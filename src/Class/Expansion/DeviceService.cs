@@ -1,6 +1,6 @@
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.DeviceData.ManyLinksSL100;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.DeviceData.ManyLinksSL100;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Helper;
 using System;
 using System.Collections.Generic;

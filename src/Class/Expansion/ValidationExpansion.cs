@@ -1,4 +1,4 @@
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Helper;
 using FluentValidation;
 using System.Linq.Expressions;

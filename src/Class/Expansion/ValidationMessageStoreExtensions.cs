@@ -1,5 +1,5 @@
 using System.Reflection;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using Microsoft.AspNetCore.Components.Forms;
 
 namespace sysaRen.Mobile.Class.Expansion

@@ -1,5 +1,5 @@
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using Microsoft.Maui.Storage;
 namespace sysaRen.Mobile.Class.Helper
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Struct.BasicDict;
+using static sysaRen.Mobile.Class.Entity.Struct.BasicDict;
 using sysaRen.Mobile.Class.Helper;
 
 namespace sysaRen.Mobile.Class.Model;

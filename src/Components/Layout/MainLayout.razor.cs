@@ -1,4 +1,3 @@
-using sysaRen.Mobile.Class.Common;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Components.Module;
 using Microsoft.AspNetCore.Components;

@@ -1,4 +1,3 @@
-using sysaRen.Mobile.Class.Common;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Maui;
 using Microsoft.AspNetCore.Components;

@@ -1,4 +1,3 @@
-using sysaRen.Mobile.Class.Common;
 using sysaRen.Mobile.Class.Expansion;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

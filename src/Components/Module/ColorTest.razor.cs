@@ -1,9 +1,7 @@
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Struct;
-using sysaRen.Mobile.Class.Entity.System;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
-using sysaRen.Mobile.Components.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;

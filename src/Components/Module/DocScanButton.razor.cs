@@ -1,6 +1,7 @@
 using Blazorise;
+using Button = Blazorise.Button;
 using Blazorise.Bootstrap5;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

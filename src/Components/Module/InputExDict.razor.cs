@@ -1,7 +1,6 @@
 using BarcodeScanning;
 using Blazorise;
-using sysaRen.Mobile.Class.Entity.Model;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -193,6 +192,12 @@ public partial class InputExDict<TValue> : ComponentBase
             _filterSelectItems = SelectItems;
             _previousSelectItems = SelectItems;
         }
+    }
+
+    private void UpdateValueText()
+    {
+        previousValue = Value;
+        _valueText = SelectItems.FirstOrDefault(w => w.Code == Value?.ToString())?.Name ?? "";
     }
 
     /// <summary>

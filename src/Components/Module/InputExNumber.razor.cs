@@ -56,7 +56,7 @@ public class InputExNumber<TValue> : ComponentBase
     public EventCallback<MouseEventArgs> OnClick { get; set; }
 
     [Parameter]
-    public EventCallback<FocusEventArgs> OnFocus { get; set; }
+    public EventCallback<Microsoft.AspNetCore.Components.Web.FocusEventArgs> OnFocus { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -120,7 +120,7 @@ public class InputExNumber<TValue> : ComponentBase
     private void BuildNumericPicker(RenderTreeBuilder builder)
     {
         builder.OpenComponent<NumericPicker<TValue>>(10);
-        builder.AddComponentParameter(11, "IsAllowNegative", (bool?)false);
+        builder.AddComponentParameter(11, "IsAllowNegative", (bool?)IsAllowNegative);
         builder.AddComponentParameter(12, "Decimals", Decimals);
         builder.AddComponentParameter(13, "ReadOnly", ReadOnly);
         builder.AddComponentParameter(14, "Disabled", Disabled);

@@ -1,4 +1,5 @@
 using Blazorise;
+using Button = Blazorise.Button;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -211,7 +212,7 @@ namespace sysaRen.Mobile.Components.Module
             // 启动语音播报（如果有姓名）
             if (Helper.ConfigFileHelper.gQuickSetup.IsSpeechPETip && !string.IsNullOrEmpty(studenName))
             {
-                await Expansion.SpeechExpansion.VisionSpeak(studenName, eye);
+                await SpeechExpansion.VisionSpeak(studenName, eye);
             }
         }
         #endregion

@@ -1,7 +1,6 @@
 using Blazorise;
 using FluentValidation;
-using sysaRen.Mobile.Class.Entity.Model;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using Microsoft.AspNetCore.Components;

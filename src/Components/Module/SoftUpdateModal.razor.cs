@@ -1,10 +1,7 @@
 using Blazorise;
-using sysaRen.Mobile.Class.Entity.Model;
-using sysaRen.Mobile.Class.Entity.Response;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
-using sysaRen.Mobile.Class.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -196,7 +193,7 @@ namespace sysaRen.Mobile.Components.Module
             if (!isSuccess)
             {
                 _step = 0;
-                _toastService.ShowToast("下载失败，请稍后再试！", position: "bottom", iconName: "warning");
+                _toastService.ShowToast("下载失败，请稍后再试！", "bottom", "warning");
                 return;
             }
 

@@ -1,4 +1,5 @@
 using Blazorise;
+using Button = Blazorise.Button;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using Microsoft.AspNetCore.Components;

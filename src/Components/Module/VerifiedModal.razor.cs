@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Blazorise.Bootstrap5;
 using Blazorise;
+using Button = Blazorise.Button;
 
 namespace sysaRen.Mobile.Components.Module
 {

@@ -1,5 +1,5 @@
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Components.Layout;

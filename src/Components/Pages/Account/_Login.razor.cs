@@ -1,7 +1,8 @@
-using sysaRen.Mobile.Class.Entity.Struct;
-using sysaRen.Mobile.Class.Entity.User;
+using static sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.User;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
+using sysaRen.Mobile.Components.Module;
 using System.Linq.Expressions;
 using Blazorise;
 using Microsoft.AspNetCore.Components;

@@ -1,6 +1,5 @@
 using sysaRen.Mobile.Class.Expansion;
-using sysaRen.Mobile.Class.Expansion.Authorization;
-using sysaRen.Mobile.Class.Expansion.DeviceService;
+using static sysaRen.Mobile.Class.Expansion.DeviceService;
 using sysaRen.Mobile.Class.Helper;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -1,5 +1,6 @@
 using Blazorise;
-using sysaRen.Mobile.Class.Entity.Struct;
+using Button = Blazorise.Button;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using Microsoft.AspNetCore.Authorization;

@@ -1,9 +1,7 @@
 using Blazorise;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Helper;
-using sysaRen.Mobile.Class.Helper.valviNorHTTP;
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Other;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Components.Layout;
 using sysaRen.Mobile.Components.Module;

@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Blazored.FluentValidation;
 using FluentValidation.Internal;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;

@@ -11,7 +11,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
     using System.Threading.Tasks;
     using Blazored.FluentValidation;
     using Blazorise;
-    using sysaRen.Mobile.Class.Entity.Struct;
+    using static sysaRen.Mobile.Class.Entity.Struct;
     using sysaRen.Mobile.Class.Expansion;
     using static sysaRen.Mobile.Class.Expansion.DeviceService;
     using sysaRen.Mobile.Class.Helper;
@@ -159,7 +159,7 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddComponentParameter(48, "Decimals", 2);
                 // MinNumber is set on the dioptre fields, which can be negative. Axis, pupil
                 // distance, corneal radius and axial length do not set it.
-                __builder2.AddComponentParameter(49, "MinNumber", true);
+                __builder2.AddComponentParameter(49, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(50, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_01_R));
                 // Changing the right sphere writes the value and then recomputes the right
                 // equivalent sphere. The setter form runs CalcSE after the assignment, so the
@@ -186,7 +186,7 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddAttribute(65, "class", "position-relative input_unit");
                 __builder2.OpenComponent<InputExNumber<global::System.Nullable<decimal>>>(66);
                 __builder2.AddComponentParameter(67, "Decimals", 2);
-                __builder2.AddComponentParameter(68, "MinNumber", true);
+                __builder2.AddComponentParameter(68, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(69, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_02_R));
                 // Changing the right cylinder also triggers the equivalent-sphere recalculation,
                 // because the equivalent sphere depends on both sphere and cylinder.
@@ -238,9 +238,9 @@ using sysaRen.Mobile.Maui;
                 // device. It shows three decimals where sphere and cylinder show two, so a derived
                 // value such as a half of a quarter dioptre keeps its last digit.
                 __builder2.AddComponentParameter(104, "ReadOnly", true);
-                __builder2.AddComponentParameter(105, "InputCss", "form-control-readonly");
+                __builder2.AddComponentParameter(105, "Class", "form-control-readonly");
                 __builder2.AddComponentParameter(106, "Decimals", 3);
-                __builder2.AddComponentParameter(107, "MinNumber", true);
+                __builder2.AddComponentParameter(107, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(108, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_04_R));
                 __builder2.AddComponentParameter(109, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<global::System.Nullable<decimal>>>(EventCallback.Factory.Create(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.QG_04_R = __value, _model.QG_04_R))));
                 __builder2.AddMarkupContent(110, "\r\n                                            ");
@@ -264,7 +264,7 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddAttribute(124, "class", "position-relative input_unit");
                 __builder2.OpenComponent<InputExNumber<global::System.Nullable<decimal>>>(125);
                 __builder2.AddComponentParameter(126, "Decimals", 2);
-                __builder2.AddComponentParameter(127, "MinNumber", true);
+                __builder2.AddComponentParameter(127, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(128, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_01_L));
                 // This is the same sphere-to-equivalent-sphere link as on the right eye, applied
                 // to the left-eye fields.
@@ -290,7 +290,7 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddAttribute(143, "class", "position-relative input_unit");
                 __builder2.OpenComponent<InputExNumber<global::System.Nullable<decimal>>>(144);
                 __builder2.AddComponentParameter(145, "Decimals", 2);
-                __builder2.AddComponentParameter(146, "MinNumber", true);
+                __builder2.AddComponentParameter(146, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(147, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_02_L));
                 // This is the same cylinder-to-equivalent-sphere link as on the right eye, applied
                 // to the left-eye fields.
@@ -338,9 +338,9 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddAttribute(180, "class", "position-relative input_unit");
                 __builder2.OpenComponent<InputExNumber<global::System.Nullable<decimal>>>(181);
                 __builder2.AddComponentParameter(182, "ReadOnly", true);
-                __builder2.AddComponentParameter(183, "InputCss", "form-control-readonly");
+                __builder2.AddComponentParameter(183, "Class", "form-control-readonly");
                 __builder2.AddComponentParameter(184, "Decimals", 3);
-                __builder2.AddComponentParameter(185, "MinNumber", true);
+                __builder2.AddComponentParameter(185, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(186, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_04_L));
                 __builder2.AddComponentParameter(187, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<global::System.Nullable<decimal>>>(EventCallback.Factory.Create(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.QG_04_L = __value, _model.QG_04_L))));
                 __builder2.AddMarkupContent(188, "\r\n                                            ");

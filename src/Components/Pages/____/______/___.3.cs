@@ -486,7 +486,7 @@ _model.SL_01
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(179, "\r\n\r\n");
-            __builder.OpenComponent<global::sysaRen.Mobile.Components.Module._Footer_PE>(180);
+            __builder.OpenComponent<global::sysaRen.Mobile.Components.Pages.体检中心._Footer_PE>(180);
             // The scan button passes an empty code so the popup opens. Picking a student from the
             // list passes that student's code directly.
             __builder.AddComponentParameter(181, "ScanCodeOnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_ScanCode("")));
@@ -896,7 +896,7 @@ namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体�
         public static void CreateInputExNumber_2<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Int32 __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2)
         {
         __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
-        __builder.AddComponentParameter(__seq0, "Digits", __arg0);
+        __builder.AddComponentParameter(__seq0, "Decimals", __arg0);
         __builder.AddComponentParameter(__seq1, "Value", __arg1);
         __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
         __builder.CloseComponent();
@@ -910,7 +910,7 @@ namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体�
         public static void CreateInputExNumber_4<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Int32 __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2)
         {
         __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
-        __builder.AddComponentParameter(__seq0, "Digits", __arg0);
+        __builder.AddComponentParameter(__seq0, "Decimals", __arg0);
         __builder.AddComponentParameter(__seq1, "Value", __arg1);
         __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
         __builder.CloseComponent();
@@ -924,9 +924,9 @@ namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体�
         public static void CreateInputExNumber_6<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs> __arg0, int __seq1, global::System.Boolean __arg1, int __seq2, global::System.Int32 __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4)
         {
         __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
-        __builder.AddComponentParameter(__seq0, "FieldOnClick", __arg0);
-        __builder.AddComponentParameter(__seq1, "ClickHasValue", __arg1);
-        __builder.AddComponentParameter(__seq2, "Digits", __arg2);
+        __builder.AddComponentParameter(__seq0, "OnClick", __arg0);
+        __builder.AddComponentParameter(__seq1, "ReadOnly", __arg1);
+        __builder.AddComponentParameter(__seq2, "Decimals", __arg2);
         __builder.AddComponentParameter(__seq3, "Value", __arg3);
         __builder.AddComponentParameter(__seq4, "ValueChanged", __arg4);
         __builder.CloseComponent();
@@ -940,9 +940,9 @@ namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体�
         public static void CreateInputExNumber_8<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs> __arg0, int __seq1, global::System.Boolean __arg1, int __seq2, global::System.Int32 __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4)
         {
         __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
-        __builder.AddComponentParameter(__seq0, "FieldOnClick", __arg0);
-        __builder.AddComponentParameter(__seq1, "ClickHasValue", __arg1);
-        __builder.AddComponentParameter(__seq2, "Digits", __arg2);
+        __builder.AddComponentParameter(__seq0, "OnClick", __arg0);
+        __builder.AddComponentParameter(__seq1, "ReadOnly", __arg1);
+        __builder.AddComponentParameter(__seq2, "Decimals", __arg2);
         __builder.AddComponentParameter(__seq3, "Value", __arg3);
         __builder.AddComponentParameter(__seq4, "ValueChanged", __arg4);
         __builder.CloseComponent();
@@ -956,9 +956,9 @@ namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体�
         public static void CreateInputExNumber_10<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs> __arg0, int __seq1, global::System.Boolean __arg1, int __seq2, global::System.Int32 __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4)
         {
         __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
-        __builder.AddComponentParameter(__seq0, "FieldOnClick", __arg0);
-        __builder.AddComponentParameter(__seq1, "ClickHasValue", __arg1);
-        __builder.AddComponentParameter(__seq2, "Digits", __arg2);
+        __builder.AddComponentParameter(__seq0, "OnClick", __arg0);
+        __builder.AddComponentParameter(__seq1, "ReadOnly", __arg1);
+        __builder.AddComponentParameter(__seq2, "Decimals", __arg2);
         __builder.AddComponentParameter(__seq3, "Value", __arg3);
         __builder.AddComponentParameter(__seq4, "ValueChanged", __arg4);
         __builder.CloseComponent();
@@ -972,9 +972,9 @@ namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体�
         public static void CreateInputExNumber_12<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs> __arg0, int __seq1, global::System.Boolean __arg1, int __seq2, global::System.Int32 __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4)
         {
         __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
-        __builder.AddComponentParameter(__seq0, "FieldOnClick", __arg0);
-        __builder.AddComponentParameter(__seq1, "ClickHasValue", __arg1);
-        __builder.AddComponentParameter(__seq2, "Digits", __arg2);
+        __builder.AddComponentParameter(__seq0, "OnClick", __arg0);
+        __builder.AddComponentParameter(__seq1, "ReadOnly", __arg1);
+        __builder.AddComponentParameter(__seq2, "Decimals", __arg2);
         __builder.AddComponentParameter(__seq3, "Value", __arg3);
         __builder.AddComponentParameter(__seq4, "ValueChanged", __arg4);
         __builder.CloseComponent();

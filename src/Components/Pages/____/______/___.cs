@@ -201,7 +201,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(6, "class", "position-relative input_unit");
             builder.OpenComponent<Components.Module.InputExNumber<int?>>(7);
             // Counts cannot be entered below zero.
-            builder.AddComponentParameter(8, "Min", 0);
+            builder.AddComponentParameter(8, "IsAllowNegative", false);
             builder.AddComponentParameter(9, "Value", value);
             builder.AddComponentParameter(10, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int?>(this, valueChanged));
             builder.CloseComponent();
@@ -298,7 +298,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             var result = await _httpClientExtension.API_SPE_Get(_specialty, code);
             if (result.Code != 200)
             {
-                _toastService.ShowToast(result.Message, position: "bottom", toastLevel: "warning");
+                _toastService.ShowToast(result.Message, "bottom", "warning");
                 return;
             }
             // On a 200 result Data is assumed non-null. On any other code the previous model and
@@ -342,7 +342,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             // Guid.Empty is taken to mean no student has been loaded yet.
             if (_model.Guid == System.Guid.Empty)
             {
-                _toastService.ShowToast("请扫码获取学生信息！", position: "bottom", toastLevel: "warning");
+                _toastService.ShowToast("请扫码获取学生信息！", "bottom", "warning");
                 return;
             }
             // Rule-set validation runs only when KQ_Situation is 10. Any other value is posted
@@ -356,13 +356,13 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             }
 
             _model.KQ_QC_Details = Class.Helper.JsonHelper.Serialize(_tooths); //更新牙齿记录
-            var result = await _httpClientExtension.API_SPE_Post(Class.Enum.PostTypeEum.更新登记, _specialty, _model);
+            var result = await _httpClientExtension.API_SPE_Post((int)Class.Enum.PostTypeEum.更新登记, _specialty, _model);
             if (result.Code != 200)
             {
-                _toastService.ShowToast(result.Message, position: "bottom", toastLevel: "warning");
+                _toastService.ShowToast(result.Message, "bottom", "warning");
                 return;
             }
-            _toastService.ShowToast("体检信息提交成功！", position: "bottom", toastLevel: "success");
+            _toastService.ShowToast("体检信息提交成功！", "bottom", "success");
             // The form is reset before the optional auto-scan, so a failed or cancelled scan
             // leaves an empty form rather than the submitted student.
             await OnClick_Refresh();

@@ -5,7 +5,7 @@ using Blazored.FluentValidation;
 using Blazorise;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;

@@ -1,6 +1,6 @@
 using Blazored.FluentValidation;
 using FluentValidation.Internal;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;
@@ -278,7 +278,7 @@ public class _耳鼻喉 : ComponentBase
             return;
         }
 
-        BasicResult<string> _basicResult = await _httpClientExtension.API_SPE_Post(EnumSubmitStatus.已检, _specialty, _model);
+        BasicResult<string> _basicResult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model);
         if (_basicResult.Code != 200)
         {
             _toastService.ShowToast(_basicResult.Message!, "bottom", "warning", 3000);

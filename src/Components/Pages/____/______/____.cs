@@ -220,7 +220,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(160, "\r\n\r\n");
-            __builder.OpenComponent<global::sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._Footer_PE>(161);
+            __builder.OpenComponent<global::sysaRen.Mobile.Components.Pages.体检中心._Footer_PE>(161);
             // The footer's scan button passes an empty code so the camera popup opens.
             // StudentOnClick instead supplies the chosen code directly.
             __builder.AddComponentParameter(162, "ScanCodeOnClick", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_ScanCode("")))));
@@ -271,7 +271,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         // reports the server message.
         if (result.Code != 200)
         {
-            _toastService.ShowToast(result.Message!, toastPosition: "bottom", fontClass: "warning", showIn: 3000, message: true);
+            _toastService.ShowToast(result.Message!, "bottom", "warning", 3000, true);
             return;
         }
 
@@ -297,7 +297,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         // or a failed lookup. Posting would have nothing to update.
         if (_model.Guid == System.Guid.Empty)
         {
-            _toastService.ShowToast("请扫码获取学生信息！", toastPosition: "bottom", fontClass: "warning", showIn: 3000, message: true);
+            _toastService.ShowToast("请扫码获取学生信息！", "bottom", "warning", 3000, true);
             return;
         }
 
@@ -320,11 +320,11 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         var result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
         if (result.Code != 200)
         {
-            _toastService.ShowToast(result.Message!, toastPosition: "bottom", fontClass: "warning", showIn: 3000, message: true);
+            _toastService.ShowToast(result.Message!, "bottom", "warning", 3000, true);
             return;
         }
 
-        _toastService.ShowToast("体检信息提交成功！", toastPosition: "bottom", fontClass: "success", showIn: 3000, message: true);
+        _toastService.ShowToast("体检信息提交成功！", "bottom", "success", 3000, true);
         // The form is cleared before the scanner may reopen. This way a cancelled scan leaves an
         // empty form rather than the record that was just submitted.
         await OnClick_Refresh();
@@ -380,6 +380,89 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         /// "nothing loaded" by submit and by the report block.
         /// </summary>
         private sysaRen.Mobile.Class.Model.Spe_PE _model = new sysaRen.Mobile.Class.Model.Spe_PE();
+    }
+}
+namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._实验室
+{
+    #line hidden
+    internal static class TypeInference
+    {
+        public static void CreateValidationMessage_0<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
+        public static void CreateInputExNumber_1<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Int32 __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2)
+        {
+        __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "Decimals", __arg0);
+        __builder.AddComponentParameter(__seq1, "Value", __arg1);
+        __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
+        __builder.CloseComponent();
+        }
+        public static void CreateValidationMessage_2<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
+        public static void CreateInputExNumber_3<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Int32 __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2)
+        {
+        __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "Decimals", __arg0);
+        __builder.AddComponentParameter(__seq1, "Value", __arg1);
+        __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
+        __builder.CloseComponent();
+        }
+        public static void CreateValidationMessage_4<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
+        public static void CreateInputExNumber_5<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Int32 __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2)
+        {
+        __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExNumber<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "Decimals", __arg0);
+        __builder.AddComponentParameter(__seq1, "Value", __arg1);
+        __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
+        __builder.CloseComponent();
+        }
+        public static void CreateValidationMessage_6<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
+        public static void CreateInputExRadio_7<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.Collections.Generic.List<global::sysaRen.Mobile.Class.Entity.Struct.SelectItem> __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4)
+        {
+        __builder.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExRadio<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "Title", __arg0);
+        __builder.AddComponentParameter(__seq1, "PlaceHolder", __arg1);
+        __builder.AddComponentParameter(__seq2, "SelectItems", __arg2);
+        __builder.AddComponentParameter(__seq3, "Value", __arg3);
+        __builder.AddComponentParameter(__seq4, "ValueChanged", __arg4);
+        __builder.CloseComponent();
+        }
+        public static void CreateValidationMessage_8<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
+        public static void CreateValidationMessage_9<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
+        public static void CreateValidationMessage_10<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)
+        {
+        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<TValue>>(seq);
+        __builder.AddComponentParameter(__seq0, "For", __arg0);
+        __builder.CloseComponent();
+        }
     }
 }
 #pragma warning restore 1591

@@ -1,13 +1,12 @@
 using System.Linq.Expressions;
 using Blazored.FluentValidation;
 using FluentValidation.Internal;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;
 using sysaRen.Mobile.Components.Layout;
 using sysaRen.Mobile.Components.Module;
-using sysaRen.Mobile.Components.Popup;
 using sysaRen.Mobile.Maui;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -1,14 +1,13 @@
 using Blazored.FluentValidation;
 using FluentValidation.Internal;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
-using sysaRen.Mobile.Class.Expansion.DeviceService;
-using sysaRen.Mobile.Class.Expansion.DeviceService.Scoliosis;
+using static sysaRen.Mobile.Class.Expansion.DeviceService;
+using static sysaRen.Mobile.Class.Expansion.DeviceService.Scoliosis;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;
 using sysaRen.Mobile.Components.Layout;
 using sysaRen.Mobile.Components.Module;
-using sysaRen.Mobile.Components.页面状态;
 using sysaRen.Mobile.Maui;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -256,7 +255,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(113, "class", "position-relative input_unit");
             builder.OpenComponent<InputExNumber<int?>>(114);
             builder.AddComponentParameter(115, "PlaceHolder", "ATR");
-            builder.AddComponentParameter(116, "Min", 0);
+            builder.AddComponentParameter(116, "IsAllowNegative", false);
             builder.AddComponentParameter(117, "Value", _model.JZ_03);
             builder.AddComponentParameter(118, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.JZ_03 = value));
             builder.CloseComponent();
@@ -296,7 +295,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(148, "class", "position-relative input_unit");
             builder.OpenComponent<InputExNumber<int?>>(149);
             builder.AddComponentParameter(150, "PlaceHolder", "ATR");
-            builder.AddComponentParameter(151, "Min", 0);
+            builder.AddComponentParameter(151, "IsAllowNegative", false);
             builder.AddComponentParameter(152, "Value", _model.JZ_05);
             builder.AddComponentParameter(153, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.JZ_05 = value));
             builder.CloseComponent();
@@ -336,7 +335,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(183, "class", "position-relative input_unit");
             builder.OpenComponent<InputExNumber<int?>>(184);
             builder.AddComponentParameter(185, "PlaceHolder", "ATR");
-            builder.AddComponentParameter(186, "Min", 0);
+            builder.AddComponentParameter(186, "IsAllowNegative", false);
             builder.AddComponentParameter(187, "Value", _model.JZ_07);
             builder.AddComponentParameter(188, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.JZ_07 = value));
             builder.CloseComponent();
@@ -381,7 +380,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(218, "class", "position-relative input_unit");
                 builder.OpenComponent<InputExNumber<int?>>(219);
                 builder.AddComponentParameter(220, "PlaceHolder", "ATR");
-                builder.AddComponentParameter(221, "Min", 0);
+                builder.AddComponentParameter(221, "IsAllowNegative", false);
                 builder.AddComponentParameter(222, "Value", _model.JZ_09);
                 builder.AddComponentParameter(223, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.JZ_09 = value));
                 builder.CloseComponent();
@@ -402,7 +401,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(237, "class", "position-relative input_unit");
                 builder.OpenComponent<InputExNumber<int?>>(238);
                 builder.AddComponentParameter(239, "PlaceHolder", "ATR");
-                builder.AddComponentParameter(240, "Min", 0);
+                builder.AddComponentParameter(240, "IsAllowNegative", false);
                 builder.AddComponentParameter(241, "Value", _model.JZ_10);
                 builder.AddComponentParameter(242, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.JZ_10 = value));
                 builder.CloseComponent();
@@ -423,7 +422,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(256, "class", "position-relative input_unit");
                 builder.OpenComponent<InputExNumber<int?>>(257);
                 builder.AddComponentParameter(258, "PlaceHolder", "ATR");
-                builder.AddComponentParameter(259, "Min", 0);
+                builder.AddComponentParameter(259, "IsAllowNegative", false);
                 builder.AddComponentParameter(260, "Value", _model.JZ_11);
                 builder.AddComponentParameter(261, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.JZ_11 = value));
                 builder.CloseComponent();

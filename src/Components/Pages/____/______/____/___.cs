@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;
@@ -186,9 +186,9 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             builder.OpenElement(5, "div");
             builder.AddAttribute(6, "class", "position-relative input_unit");
             builder.OpenComponent<InputExNumber<decimal?>>(7);
-            builder.AddComponentParameter(8, "IsEditable", !_checkItems.Contains(itemName));
-            builder.AddComponentParameter(9, "CssClass", _checkItems.Contains(itemName) ? "" : "form-control-readonly");
-            builder.AddComponentParameter(10, "Digits", 1);
+            builder.AddComponentParameter(8, "ReadOnly", !_checkItems.Contains(itemName));
+            builder.AddComponentParameter(9, "Class", _checkItems.Contains(itemName) ? "" : "form-control-readonly");
+            builder.AddComponentParameter(10, "Decimals", 1);
             builder.AddComponentParameter(11, "Value", value);
             builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, setValue));
             builder.CloseComponent();
@@ -283,7 +283,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
                 if (!_model.XT_04.HasValue) _messageStore?.Add(new FieldIdentifier(_model, "XT_04"), "请填写臀围");
             }
 
-            foreach (var item in dictionary.DictValidate<Spe_PE>()) _messageStore?.Add(new FieldIdentifier(_model, item.Item1), item.Item2);
+            foreach (var item in ValidationExpansion.DictValidate<Spe_PE>(dictionary)) _messageStore?.Add(new FieldIdentifier(_model, item.Item1), item.Item2);
             // Without this notification, ValidationMessage components would not show the messages
             // just added to the store.
             _editContext?.NotifyValidationStateChanged();

@@ -307,17 +307,17 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             builder.OpenElement(5, "div");
             builder.AddAttribute(6, "class", "position-relative input_unit");
             builder.OpenComponent<InputExNumber<TValue>>(7);
-            // ReadOnly and AllowNegative are added only when they are true. Their fixed sequence
+            // ReadOnly and IsAllowNegative are added only when they are true. Their fixed sequence
             // numbers keep the diff stable whether or not these branches run.
             if (readOnly)
             {
                 builder.AddComponentParameter(8, "ReadOnly", true);
                 builder.AddAttribute(9, "class", "form-control-readonly");
             }
-            builder.AddComponentParameter(10, "DecimalPlaces", decimalPlaces);
+            builder.AddComponentParameter(10, "Decimals", decimalPlaces);
             if (allowNegative)
             {
-                builder.AddComponentParameter(11, "AllowNegative", true);
+                builder.AddComponentParameter(11, "IsAllowNegative", true);
             }
             builder.AddComponentParameter(12, "Value", value);
             builder.AddComponentParameter(13, "ValueChanged", EventCallback.Factory.Create<TValue>(this, setValue));
@@ -350,7 +350,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             // write.
             builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_VisionInput(inputID)));
             builder.AddComponentParameter(7, "ReadOnly", true);
-            builder.AddComponentParameter(8, "DecimalPlaces", 1);
+            builder.AddComponentParameter(8, "Decimals", 1);
             builder.AddComponentParameter(9, "Value", value);
             builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, setValue));
             builder.CloseComponent();

@@ -1,4 +1,4 @@
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;
@@ -267,7 +267,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
         builder.AddAttribute(6, "class", "position-relative input_unit");
         builder.OpenComponent<InputExNumber<int?>>(7);
         // Counts cannot be entered below 0 through this input.
-        builder.AddComponentParameter(8, "Min", 0);
+        builder.AddComponentParameter(8, "IsAllowNegative", false);
         builder.AddComponentParameter(9, "Value", value);
         builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<int?>(this, setValue));
         builder.CloseComponent();

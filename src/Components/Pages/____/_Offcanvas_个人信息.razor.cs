@@ -1,10 +1,9 @@
 using Blazorise;
 using sysaRen.Mobile.Class.Entity;
-using sysaRen.Mobile.Class.Entity.Struct;
+using static sysaRen.Mobile.Class.Entity.Struct;
 using sysaRen.Mobile.Class.Expansion;
 using sysaRen.Mobile.Class.Helper;
 using sysaRen.Mobile.Class.Model;
-using sysaRen.Mobile.Components.Pages.公共;
 
 namespace sysaRen.Mobile.Components.Pages.个人中心
 {
