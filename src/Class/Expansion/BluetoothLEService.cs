@@ -158,14 +158,14 @@ namespace sysaRen.Mobile.Class.Expansion
                 // other platforms pass null for all devices.
                 Guid[]? pairedDeviceGuids = DeviceInfo.Platform == DevicePlatform.iOS ? new Guid[] { Guid.Empty } : null;
                 var pairedDevices = tAdapter.GetSystemConnectedOrPairedDevices(pairedDeviceGuids);
-                // tScanDevices is never cleared, so repeated scans accumulate duplicates of paired
-                // and discovered devices.
+                // The list is cleared first, so a repeated scan starts from the paired devices again.
+                tScanDevices.Clear();
                 foreach (var device in pairedDevices)
                 {
                     tScanDevices.Add(device);
                 }
-                // The handler is added on every call, so scanning twice makes each discovery be
-                // added twice.
+                // The handler is removed before it is added, so scanning twice adds each discovery once.
+                tAdapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
                 tAdapter.DeviceDiscovered += Adapter_DeviceDiscovered;
                 // The call completes after the scan timeout of 10000 ms set in Initialize, so
                 // results are read only after scanning ends.
