@@ -52,6 +52,14 @@ public static class TestApp
     private static System.Diagnostics.Process? _server;
 
     /// <summary>
+    /// The agency code the tests log in with and the loopback address its server name points at
+    /// (README's hosts entry); SYSAREN_TEST_AGENCY / SYSAREN_TEST_SERVER_IP let two test runs use
+    /// two servers side by side (e.g. 990002 and 127.0.0.2 with a hosts entry for it).
+    /// </summary>
+    public static readonly int AgencyCode = int.Parse(Environment.GetEnvironmentVariable("SYSAREN_TEST_AGENCY") ?? "990001");
+    public static readonly string ServerIP = Environment.GetEnvironmentVariable("SYSAREN_TEST_SERVER_IP") ?? "127.0.0.1";
+
+    /// <summary>
     /// The server stand-in on 127.0.0.1:80, which agency code 990001 reaches through the hosts entry
     /// (README). Started once from its build output with a fresh working copy of its seed.
     /// </summary>
@@ -60,7 +68,7 @@ public static class TestApp
         if (_server != null) return;
         string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         string dll = Directory.GetFiles(Path.Combine(root, "stubs/Server/bin"), "Server.dll", SearchOption.AllDirectories).First();
-        var start = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:80")
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://{ServerIP}:80")
         {
             WorkingDirectory = Path.GetDirectoryName(dll)!,
             RedirectStandardOutput = true,
@@ -78,12 +86,39 @@ public static class TestApp
         {
             try
             {
-                client.GetAsync("http://990001.mp.vendor.example/api/dict/basic").Wait();
+                client.GetAsync($"http://{AgencyCode}.mp.vendor.example/api/dict/basic").Wait();
                 return;
             }
             catch { Thread.Sleep(200); }
         }
-        throw new InvalidOperationException("The server stand-in did not start on 127.0.0.1:80.");
+        throw new InvalidOperationException($"The server stand-in did not start on {ServerIP}:80.");
+    }
+
+    /// <summary>First launch already accepted, as after the privacy popup.</summary>
+    public static void PrivacyAccepted()
+    {
+        var envSet = sysaRen.Mobile.Class.Helper.ConfigFileHelper.gEnvSet;
+        envSet.IsFirstLaunch = false;
+        sysaRen.Mobile.Class.Helper.ConfigFileHelper.gEnvSet = envSet;
+    }
+
+    /// <summary>
+    /// Signs in through the login screen as a user does: agency code, user name, password, the
+    /// privacy box, submit; returns the rendered app once it has left the login page.
+    /// </summary>
+    public static IRenderedComponent<sysaRen.Mobile.Components.Routes> LogIn(BunitContext context, string userName = "admin", string password = "123456")
+    {
+        EnsureServer();
+        FreshInstall();
+        PrivacyAccepted();
+        var routes = context.Render<sysaRen.Mobile.Components.Routes>();
+        routes.WaitForElement("#m-login");
+        routes.Find("input[placeholder='请输入单位编码']").Change(AgencyCode.ToString());
+        routes.Find("input[placeholder='请输入用户名']").Change(userName);
+        routes.Find("input[placeholder='请输入密码']").Change(password);
+        routes.Find(".check-privacy input[type=checkbox]").Change(true);
+        routes.Find("form").Submit();
+        return routes;
     }
 
     /// <summary>Removes every settings file, envset.config included, as on a new phone.</summary>
