@@ -20,6 +20,18 @@ public static class TestApp
         Environment.SetEnvironmentVariable("SYSAREN_DATA_DIR", DataDir);
     }
 
+    /// <summary>
+    /// The tests wait synchronously for renders; on a two-core machine the thread pool's minimum
+    /// would otherwise starve the renderer's dispatcher.
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void RaiseMinThreads()
+    {
+        ThreadPool.GetMinThreads(out var workers, out var io);
+        ThreadPool.SetMinThreads(Math.Max(workers, 16), io);
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(15);
+    }
+
     /// <summary>Built as MainApplication does, with the App (Application.Current) resolved from it.</summary>
     public static MauiApp App
     {
