@@ -365,10 +365,14 @@ namespace sysaRen.Mobile.Components.Pages
             }
 
             // A successful response with no data means no newer version exists. When data is
-            // present, nothing further is done here.
+            // present, the update dialog opens as it does on the home page.
             if (_r0.Data == null)
             {
                 _toastService.ShowToast("当前已是最新版本！", "bottom", "success", 3000, true);
+            }
+            else
+            {
+                await _softUpdateModal!.ShowModal(_r0.Data);
             }
         }
     }
