@@ -53,9 +53,10 @@ public class ScanCodePopup
         }
         //打开页面
         var scanPage = new ScanPage();
+        //展示页面：先取结果任务，推入时即可识别的条码才不会丢失
+        var show = scanPage.ShowAsync();
         await page.Navigation.PushModalAsync(scanPage, false);
-        //展示页面
-        var result= await scanPage.ShowAsync();
+        var result= await show;
         // Reset only after ShowAsync completes.
         _isPopupOpen= false;
         return result;
