@@ -25,6 +25,9 @@ public abstract class BaseNumericInput<TValue> : BaseInputComponent
 
     protected virtual string? ExtraClass => null;
 
+    /// <summary>False: the input has min="0" and a typed negative number is refused.</summary>
+    protected virtual bool AllowNegative => true;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "input");
@@ -40,6 +43,7 @@ public abstract class BaseNumericInput<TValue> : BaseInputComponent
         builder.SetUpdatesAttributeName("value");
         if (Clicked.HasDelegate)
             builder.AddAttribute(10, "onclick", Clicked);
+        builder.AddAttribute(11, "min", AllowNegative ? null : "0");
         builder.CloseElement();
     }
 
@@ -81,6 +85,8 @@ public abstract class BaseNumericInput<TValue> : BaseInputComponent
         if (string.IsNullOrWhiteSpace(text))
             return Nullable.GetUnderlyingType(typeof(TValue)) is not null || !typeof(TValue).IsValueType;
         if (!decimal.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
+            return false;
+        if (number < 0 && !AllowNegative)
             return false;
         var places = RoundTo ?? (IsIntegral(type) ? 0 : (int?)null);
         if (places is int p && p >= 0)
