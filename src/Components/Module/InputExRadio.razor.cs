@@ -38,6 +38,13 @@ namespace sysaRen.Mobile.Components.Module
         private bool _showOffcanvas = false;
         private TValue previousValue;
 
+        protected override void OnParametersSet()
+        {
+            // A value bound from the loaded record shows its option's Name, as a picked one does.
+            previousValue = Value;
+            _valueText = SelectItems.FirstOrDefault(w => w.Code == Value?.ToString())?.Name ?? "";
+        }
+
         private async Task OnCheckedChanged(bool isChecked, SelectItem option)
         {
             object convertedValue = null;
