@@ -80,7 +80,9 @@ public static class TestApp
         if (_server != null) return;
         string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         string dll = Directory.GetFiles(Path.Combine(root, "stubs/Server/bin"), "Server.dll", SearchOption.AllDirectories).First();
-        var start = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://{ServerIP}:80")
+        // A shell watches this test process and stops the server when it is gone, even when the
+        // test host is ended without running exit handlers.
+        var start = new System.Diagnostics.ProcessStartInfo("sh", ["-c", $"dotnet '{dll}' --urls http://{ServerIP}:80 & s=$!; while kill -0 {Environment.ProcessId} 2>/dev/null && kill -0 $s 2>/dev/null; do sleep 1; done; kill $s"])
         {
             WorkingDirectory = Path.GetDirectoryName(dll)!,
             RedirectStandardOutput = true,
