@@ -41,6 +41,9 @@ namespace sysaRen.Mobile.Class.Expansion
                 return ConnectState.未连接;
             }
 
+            // A transport left from an earlier connect (e.g. a failed attempt) is closed first, so
+            // the new one does not run beside it.
+            await Close();
             ConnectState connectState = ConnectState.未连接;
             switch (tPEDevice.ConnectionMode)
             {

@@ -754,8 +754,9 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
                 && _deviceConnectState == global::sysaRen.Mobile.Class.Expansion.DeviceService.ConnectState.已连接
                 && !global::sysaRen.Mobile.Class.Entity.Const.PE_SkipVisions.Contains(value.Value))
             {
-                // A failed send marks the chart as not connected. That switches the keyboard back
-                // to closing after each key and lets the device button try to connect again.
+                // A failed send marks the chart as not connected and, as on a loss, detaches the
+                // handlers and closes the link. That switches the keyboard back to closing after
+                // each key and lets the device button connect again without doubled handlers.
                 if (await _deviceService.VisionSend(_deviceService.tPEDevice?.ConnectionMode, value.Value))
                 {
                     Vibration.Default.Vibrate(10);
@@ -763,6 +764,8 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
                 else
                 {
                     _deviceConnectState = global::sysaRen.Mobile.Class.Expansion.DeviceService.ConnectState.未连接;
+                    UnsubscribeEvents();
+                    await _deviceService.Close();
                 }
             }
         }
