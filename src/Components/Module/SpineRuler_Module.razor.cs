@@ -193,6 +193,8 @@ namespace sysaRen.Mobile.Components.Module
         {
             // The pointer is reset even when the sensor is unsupported or was never started.
             nowAngle = 0;
+            // The next reading is compared with this reset angle, so an unchanged tilt is still reported.
+            preAngle = 0;
             OnAngleChanged.InvokeAsync(0);
             SetScaleXY(0);
             // 检查当前设备是否支持 Accelerometer
