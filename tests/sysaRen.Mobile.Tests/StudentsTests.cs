@@ -30,12 +30,9 @@ public class StudentsTests
         readonly TextWriter _console = Console.Out;
         readonly StringWriter _log = new();
         readonly Dictionary<string, string?> _env = [];
-        readonly TimeSpan _wait = BunitContext.DefaultWaitTimeout;
 
         public Session(params (string Name, string? Value)[] settings)
         {
-            // the first sign-in of a run starts the app cold, which takes longer than bUnit's default wait
-            BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
             foreach (var (name, value) in settings)
             {
                 _env[name] = Environment.GetEnvironmentVariable(name);
@@ -93,7 +90,6 @@ public class StudentsTests
         {
             Context.Dispose();
             Console.SetOut(_console);
-            BunitContext.DefaultWaitTimeout = _wait;
             foreach (var (name, value) in _env) Environment.SetEnvironmentVariable(name, value);
         }
     }
