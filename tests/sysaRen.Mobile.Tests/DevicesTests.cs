@@ -134,6 +134,30 @@ public class DevicesTests
     }
 
     [Fact]
+    public async Task SubjectRecordPushedToTheSl100ParsesWithTheStudentsCodeAndBirthDate()
+    {
+        var service = Configure("SL-100", BleDevice("SL-100"));
+        var console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(log));
+        try
+        {
+            Assert.Equal(ConnectState.已连接, await service.Connect());
+            Assert.True(await service.ManyLinksSend(1, "2026110001", new DateTime(2015, 3, 7)));
+            await service.Close();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        var hex = log.ToString().Split('\n').First(l => l.StartsWith("[BLE] write SL-100")).Split(' ')[3].Trim();
+        var message = JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromHexString(hex.Replace("-", ""))).Trim())!;
+        var subject = JsonNode.Parse(message["data"]!.GetValue<string>())!["Items"]![0]!;
+        Assert.Equal(("2026110001", "2015-03-07"), (subject["Num"]!.GetValue<string>(), subject["BirthDate"]!.GetValue<string>()));
+    }
+
+    [Fact]
     public async Task VisionChartOverClassicBluetoothAnswersEachLevelAndReportsItsLoss()
     {
         using var chart = new TcpListener(IPAddress.Loopback, 0);

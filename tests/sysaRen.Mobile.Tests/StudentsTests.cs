@@ -128,6 +128,16 @@ public class StudentsTests
         var expected = Server(s, "S001", "11", 1).Select(p => p.Name).ToList();
         s.Routes.WaitForAssertion(() => Assert.Equal(expected, s.Names("main .title")));
         Assert.Contains("示范区实验小学 / 一年级 / 1 班", s.Routes.Find(".top_badge").TextContent);
+
+        // a 专业 picked by class, then hidden by the name search, no longer filters it
+        s.Tab("学生信息");
+        s.Pick("请选择体检学校", "示范区职业技术学校");
+        s.Pick("请选择专业", "护理");
+        s.Click(".group-buttons button", "学生姓名");
+        s.Pick("请选择体检学校", "示范区实验小学");
+        s.Routes.WaitForElement("input[placeholder='学生姓名']").Change("刘");
+        s.Routes.Find("#m-student form").Submit();
+        s.Routes.WaitForAssertion(() => Assert.Contains("刘子轩", s.Names("main .title")));
     }
 
     [Fact]

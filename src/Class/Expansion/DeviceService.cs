@@ -1115,7 +1115,7 @@ namespace sysaRen.Mobile.Class.Expansion
                     Entity.DeviceData.ManyLinksSL100.Send.NewSubject newSubject = new Entity.DeviceData.ManyLinksSL100.Send.NewSubject
                     {
                         func = "new_subject",
-                        data = "{\"Items\":[{\"Num\":\"" + code + "\",\"BirthDate\":\"" + CommandHelper.ToDateString(dateOfBirth, "yyyy-MM-dd") + "\"}}]}"
+                        data = "{\"Items\":[{\"Num\":\"" + code + "\",\"BirthDate\":\"" + CommandHelper.ToDateString(dateOfBirth, "yyyy-MM-dd") + "\"}]}"
                     };
                     text = JsonHelper.Serialize(newSubject);
                     break;
