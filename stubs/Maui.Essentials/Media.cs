@@ -4,8 +4,7 @@
 // camera app would save it); when unset it takes a blank white 640x480 JPEG. Speech is written to the log.
 using System.Globalization;
 using Microsoft.Maui.Storage;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.PixelFormats;
+using SkiaSharp;
 
 namespace Microsoft.Maui.Media;
 
@@ -24,8 +23,10 @@ public static class MediaPicker
         }
         else
         {
-            using var image = new Image<Rgb24>(640, 480, new Rgb24(255, 255, 255));
-            await image.SaveAsJpegAsync(path);
+            using var image = new SKBitmap(640, 480);
+            image.Erase(SKColors.White);
+            await using var file = File.Create(path);
+            image.Encode(file, SKEncodedImageFormat.Jpeg, 90);
         }
         Console.WriteLine($"[Camera] photo {path}");
         return new FileResult(path);

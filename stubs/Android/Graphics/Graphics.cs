@@ -1,9 +1,6 @@
 // Stands in for Android.Graphics' Insets, Bitmap and BitmapFactory (Mono.Android).
-// Decoding, scaling and JPEG encoding are done by SixLabors.ImageSharp.
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.Formats.Jpeg;
-using SixLabors.ImageSharp.PixelFormats;
-using SixLabors.ImageSharp.Processing;
+// Decoding, scaling and JPEG encoding are done by SkiaSharp.
+using SkiaSharp;
 
 namespace Android.Graphics
 {
@@ -25,11 +22,11 @@ namespace Android.Graphics
 
     public sealed class Bitmap : IDisposable
     {
-        Image<Rgba32>? _image;
+        SKBitmap? _image;
 
-        internal Bitmap(Image<Rgba32> image) => _image = image;
+        internal Bitmap(SKBitmap image) => _image = image;
 
-        Image<Rgba32> Image => _image ?? throw new ObjectDisposedException(nameof(Bitmap), "Can't use a recycled bitmap");
+        SKBitmap Image => _image ?? throw new ObjectDisposedException(nameof(Bitmap), "Can't use a recycled bitmap");
 
         public int Width => Image.Width;
 
@@ -40,8 +37,8 @@ namespace Android.Graphics
             ArgumentNullException.ThrowIfNull(src);
             if (dstWidth <= 0 || dstHeight <= 0)
                 throw new ArgumentException("width and height must be > 0");
-            var sampler = filter ? KnownResamplers.Triangle : KnownResamplers.NearestNeighbor;
-            return new Bitmap(src.Image.Clone(x => x.Resize(dstWidth, dstHeight, sampler)));
+            var sampling = new SKSamplingOptions(filter ? SKFilterMode.Linear : SKFilterMode.Nearest);
+            return new Bitmap(src.Image.Resize(new SKImageInfo(dstWidth, dstHeight), sampling));
         }
 
         /// <summary>Writes the bitmap to the stream; JPEG with the given quality (0-100).</summary>
@@ -53,8 +50,7 @@ namespace Android.Graphics
                 throw new ArgumentException("quality must be 0..100");
             if (format != CompressFormat.Jpeg)
                 throw new NotSupportedException($"{format} is not stood in for");
-            Image.SaveAsJpeg(stream, new JpegEncoder { Quality = Math.Max(1, quality) });
-            return true;
+            return Image.Encode(stream, SKEncodedImageFormat.Jpeg, quality);
         }
 
         public void Dispose()
@@ -81,14 +77,8 @@ namespace Android.Graphics
         public static Bitmap? DecodeStream(Stream? stream)
         {
             if (stream == null) return null;
-            try
-            {
-                return new Bitmap(SixLabors.ImageSharp.Image.Load<Rgba32>(stream));
-            }
-            catch (Exception e) when (e is UnknownImageFormatException or InvalidImageContentException or NotSupportedException)
-            {
-                return null;
-            }
+            var image = SKBitmap.Decode(stream);
+            return image == null ? null : new Bitmap(image);
         }
     }
 }
