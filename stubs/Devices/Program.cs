@@ -5,7 +5,7 @@
 //
 //   udp  [--port 8000] [--count 1] [--interval 1000] [--data FILE] [rs= rc= ra= ls= lc= la= pd=]
 //        WSRMK-8000: sends {"left_s_avg":"-1.00",...,"pd":"62"} datagrams to 127.0.0.1:port
-//        (the app's UDPService port, SYSAREN_UDP_PORT, default 8000).
+//        (the app's UDPService port, 8000).
 //   http [--port 8080] [--data FILE] [rs= rc= ra= rse= ls= lc= la= lse= pd=]
 //        VS100: serves its CSV export (header row + data row, CRLF, UTF-8) on http://127.0.0.1:port/
 //        at any path; save that address on the app's device page.

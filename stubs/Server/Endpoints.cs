@@ -63,7 +63,7 @@ public static class Endpoints
             {
                 var user = name == null ? null : s.Users.FirstOrDefault(u => string.Equals(u.UserName, name, StringComparison.OrdinalIgnoreCase));
                 (int code, string message) = name == null || password == null ? (400, "登录信息无效，请重新输入！")
-                    : user == null || !Store.CheckPassword(user, password) ? (401, "用户名或密码错误！")
+                    : user == null || user.Password != password ? (401, "用户名或密码错误！")
                     : !user.IsEnabled ? (403, "该账号已停用，请联系管理员！")
                     : (200, "登录成功");
                 var ip = c.Connection.RemoteIpAddress;
@@ -84,12 +84,11 @@ public static class Endpoints
         });
 
         // Files opened by the phone's browser or downloader, without a token.
-        app.MapGet("/files/report/{peGuid:guid}/{file}", (HttpContext c, Guid peGuid, string file) =>
+        app.MapGet("/files/report/{peGuid:guid}/{type:int}", (Guid peGuid, int type) =>
         {
-            if (!long.TryParse(Q(c, "exp"), out var exp) || !sec.CheckSign($"report/{peGuid}/{file}", exp, Q(c, "sig")))
-                return Results.StatusCode(403);
-            lock (gate)
-                if (!s.Reports.Any(r => r.PEGuid == peGuid && r.FileName == file)) return Results.NotFound();
+            string? file;
+            lock (gate) file = s.Reports.FirstOrDefault(r => r.PEGuid == peGuid && r.ReportType == type)?.FileName;
+            if (file == null) return Results.NotFound();
             var path = Path.Combine(store.ReportsDir, peGuid.ToString(), file);
             return File.Exists(path) ? Results.File(path, file.EndsWith(".png") ? "image/png" : "image/jpeg") : Results.NotFound();
         });
@@ -174,8 +173,8 @@ public static class Endpoints
             var me = Me(c);
             lock (gate)
             {
-                if (!Store.CheckPassword(me, current)) return Fail(400, "原始密码错误！");
-                Store.SetPassword(me, password);
+                if (me.Password != current) return Fail(400, "原始密码错误！");
+                me.Password = password;
                 store.Save();
             }
             return Ok<string>(null, "密码修改成功");
@@ -186,44 +185,11 @@ public static class Endpoints
         {
             var f = await Body<PE_Reg>(c);
             if (f == null) return Fail(400, "登记信息格式错误！");
-            var missing = new List<string>();
-            if (f.PEType == null) missing.Add("体检类型");
-            if (f.PECategory == null) missing.Add("体检类别");
-            if (f.Round == null) missing.Add("体检轮次");
-            if (f.Year == null) missing.Add("体检年度");
-            if (string.IsNullOrWhiteSpace(f.Name)) missing.Add("学生姓名");
-            if (f.DateOfBirth == null) missing.Add("出生日期");
-            if (f.Gender == null) missing.Add("性别");
-            if (string.IsNullOrWhiteSpace(f.IDType)) missing.Add("证件类型");
-            if (string.IsNullOrWhiteSpace(f.IDNumber)) missing.Add("证件号码");
-            if (string.IsNullOrWhiteSpace(f.School)) missing.Add("所属学校");
-            if (f.Stage == null) missing.Add("学段");
-            if (string.IsNullOrWhiteSpace(f.Grade)) missing.Add("年级");
-            if (f.Class == null) missing.Add("班级");
-            if (missing.Count > 0) return Fail(400, "请填写：" + string.Join("、", missing));
             var name = f.Name!.Trim();
             var idNumber = f.IDNumber!.Trim().ToUpperInvariant();
-            if (name.Length > 60) return Fail(400, "学生姓名长度不能超过60位！");
-            if (idNumber.Length > 20) return Fail(400, "证件号码长度不能超过20位！");
-            if (f.DateOfBirth > DateTime.Now) return Fail(400, "出生日期不能晚于今天！");
-            if (!string.IsNullOrEmpty(f.GuardianPhone) && !Regex.IsMatch(f.GuardianPhone, @"^1[3-9]\d{9}$")) return Fail(400, "请输入正确的监护人手机号码！");
             var me = Me(c);
             lock (gate)
             {
-                string? bad =
-                    !store.HasCode("GEN", "体检类型", f.PEType.ToString()) ? "体检类型" :
-                    !store.HasCode("GEN", "体检轮次", f.Round.ToString()) ? "体检轮次" :
-                    !store.HasCode("GEN", "体检年度", f.Year.ToString()) ? "体检年度" :
-                    !store.HasCode("GEN", "性别", f.Gender.ToString()) ? "性别" :
-                    !store.HasCode("GEN", "证件类型", f.IDType!.Trim()) ? "证件类型" :
-                    !string.IsNullOrEmpty(f.EthnicGroup) && !store.HasCode("GEN", "民族", f.EthnicGroup) ? "民族" :
-                    f.Boarding != null && !store.HasCode("GEN", "是否", f.Boarding.ToString()) ? "是否寄宿" :
-                    !store.HasCode("ORG", "学校", f.School!.Trim()) ? "所属学校" :
-                    !store.HasCode("GEN", "学段", f.Stage.ToString()) ? "学段" :
-                    !store.HasCode("GEN", "年级", f.Grade!.Trim()) ? "年级" :
-                    !string.IsNullOrEmpty(f.Major) && !store.HasCode("GEN", "专业", f.Major) ? "专业" :
-                    f.Class < 1 || f.Class > ClassCount(store) ? "班级" : null;
-                if (bad != null) return Fail(400, $"{bad}无效！");
                 var category = store.Area("PE").PECategorys.FirstOrDefault(x => x.Guid == f.PECategory);
                 if (category == null || !category.IsActive || category.Type != f.PEType) return Fail(400, "体检类别与体检类型不符！");
                 var dup = s.Records.FirstOrDefault(r => string.Equals(r.IDNumber, idNumber, StringComparison.OrdinalIgnoreCase)
@@ -302,9 +268,8 @@ public static class Endpoints
 
                 if (!isVerified)
                 {
-                    var last = store.Last(stored);
                     var validations = store.Area("VALIDATION").Validations;
-                    var found = codes.SelectMany(x => Exam.Plausibility(posted, x, last, s.Checks, validations)).ToList();
+                    var found = codes.SelectMany(x => Exam.Plausibility(posted, x, s.Checks, validations)).ToList();
                     if (found.Count > 0) return Fail(20000, string.Join("；", found) + "。");
                 }
                 foreach (var x in codes) Exam.Copy(stored, posted, x, me.RealName);
@@ -466,12 +431,9 @@ public static class Endpoints
         {
             if (!Guid.TryParse(Q(c, "peGuid"), out var peGuid) || !int.TryParse(Q(c, "reportType"), out var type) || type is < 1 or > 3)
                 return Fail(400, "报告参数无效！");
-            Report? report;
-            lock (gate) report = s.Reports.FirstOrDefault(r => r.PEGuid == peGuid && r.ReportType == type);
-            if (report == null) return Fail(404, "未上传报告");
-            var exp = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
-            var path = $"report/{peGuid}/{report.FileName}";
-            return Ok($"{BaseUrl(c)}/files/{path}?exp={exp}&sig={sec.Sign(path, exp)}");
+            lock (gate)
+                if (!s.Reports.Any(r => r.PEGuid == peGuid && r.ReportType == type)) return Fail(404, "未上传报告");
+            return Ok($"{BaseUrl(c)}/files/report/{peGuid}/{type}");
         });
 
         // ---------- 3.16 software upgrade ----------
@@ -488,9 +450,6 @@ public static class Endpoints
             return Ok(new SoftUpgrade { Ver = up.Ver, Url = $"{BaseUrl(c)}/download/{Uri.EscapeDataString(up.File)}" }, up.Notes);
         });
     }
-
-    static int ClassCount(Store store) =>
-        int.TryParse(store.Area("CON").Configs.FirstOrDefault(x => x.Name == "班级数量")?.Value, out var n) ? n : 30;
 
     /// <summary>"1.2" / "1.2.3" / "1.2.3-beta" → a 4-part version (missing parts 0); null when not a version.</summary>
     static Version? ParseVersion(string text)

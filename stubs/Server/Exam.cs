@@ -63,11 +63,11 @@ public static class Exam
 
     /// <summary>
     /// The 20000 rule, for XY, FH, SL and QG posted with situation 10: a value outside the VALIDATION
-    /// range of its field, outside the usual range of a Check (Min/Max), changed more than MaxChange
-    /// against the previous exam, or failing a Check's comparison with another field. Values listed in
+    /// range of its field, outside the usual range of a Check (Min/Max), or failing a Check's comparison
+    /// with another field. Values listed in
     /// the field's VALIDATION Allow (e.g. 9 = 缺失, 999 = 取消) are not checked. Returns the findings.
     /// </summary>
-    public static List<string> Plausibility(Spe_PE posted, string code, Spe_PE? last, List<Check> checks, List<Validation> validations)
+    public static List<string> Plausibility(Spe_PE posted, string code, List<Check> checks, List<Validation> validations)
     {
         var found = new List<string>();
         if (!Verifiable.Contains(code) || Situation(posted, code) != 10) return found;
@@ -90,9 +90,6 @@ public static class Exam
             var name = Label(c.Item, c.Field);
             if (x < c.Min || x > c.Max)
                 found.Add($"{name}{Fmt(x)}不在常见范围{Fmt(c.Min)}～{Fmt(c.Max)}内");
-            var before = last == null ? null : Number(last, c.Field);
-            if (c.MaxChange != null && before != null && !Allowed(c.Field, before.Value) && Math.Abs(x.Value - before.Value) > c.MaxChange)
-                found.Add($"{name}{Fmt(x)}与上次体检（{Fmt(before)}）相差超过{Fmt(c.MaxChange)}");
             if (!string.IsNullOrEmpty(c.CompareField))
             {
                 var other = Number(posted, c.CompareField);

@@ -149,12 +149,10 @@ public class Org_User
     public string? Ex_Institutional { get; set; }
 }
 
-/// <summary>Server-only user row: the profile plus credentials. The seed may hold a plain Password, hashed on first load.</summary>
+/// <summary>Server-only user row: the profile plus the password.</summary>
 public class UserRow : Org_User
 {
     public string? Password { get; set; }
-    public string? PasswordHash { get; set; }
-    public string? PasswordSalt { get; set; }
     public bool IsEnabled { get; set; } = true;
 }
 
@@ -189,8 +187,6 @@ public class Check
     public string Item { get; set; } = "";
     public decimal? Min { get; set; }
     public decimal? Max { get; set; }
-    /// <summary>Largest plausible change against the previous exam's value.</summary>
-    public decimal? MaxChange { get; set; }
     /// <summary>This field must be greater (">") or not smaller (">=") than CompareField.</summary>
     public string? CompareField { get; set; }
     public string? CompareOp { get; set; }

@@ -1,6 +1,5 @@
 // Stands in for the app's back-end server (shared/survey/server_api.md): an ASP.NET Core minimal API on
-// Kestrel, listening on loopback only (default http://127.0.0.1:80; --urls or ASPNETCORE_URLS override).
-using System.Net;
+// Kestrel (default http://127.0.0.1:80; --urls or ASPNETCORE_URLS override).
 using System.Text.Encodings.Web;
 using SysaRen.Server;
 
@@ -8,15 +7,6 @@ var builder = WebApplication.CreateBuilder(args);
 
 var urls = builder.Configuration["urls"];
 if (string.IsNullOrWhiteSpace(urls)) urls = "http://127.0.0.1:80";
-foreach (var url in urls.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
-{
-    var host = Uri.TryCreate(url, UriKind.Absolute, out var u) ? u.Host.Trim('[', ']') : "";
-    if (host != "localhost" && !(IPAddress.TryParse(host, out var ip) && IPAddress.IsLoopback(ip)))
-    {
-        Console.Error.WriteLine($"Refusing to listen on {url}: loopback addresses only.");
-        return 2;
-    }
-}
 builder.WebHost.UseUrls(urls);
 
 builder.Services.ConfigureHttpJsonOptions(o =>

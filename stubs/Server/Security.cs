@@ -1,6 +1,6 @@
 // Stands in for the back-end's security: SM4-CBC decryption of the login fields as the app's
 // EncryptHelper.SM4Encrypt makes them (key = first 16 chars of its Key, IV = its IV, PKCS7, upper-case
-// hex), the JWT the app reads its claims from, and signed links for files opened without a token.
+// hex) and the JWT the app reads its claims from.
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Security.Cryptography;
@@ -86,12 +86,4 @@ public class Security
         catch (SecurityTokenExpiredException) { return (null, "过期"); }
         catch (Exception) { return (null, "无效"); }
     }
-
-    /// <summary>Signature for a file link valid until exp (unix seconds).</summary>
-    public string Sign(string path, long exp) =>
-        Convert.ToHexString(HMACSHA256.HashData(_key, Encoding.UTF8.GetBytes($"file:{path}:{exp}"))).ToLowerInvariant();
-
-    public bool CheckSign(string path, long exp, string? sig) =>
-        sig != null && DateTimeOffset.UtcNow.ToUnixTimeSeconds() <= exp
-        && CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(Sign(path, exp)), Encoding.ASCII.GetBytes(sig.ToLowerInvariant()));
 }

@@ -2,7 +2,6 @@
 // JSON. On start the working copy ({state folder}/state.json) is read; when it is absent it is made
 // from the committed seed (data/seed.json), which is never written. The state folder comes from the
 // setting SYSAREN_SERVER_DATA (environment or configuration), default {output folder}/state.
-using System.Security.Cryptography;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -60,12 +59,6 @@ public class Store
         S = JsonSerializer.Deserialize<State>(File.ReadAllText(StateFile), FileJson)
             ?? throw new InvalidDataException($"{StateFile} is empty");
 
-        // Seed users carry a plain Password; the working copy keeps only a salted hash.
-        foreach (var u in S.Users.Where(u => u.Password != null))
-        {
-            SetPassword(u, u.Password!);
-            u.Password = null;
-        }
         foreach (var r in S.Records)
         {
             if (string.IsNullOrEmpty(r.Ex_PYName)) r.Ex_PYName = Exam.PinyinInitials(r.Name);
@@ -81,32 +74,11 @@ public class Store
         File.Move(tmp, StateFile, true);
     }
 
-    // ---- passwords ----
-    public static void SetPassword(UserRow u, string password)
-    {
-        var salt = RandomNumberGenerator.GetBytes(16);
-        u.PasswordSalt = Convert.ToBase64String(salt);
-        u.PasswordHash = Convert.ToBase64String(Hash(password, salt));
-    }
-
-    public static bool CheckPassword(UserRow u, string password)
-    {
-        if (u.PasswordHash == null || u.PasswordSalt == null) return false;
-        return CryptographicOperations.FixedTimeEquals(
-            Hash(password, Convert.FromBase64String(u.PasswordSalt)), Convert.FromBase64String(u.PasswordHash));
-    }
-
-    static byte[] Hash(string password, byte[] salt) =>
-        Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
-
     // ---- dictionary look-ups ----
     public BasicDict Area(string area) => S.Dicts.FirstOrDefault(d => d.Area == area) ?? new BasicDict { Area = area };
 
     public List<SelectItem> Items(string area, string type) =>
         Area(area).Dicts.FirstOrDefault(d => d.Type == type)?.Items ?? [];
-
-    public bool HasCode(string area, string type, string? code) =>
-        code != null && Items(area, type).Any(i => i.Code == code);
 
     public List<PESpecialty> Specialtys => Area("PE").PESpecialtys;
 

@@ -20,15 +20,9 @@ namespace sysaRen.Mobile.Class.Expansion
 
         #region 接口和对象
         /// <summary>
-        /// 本机接收端口（设置 SYSAREN_UDP_PORT，默认 8000）
+        /// 本机接收端口
         /// </summary>
-        public static int LocalPort
-        {
-            get
-            {
-                return int.TryParse(Environment.GetEnvironmentVariable("SYSAREN_UDP_PORT"), out var port) && port > 0 && port < 65536 ? port : 8000;
-            }
-        }
+        public const int LocalPort = 8000;
         /// <summary>
         /// UDP 接收套接字
         /// </summary>

@@ -9,8 +9,8 @@ namespace Android.Content
     {
         public const string LocationService = "location";
 
-        /// <summary>SYSAREN_PACKAGE_NAME, default "com.sysaren.mobile".</summary>
-        public virtual string? PackageName => AndroidSettings.PackageName;
+        /// <summary>The app's package name.</summary>
+        public virtual string? PackageName => "com.sysaren.mobile";
 
         public virtual void StartActivity(Intent? intent)
         {

@@ -12,9 +12,6 @@ internal static class AndroidSettings
         return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
     }
 
-    /// <summary>SYSAREN_PACKAGE_NAME, default "com.sysaren.mobile".</summary>
-    public static string PackageName => Get("SYSAREN_PACKAGE_NAME") ?? "com.sysaren.mobile";
-
     /// <summary>SYSAREN_GPS_ENABLED: "1" (default) or "0".</summary>
     public static bool GpsEnabled => Get("SYSAREN_GPS_ENABLED") is not ("0" or "false" or "off");
 

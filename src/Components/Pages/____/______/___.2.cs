@@ -157,7 +157,7 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddAttribute(46, "class", "position-relative input_unit");
                 __builder2.OpenComponent<InputExNumber<global::System.Nullable<decimal>>>(47);
                 __builder2.AddComponentParameter(48, "Decimals", 2);
-                // MinNumber is set on the dioptre fields, which can be negative. Axis, pupil
+                // IsAllowNegative is set on the dioptre fields, which can be negative. Axis, pupil
                 // distance, corneal radius and axial length do not set it.
                 __builder2.AddComponentParameter(49, "IsAllowNegative", true);
                 __builder2.AddComponentParameter(50, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_model.QG_01_R));
