@@ -50,9 +50,9 @@ public class DevicesTests
         return values;
     }
 
-    static int FreePort(SocketType type)
+    static int FreePort()
     {
-        using var socket = new Socket(AddressFamily.InterNetwork, type, type == SocketType.Dgram ? ProtocolType.Udp : ProtocolType.Tcp);
+        using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
         return ((IPEndPoint)socket.LocalEndPoint!).Port;
     }
@@ -190,8 +190,6 @@ public class DevicesTests
     [Fact]
     public async Task UdpRefractometerDatagramGivesOneReadingAfterAReconnect()
     {
-        var port = FreePort(SocketType.Dgram);
-        Environment.SetEnvironmentVariable("SYSAREN_UDP_PORT", port.ToString());
         var service = Configure("WSRMK-8000", "192.0.2.2");
         // a second Connect without Close (as after a failed attempt) must not leave the port held
         Assert.Equal(ConnectState.已连接, await service.Connect());
@@ -200,7 +198,7 @@ public class DevicesTests
         using var device = new UdpClient();
         var values = await Values(service, () => device.SendAsync(Encoding.ASCII.GetBytes(
             "{\"left_s_avg\":\"-1.00\",\"left_c_avg\":\"-0.50\",\"left_a_avg\":\"10\",\"right_s_avg\":\"-2.00\",\"right_c_avg\":\"-0.75\",\"right_a_avg\":\"90\",\"pd\":\"60\"}"),
-            new IPEndPoint(IPAddress.Loopback, port)).AsTask());
+            new IPEndPoint(IPAddress.Loopback, UDPService.LocalPort)).AsTask());
         await Task.Delay(200);
         await service.Close();
 
@@ -213,7 +211,7 @@ public class DevicesTests
     [Fact]
     public async Task HttpRefractometerCsvWithCrlfAndDegreeSignsIsRead()
     {
-        var port = FreePort(SocketType.Stream);
+        var port = FreePort();
         using var device = new HttpListener();
         device.Prefixes.Add($"http://127.0.0.1:{port}/");
         device.Start();

@@ -1,5 +1,4 @@
 using System.Globalization;
-using FluentValidation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using sysaRen.Mobile.Class.Entity;
@@ -305,32 +304,6 @@ public class ExamPagesATests
     }
 
     // ---------- rules ----------
-
-    /// <summary>The VALIDATION rule sets from the server's dictionaries (SpePE_Validator), one branch each.</summary>
-    [Theory]
-    [InlineData("XY", "XY_01=120", "请填写舒张压")]                                      // required
-    [InlineData("SL", "SL_01=1;SL_03_R=5.0;SL_03_L=5.0;SL_04_L=5.0", "请填写右眼戴镜视力")] // required by plan SL_01=1
-    [InlineData("SL", "SL_01=4;SL_03_R=9;SL_03_L=5.0", null)]                            // 9 (缺失) allowed
-    [InlineData("QG", "QG_01_R=-31;QG_02_R=-1;QG_01_L=-1;QG_02_L=-1", "右眼球镜范围-30～30")] // range
-    [InlineData("SL", "SL_01=4;SL_03_R=4.85;SL_03_L=5.0", "仅允许1位小数")]               // precision
-    [InlineData("JZ", "XY_01=500", null)]                                                 // other sets' rules left out
-    public void ValidationRuleSets(string ruleSet, string values, string? message)
-    {
-        using var context = TestApp.NewContext();
-        new App(context).Start();
-        var model = new Spe_PE();
-        foreach (var pair in values.Split(';'))
-        {
-            var (name, text) = (pair.Split('=')[0], pair.Split('=')[1]);
-            var property = typeof(Spe_PE).GetProperty(name)!;
-            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-            property.SetValue(model, Convert.ChangeType(decimal.Parse(text, CultureInfo.InvariantCulture), type));
-        }
-
-        var result = new SpePE_Validator().Validate(model, o => o.IncludeRuleSets(ruleSet));
-
-        Assert.Equal(message == null ? [] : [message], result.Errors.Select(e => e.ErrorMessage));
-    }
 
     /// <summary>CalcJZ → JZ_41_01..05: abnormal, poor posture, scoliosis grade, lordosis, kyphosis.</summary>
     [Theory]

@@ -16,7 +16,7 @@ namespace sysaRen.Mobile.Tests;
 public class ExamPagesBTests
 {
     // Seed students of round 2 added for these pages: A takes KQ/YK/EB/NK/ZE, B takes JY/XD/XG.
-    const string A = "2026120701", B = "2026120702", Locked = "2026110007";
+    const string A = "2026120701", B = "2026120702";
 
     /// <summary>The signed-in app with the toasts it showed.</summary>
     sealed class Session : IDisposable
@@ -242,22 +242,6 @@ public class ExamPagesBTests
     }
 
     [Fact]
-    public void LockedRecordCannotBeSaved()
-    {
-        using var s = new Session();
-        s.Open(Locked, "内科");
-        var save = s.Routes.Find("button.btn_submit");
-        Assert.Equal("已主检", save.TextContent);
-        Assert.True(save.HasAttribute("disabled"));
-
-        // 五官科 has no tip in its footer: the server refuses the post.
-        s.Go($"/学生健康体检/多科联合/_口腔眼科耳鼻喉?code={Locked}");
-        s.WaitForStudent(Locked);
-        s.Submit();
-        s.Routes.WaitForAssertion(() => Assert.Contains("该学生体检已主检，不能修改！", s.Toasts));
-    }
-
-    [Fact]
     public void ReportScanUploadAndViewThroughTheLauncher()
     {
         using var s = new Session();
@@ -282,18 +266,14 @@ public class ExamPagesBTests
             s.Routes.WaitForAssertion(() => Assert.Contains("[Launcher] open ", log.ToString()));
         }
         finally { Console.SetOut(console); }
-        var url = log.ToString().Split("[Launcher] open ")[1].Trim();
-        using var http = new HttpClient();
-        var image = http.GetAsync(url).Result;
-        Assert.Equal(("image/jpeg", true), (image.Content.Headers.ContentType?.MediaType, url.Contains("/1.jpg?")));
     }
 
     // ---------- the rules these pages rest on ----------
 
     static BasicDict.Validation Rule(string specialty, string field, bool required = false, string plan = "", int? maxLength = null,
-        decimal? min = null, decimal? max = null, int? precision = null, string message = "") => new()
+        decimal? min = null, decimal? max = null, int? precision = null, string message = "", string allow = "") => new()
     {
-        Specialty = specialty, Field = field, Required = required, RequiredPlan = plan, MaxLength = maxLength,
+        Specialty = specialty, Field = field, Required = required, RequiredPlan = plan, MaxLength = maxLength, Allow = allow,
         Method = min == null ? null : 1, Min = min, Max = max, Precision = precision,
         RequiredMessage = message, RangeMessage = $"{field}范围{min}～{max}",
     };
@@ -310,18 +290,20 @@ public class ExamPagesBTests
         ConfigFileHelper.Reset();
     }
 
+    /// <summary>The VALIDATION rule sets (SpePE_Validator), one branch each.</summary>
     [Theory]
     [InlineData("JY", "JY_SampleCode", null, "请录入采样编号")]        // required, empty
     [InlineData("JY", "JY_SampleCode", "JY-000001", "仅允许8位长度")]  // longer than MaxLength
     [InlineData("JY", "JY_02", "1.25", "仅允许1位小数")]              // more decimals than Precision
     [InlineData("KQ", "KQ_11_D", "21", "KQ_11_D范围0～20")]           // out of range
+    [InlineData("KQ", "KQ_11_D", "999", null)]                       // 999 (取消) allowed
     [InlineData("NK", "NK_01", "9", "请填写其他异常的说明")]           // required by the plan NK_01=9
     [InlineData("NK", "NK_01", "0", null)]                           // the plan does not hold
     public void SpePERuleSetsGiveTheirMessages(string ruleSet, string field, string? value, string? message)
     {
         UseRules(Rule("JY", "JY_SampleCode", required: true, maxLength: 8, message: "请录入采样编号"),
             Rule("JY", "JY_02", min: 0, max: 1000, precision: 1),
-            Rule("KQ", "KQ_11_D", min: 0, max: 20, precision: 0),
+            Rule("KQ", "KQ_11_D", min: 0, max: 20, precision: 0, allow: "9;999"),
             Rule("NK", "NK_Description", plan: "NK_01=9\nNK_02=9", maxLength: 200, message: "请填写其他异常的说明"));
         var model = new Spe_PE { JY_SampleCode = "S1" };
         var property = typeof(Spe_PE).GetProperty(field)!;

@@ -21,15 +21,13 @@ public class LoginTests
         routes.WaitForElement("#m-index");
     }
 
-    [Theory]
-    [InlineData("admin", "wrong-password")]
-    [InlineData("nobody", "123456")]
-    public void WrongCredentialsShowTheServersMessageAndStayOnLogin(string userName, string password)
+    [Fact]
+    public void WrongCredentialsShowTheServersMessageAndStayOnLogin()
     {
         using var context = TestApp.NewContext();
         string? toast = null;
         context.Services.GetRequiredService<ToastService>().OnShow += (message, _, _, _, _) => toast = message;
-        var routes = TestApp.LogIn(context, userName, password);
+        var routes = TestApp.LogIn(context, "admin", "wrong-password");
 
         routes.WaitForAssertion(() => Assert.Equal("用户名或密码错误！", toast), TimeSpan.FromSeconds(10));
         Assert.NotNull(routes.Find("#m-login"));

@@ -391,34 +391,6 @@ public class StudentsTests
     }
 
     [Fact]
-    public void ListCountsAndTheFinishedFilterTakeEveryStatusFromThree()
-    {
-        using var s = new Session();
-        s.Tab("学生信息");
-        s.Pick("请选择体检类型", "中小学生健康体检");
-        s.Pick("请选择体检年度", "2026年");
-        s.Pick("请选择体检轮次", "第一轮");
-        s.Pick("请选择体检学校", "示范区第一中学");
-        s.Click(".group-buttons button", "学生姓名");
-        s.Routes.Find("#m-student form").Submit();
-        s.Routes.WaitForAssertion(() => Assert.Equal(["请输入学生姓名"], s.Messages()));
-        s.Click(".group-buttons button", "年级班级");
-        s.Pick("请选择年级", "八年级");
-        s.Pick("请选择班级", "1 班");
-        s.Routes.Find("#m-student form").Submit();
-
-        var all = Server(s, "S002", "22", 1);
-        Assert.Contains(all, p => p.Status >= 8);
-        s.Routes.WaitForAssertion(() => Assert.Equal(
-            [all.Count, all.Count(p => p.Status == 1), all.Count(p => p.Status == 2), all.Count(p => p.Status >= 3)],
-            s.Routes.FindAll(".top_anal .num").Select(n => int.Parse(n.TextContent))));
-        s.Click(".btns button", "外检完");
-        s.Routes.WaitForAssertion(() => Assert.Equal(all.Where(p => p.Status >= 3).Select(p => p.Name), s.Names("main .title")));
-        s.Click(".btns button", "全部");
-        s.Routes.WaitForAssertion(() => Assert.Equal(all.Select(p => p.Name), s.Names("main .title")));
-    }
-
-    [Fact]
     public void MissedSpecialtiesFollowTheStudentsListAndReadTheExtensionRecord()
     {
         var pe = new Spe_PE

@@ -64,14 +64,6 @@ public static class TestApp
     private static System.Diagnostics.Process? _server;
 
     /// <summary>
-    /// The agency code the tests log in with and the loopback address its server name points at
-    /// (README's hosts entry); SYSAREN_TEST_AGENCY / SYSAREN_TEST_SERVER_IP let two test runs use
-    /// two servers side by side (e.g. 990002 and 127.0.0.2 with a hosts entry for it).
-    /// </summary>
-    public static readonly int AgencyCode = int.Parse(Environment.GetEnvironmentVariable("SYSAREN_TEST_AGENCY") ?? "990001");
-    public static readonly string ServerIP = Environment.GetEnvironmentVariable("SYSAREN_TEST_SERVER_IP") ?? "127.0.0.1";
-
-    /// <summary>
     /// The server stand-in on 127.0.0.1:80, which agency code 990001 reaches through the hosts entry
     /// (README). Started once from its build output with a fresh working copy of its seed.
     /// </summary>
@@ -82,7 +74,7 @@ public static class TestApp
         string dll = Directory.GetFiles(Path.Combine(root, "stubs/Server/bin"), "Server.dll", SearchOption.AllDirectories).First();
         // A shell watches this test process and stops the server when it is gone, even when the
         // test host is ended without running exit handlers.
-        var start = new System.Diagnostics.ProcessStartInfo("sh", ["-c", $"dotnet '{dll}' --urls http://{ServerIP}:80 & s=$!; while kill -0 {Environment.ProcessId} 2>/dev/null && kill -0 $s 2>/dev/null; do sleep 1; done; kill $s"])
+        var start = new System.Diagnostics.ProcessStartInfo("sh", ["-c", $"dotnet '{dll}' --urls http://127.0.0.1:80 & s=$!; while kill -0 {Environment.ProcessId} 2>/dev/null && kill -0 $s 2>/dev/null; do sleep 1; done; kill $s"])
         {
             WorkingDirectory = Path.GetDirectoryName(dll)!,
             RedirectStandardOutput = true,
@@ -100,12 +92,12 @@ public static class TestApp
         {
             try
             {
-                client.GetAsync($"http://{AgencyCode}.mp.vendor.example/api/dict/basic").Wait();
+                client.GetAsync("http://990001.mp.vendor.example/api/dict/basic").Wait();
                 return;
             }
             catch { Thread.Sleep(200); }
         }
-        throw new InvalidOperationException($"The server stand-in did not start on {ServerIP}:80.");
+        throw new InvalidOperationException("The server stand-in did not start on 127.0.0.1:80.");
     }
 
     /// <summary>First launch already accepted, as after the privacy popup.</summary>
@@ -127,7 +119,7 @@ public static class TestApp
         PrivacyAccepted();
         var routes = context.Render<sysaRen.Mobile.Components.Routes>();
         routes.WaitForElement("#m-login");
-        routes.Find("input[placeholder='请输入单位编码']").Change(AgencyCode.ToString());
+        routes.Find("input[placeholder='请输入单位编码']").Change("990001");
         routes.Find("input[placeholder='请输入用户名']").Change(userName);
         routes.Find("input[placeholder='请输入密码']").Change(password);
         routes.Find(".check-privacy input[type=checkbox]").Change(true);

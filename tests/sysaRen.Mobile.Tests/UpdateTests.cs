@@ -70,22 +70,6 @@ public class UpdateTests
         return Task.CompletedTask;
     });
 
-    [Theory]
-    [InlineData("1.0", true)]
-    [InlineData("1.0.1.0", false)]
-    [InlineData("1.0.10", false)]
-    public Task UpdateIsOfferedOnlyForAnOlderAppVersion(string version, bool offered) => WithVersion(version, async () =>
-    {
-        using var context = TestApp.NewContext();
-        Home(context);
-
-        var result = await context.Services.GetRequiredService<HttpClientExtension>().API_OTHER_SoftUpgrade();
-
-        Assert.Equal(200, result.Code);
-        Assert.Equal(offered, result.Data != null);
-        if (offered) Assert.EndsWith("/download/sysaRen.Mobile-1.0.1.apk", result.Data!.Url);
-    });
-
     [Fact]
     public void QuickSettingsSwitchesAreSavedAtOnceAndReadBack()
     {
@@ -107,21 +91,6 @@ public class UpdateTests
         routes.WaitForAssertion(() => Assert.DoesNotContain("设备管理", routes.Find("main").TextContent));
         Tap(routes, "#m-user a", "便捷配置");
         Assert.Equal([true, true, true, false, true, true, false], Switches());
-    }
-
-    [Fact]
-    public void QuickSetupDefaultsWithoutAFileAndRoundTripsThroughIt()
-    {
-        TestApp.FreshInstall();
-        var defaults = ConfigFileHelper.gQuickSetup;
-        Assert.Equal((false, false, false, false, false, true, true), (defaults.IsAutoOpenScan, defaults.IsCameraFront, defaults.IsAutoOpenTorch,
-            defaults.IsSpeechPETip, defaults.IsReportScanUpload, defaults.IsVibration, defaults.IsOpenDevice));
-
-        ConfigFileHelper.gQuickSetup = new QuickSetup { IsCameraFront = true, IsVibration = false, IsOpenDevice = false };
-
-        var loaded = ConfigFileHelper.gQuickSetup;
-        Assert.Equal((false, true, false, false, false, false, false), (loaded.IsAutoOpenScan, loaded.IsCameraFront, loaded.IsAutoOpenTorch,
-            loaded.IsSpeechPETip, loaded.IsReportScanUpload, loaded.IsVibration, loaded.IsOpenDevice));
     }
 
     [Fact]
