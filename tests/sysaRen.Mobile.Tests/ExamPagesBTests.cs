@@ -201,7 +201,7 @@ public class ExamPagesBTests
         s.Open(A, "心理行为");
         Assert.Equal("保    存", s.Routes.Find("button.btn_submit").TextContent.Replace('\u00a0', ' '));
         s.Routes.Find("input[placeholder='未见异常']").Click();
-        s.Routes.FindAll(".offcanvas .form-check").First(c => c.TextContent.Trim() == "叫名字无反应").QuerySelector("input")!.Change(true);
+        s.Routes.WaitForAssertion(() => s.Routes.FindAll(".offcanvas .form-check").First(c => c.TextContent.Trim() == "叫名字无反应").QuerySelector("input")!.Change(true));
         s.Routes.Find(".offcanvas_select_checkbox button").Click();
         s.Pick("初筛结果", "可疑");
         s.Type("其他说明", new string('长', 201));
