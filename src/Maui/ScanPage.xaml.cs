@@ -59,6 +59,10 @@ public partial class ScanPage : ContentPage
         Camera.BarcodeSymbologies = BarcodeScanning.BarcodeFormats.QRCode | BarcodeScanning.BarcodeFormats.Code128;
         Camera.TorchOn = Class.Helper.ConfigFileHelper.gQuickSetup.IsAutoOpenTorch;
         Camera.CameraFacing = Class.Helper.ConfigFileHelper.gQuickSetup.IsCameraFront ? BarcodeScanning.CameraFacing.Front : BarcodeScanning.CameraFacing.Back;
+        // Disappearing disabled the camera and detached the handler; both come back on each appearing.
+        Camera.OnDetectionFinished -= OnDetected_Code;
+        Camera.OnDetectionFinished += OnDetected_Code;
+        Camera.CameraEnabled = true;
     }
 
     protected override void OnDisappearing()

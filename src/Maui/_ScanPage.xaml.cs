@@ -54,6 +54,10 @@ public partial class _ScanPage : ContentPage
 
 		Camera.TorchOn = ConfigFileHelper.gQuickSetup.IsAutoOpenTorch;
 		Camera.CameraFacing = ConfigFileHelper.gQuickSetup.IsCameraFront ? CameraFacing.Front : CameraFacing.Back;
+		// Disappearing disabled the camera and detached the handler; both come back on each appearing.
+		Camera.OnDetectionFinished -= OnDetected_Code;
+		Camera.OnDetectionFinished += OnDetected_Code;
+		Camera.CameraEnabled = true;
 	}
 
 	protected override void OnDisappearing()

@@ -325,7 +325,7 @@ public class ExamPagesATests
 
         var r = CommandHelper.CalcJZ(model);
 
-        Assert.Equal(expected, $"{r.flag},{r.where},{r.left},{r.right},{r.both}");
+        Assert.Equal(expected, $"{r.flag},{r.flag1},{r.where},{r.both},{r.other}");
     }
 
     [Theory]

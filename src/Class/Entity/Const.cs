@@ -795,8 +795,11 @@ public class GuideCode
             {
                 value += $" / {Major}";
             }
-            // When Class is null the interpolation inserts nothing, so the result ends in " / 班".
-            value += $" / {Class}班";
+            // The class segment is appended only when Class is set.
+            if (Class.HasValue)
+            {
+                value += $" / {Class}班";
+            }
             return value;
         }
     }

@@ -203,9 +203,8 @@ namespace sysaRen.Mobile.Class.Expansion
         /// <returns></returns>
         public async Task<bool> Connect()
         {
-            // The token is captured here and reused by Print, so once Close has cancelled the
-            // source, later connects with this instance are cancelled unless
-            // tCancellationTokenSource is replaced.
+            // The token is captured here and reused by Print; Close replaces the cancelled source,
+            // so a later connect with this instance gets a live token.
             _cancellationToken = tCancellationTokenSource.Token;
             if (tAdapter == null || tPEDevice == null)
             {
@@ -237,11 +236,13 @@ namespace sysaRen.Mobile.Class.Expansion
                 tService = await tDevice.GetServiceAsync(Guid.Parse(tPEDevice.GenericServiceGuid));
                 if (tService == null)
                 {
+                    await tAdapter.DisconnectDeviceAsync(tDevice);
                     return false;
                 }
             }
             catch (Exception)
             {
+                await tAdapter.DisconnectDeviceAsync(tDevice);
                 return false;
             }
             try
@@ -249,11 +250,13 @@ namespace sysaRen.Mobile.Class.Expansion
                 tCharacteristic = await tService.GetCharacteristicAsync(Guid.Parse(tPEDevice.CharacteristicGuid));
                 if (tCharacteristic == null)
                 {
+                    await tAdapter.DisconnectDeviceAsync(tDevice);
                     return false;
                 }
             }
             catch (Exception)
             {
+                await tAdapter.DisconnectDeviceAsync(tDevice);
                 return false;
             }
             try
@@ -264,6 +267,7 @@ namespace sysaRen.Mobile.Class.Expansion
             }
             catch (Exception)
             {
+                await tAdapter.DisconnectDeviceAsync(tDevice);
                 return false;
             }
             #endregion
@@ -319,6 +323,7 @@ namespace sysaRen.Mobile.Class.Expansion
             // Cancelling happens after disconnecting so the disconnect call itself is not
             // cancelled by the shared token.
             tCancellationTokenSource.Cancel(); //最后取消可能正在进行的任务
+            tCancellationTokenSource = new CancellationTokenSource();
         }
         #endregion
 
@@ -342,12 +347,12 @@ namespace sysaRen.Mobile.Class.Expansion
             }
             catch
             {
+                await Close();
                 return BasicResult<string>.SetErrorMessage("打印机连接失败！");
             }
             #endregion
             var isWrite = await Write(datas.ToArray());
-            // The connection is closed whether the write succeeded or not, which also cancels the
-            // shared token for later calls.
+            // The connection is closed whether the write succeeded or not.
             await Close(); //不管是否成功结束连接
             if (!isWrite)
             {
@@ -442,11 +447,11 @@ namespace sysaRen.Mobile.Class.Expansion
                                 if (IsPackageHeader(packageHeader, bytes))
                                 {
                                     // A single chunk that already has the full length is passed on
-                                    // directly; any other length, shorter or longer, starts
+                                    // directly, cut to packageLenth as below; a shorter one starts
                                     // buffering.
-                                    if (bytes.Length == packageLenth)
+                                    if (bytes.Length >= packageLenth)
                                     {
-                                        Handler_DeviceValueChanged?.Invoke(this, bytes);
+                                        Handler_DeviceValueChanged?.Invoke(this, bytes.Take(packageLenth).ToArray());
                                         receivedState = DeviceService.ReceivedState.等待帧头;
                                     }
                                     else
@@ -480,8 +485,8 @@ namespace sysaRen.Mobile.Class.Expansion
                 }
                 #endregion
                 #region 帧头帧尾模式
-                // Mode 2 ends a message at the first chunk whose tail matches the footer; a chunk
-                // with both header and footer is a whole message and leaves the state unchanged.
+                // Mode 2 ends a message once the buffered bytes end with the footer; a chunk with
+                // both header and footer is a whole message and leaves the state unchanged.
                 if (packageMode == 2)
                 {
                     switch (receivedState)
@@ -507,7 +512,7 @@ namespace sysaRen.Mobile.Class.Expansion
                                 messageBuffer.AddRange(bytes);
                                 // A new header arriving before the footer is appended into the
                                 // same buffer rather than restarting the message.
-                                if (IsPackageFooter(packageFooter, bytes))
+                                if (IsPackageFooter(packageFooter, messageBuffer.ToArray()))
                                 {
                                     var messageBytes = messageBuffer.ToArray();
                                     Handler_DeviceValueChanged?.Invoke(this, messageBytes);
@@ -540,7 +545,7 @@ namespace sysaRen.Mobile.Class.Expansion
                         case DeviceService.ReceivedState.采集数据:
                             {
                                 messageBuffer.AddRange(bytes);
-                                if (IsPackageFooter(packageFooter, bytes) && IsPackageContain(packageContain, messageBuffer.ToArray()))
+                                if (IsPackageFooter(packageFooter, messageBuffer.ToArray()) && IsPackageContain(packageContain, messageBuffer.ToArray()))
                                 {
                                     var messageBytes = messageBuffer.ToArray();
                                     Handler_DeviceValueChanged?.Invoke(this, messageBytes);
@@ -595,8 +600,8 @@ namespace sysaRen.Mobile.Class.Expansion
         private bool IsPackageFooter(string packageFooter, byte[] bytes)
         {
             // Same dashed hex text as the header check; the footer is matched with EndsWith
-            // against only the current chunk, not the whole buffer, so a footer split across two
-            // notifications is not detected.
+            // against the whole buffered message, so a footer split across two notifications is
+            // detected.
             string hexStringValue = BitConverter.ToString(bytes);
             if (hexStringValue.Length < packageFooter.Length)
             {

@@ -34,7 +34,7 @@ namespace sysaRen.Mobile.Class.Expansion
             {
                 return "";
             }
-            return ParseClaimsFromJwt(token).First(w => w.Type == type).Value;
+            return ParseClaimsFromJwt(token).FirstOrDefault(w => w.Type == type)?.Value ?? "";
         }
     }
 }

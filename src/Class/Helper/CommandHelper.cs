@@ -172,7 +172,7 @@ namespace sysaRen.Mobile.Class.Helper
             return ppdAvgResult.Value;
         }
 
-        public static (int flag, int where, int left, int right, int both) CalcJZ(Model.Spe_PE spePE)
+        public static (int flag, int flag1, int where, int both, int other) CalcJZ(Model.Spe_PE spePE)
         {
             int left = 0;
             int right = 0;

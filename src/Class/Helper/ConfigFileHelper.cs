@@ -20,6 +20,7 @@ namespace sysaRen.Mobile.Class.Helper
             set
             {
                 Save(value);
+                _gBasicDicts = value;
             }
         }
         public static List<PEDevice> gPEDevices

@@ -949,11 +949,13 @@ public class Spe_PE : _Base
                 // That would give a segment that looks blank between two separators.
                 result = $"{result} / {Major}";
             }
-            // The class segment is always appended, unlike the major segment. Class is an int?,
-            // and interpolating a null int? yields an empty string, so a record with no class ends
-            // in " / 班". Example: grade "X", Major "机电", Class 3 gives "X / 机电 / 3班". The same
-            // with Class null gives "X / 机电 / 班".
-            result = $"{result} / {Class}班";
+            // The class segment, like the major segment, is appended only when set. Example:
+            // grade "X", Major "机电", Class 3 gives "X / 机电 / 3班". The same with Class null
+            // gives "X / 机电".
+            if (Class.HasValue)
+            {
+                result = $"{result} / {Class}班";
+            }
             // The result is never null, since interpolation always produces a string. Callers can
             // bind it directly without a null check.
             return result;

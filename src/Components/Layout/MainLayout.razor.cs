@@ -94,6 +94,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        Dispose();
         await _jsRuntime.InvokeVoidAsync("JsFunction.removeScrollListener");
     }
 

@@ -45,7 +45,7 @@ public class _Footer : ComponentBase
         string _scanCode = await ScanCodePopup.PopupScan();
         // A null or empty result, such as a cancelled scan, leaves the user on the current page.
         if (string.IsNullOrEmpty(_scanCode)) return;
-        _navigationManager.NavigateTo($"/智能扫码/_体检情况?code={_scanCode}", false, false);
+        _navigationManager.NavigateTo($"/智能扫码/_体检情况?code={Uri.EscapeDataString(_scanCode)}", false, false);
     }
 
     private Task Click_Menu(string toUrl)

@@ -186,9 +186,14 @@ namespace sysaRen.Mobile.Components.Module
                 _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
                 return;
             }
-            // The server returns a location string that the platform launcher opens; a null result
-            // becomes an empty string.
-            await Launcher.OpenAsync(result.Data ?? "");
+            // The server returns a location string that the platform launcher opens; a success
+            // without one is warned of, as the launcher cannot open an empty location.
+            if (string.IsNullOrEmpty(result.Data))
+            {
+                _toastService.ShowToast("未查询到报告！", "bottom", "warning", 3000, true);
+                return;
+            }
+            await Launcher.OpenAsync(result.Data);
         }
     }
 }

@@ -294,7 +294,7 @@ public partial class InputExDict<TValue> : ComponentBase
         await ValueChanged.InvokeAsync(default!);
         if (KeyOnClick.HasDelegate)
         {
-            await KeyOnClick.InvokeAsync(Value);
+            await KeyOnClick.InvokeAsync(default!);
         }
         if (_offcanvas != null)
         {

@@ -100,6 +100,8 @@ public class InputExNumber<TValue> : ComponentBase
             builder2.AddComponentParameter(7, "Value", CurrentValue);
             builder2.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<TValue>(this, (TValue newValue) => CurrentValue = newValue));
             builder2.AddComponentParameter(9, "ValueExpression", (Expression<Func<TValue>>)(() => CurrentValue));
+            builder2.AddComponentParameter(21, "Decimals", Decimals);
+            builder2.AddComponentParameter(22, "OnFocus", OnFocus);
             builder2.CloseComponent();
         }
 
@@ -130,6 +132,7 @@ public class InputExNumber<TValue> : ComponentBase
         builder.AddComponentParameter(18, "Value", CurrentValue);
         builder.AddComponentParameter(19, "ValueChanged", EventCallback.Factory.Create<TValue>(this, (TValue newValue) => CurrentValue = newValue));
         builder.AddComponentParameter(20, "ValueExpression", (Expression<Func<TValue>>)(() => CurrentValue));
+        builder.AddComponentParameter(23, "OnFocus", OnFocus);
         builder.CloseComponent();
     }
 }

@@ -57,12 +57,12 @@ namespace sysaRen.Mobile.Components.Module
             }
             catch
             {
-                // A code that fails to convert to the field's type becomes null instead of
-                // throwing here.
+                // A code that fails to convert to the field's type becomes the field's default
+                // (null, or 0 for an int field) instead of throwing here.
                 convertedValue = null;
             }
 
-            Value = (TValue)convertedValue;
+            Value = convertedValue is null ? default! : (TValue)convertedValue;
             // The read-only box shows the option's Name, while the bound value holds its converted
             // Code.
             _valueText = option.Name;

@@ -237,10 +237,10 @@ namespace sysaRen.Mobile.Components.Module
             preXZAngle = xzAngle;
             preAngle = nowAngle;
             SetScaleXY(nowAngle);
-            OnAngleChanged.InvokeAsync(nowAngle);//将变更的角度发送
-            // Readings arrive from the sensor callback, and re-rendering runs from here without
-            // switching to the renderer's dispatcher.
-            StateHasChanged();
+            InvokeAsync(() => OnAngleChanged.InvokeAsync(nowAngle));//将变更的角度发送
+            // Readings arrive from the sensor callback, so the callback and the re-render are
+            // switched to the renderer's dispatcher.
+            InvokeAsync(StateHasChanged);
         }
 
         /// <summary>

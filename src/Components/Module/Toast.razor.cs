@@ -12,7 +12,7 @@ namespace sysaRen.Mobile.Components.Module
     /// Pop-up notice driven by ToastService events; only one notice shows at a time, and a new call
     /// replaces the text of the current one.
     /// </summary>
-    public class Toast : ComponentBase
+    public class Toast : ComponentBase, IDisposable
     {
         //构造
         private string _message { get; set; } = "";
@@ -79,6 +79,11 @@ namespace sysaRen.Mobile.Components.Module
         /// </summary>
         private async void ShowToast(string message, string @fixed, string color, int delay, bool locationChangedHide)
         {
+            // A newer notice ends the pending delay of the one it replaces and waits on a fresh
+            // token.
+            cts.Cancel();
+            cts = new CancellationTokenSource();
+            var token = cts.Token;
             _visible = true;
             this._message = message;
             this._fixed = @fixed;
@@ -91,14 +96,13 @@ namespace sysaRen.Mobile.Components.Module
             // does not fault the handler.
             try
             {
-                await Task.Delay(delay, cts.Token);
+                await Task.Delay(delay, token);
             }
             catch { }
 
-            // If the notice was hidden early, the token is already cancelled and this run must not
-            // hide a later notice. A second ShowToast before the first delay ends shares the same
-            // token, so the first delay's timeout hides the newer notice too.
-            if (!cts.IsCancellationRequested)
+            // If the notice was hidden early or replaced by a later one, its token is already
+            // cancelled and this run must not hide a later notice.
+            if (!token.IsCancellationRequested)
             {
                 HideToast();
             }

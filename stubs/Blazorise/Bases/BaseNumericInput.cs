@@ -20,6 +20,9 @@ public abstract class BaseNumericInput<TValue> : BaseInputComponent
     /// <summary>Raised when the input is clicked (the app opens its own keyboards with it).</summary>
     [Parameter] public EventCallback<MouseEventArgs> Clicked { get; set; }
 
+    /// <summary>Raised when the input gains focus.</summary>
+    [Parameter] public EventCallback<FocusEventArgs> OnFocus { get; set; }
+
     /// <summary>Decimal places a typed number is rounded to; null: as typed (0 for integer types).</summary>
     protected virtual int? RoundTo => null;
 
@@ -44,6 +47,8 @@ public abstract class BaseNumericInput<TValue> : BaseInputComponent
         if (Clicked.HasDelegate)
             builder.AddAttribute(10, "onclick", Clicked);
         builder.AddAttribute(11, "min", AllowNegative ? null : "0");
+        if (OnFocus.HasDelegate)
+            builder.AddAttribute(12, "onfocus", OnFocus);
         builder.CloseElement();
     }
 

@@ -32,8 +32,9 @@ public class _Logout : ComponentBase
         ((JwtAuthenticationStateProvider)_authenticationStateProvider).NotifyUserLogOut();
 
         // Navigation comes last so the login page opens after the cache, settings and sign-in
-        // state are already cleared.
-        _navigationManager.NavigateTo("/Account/_Login", false, replace: false);
+        // state are already cleared. The login page replaces this route in history, so going back
+        // does not sign out again.
+        _navigationManager.NavigateTo("/Account/_Login", false, replace: true);
         await base.OnInitializedAsync();
     }
 }

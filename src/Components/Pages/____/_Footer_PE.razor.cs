@@ -9,7 +9,7 @@ using Microsoft.JSInterop;
 
 namespace sysaRen.Mobile.Components.Pages.体检中心;
 
-public partial class _Footer_PE : ComponentBase
+public partial class _Footer_PE : ComponentBase, IDisposable
 {
   #region 构造函数
 
@@ -33,6 +33,7 @@ public partial class _Footer_PE : ComponentBase
   #region 属性
 
   private string _deviceConnClass = "";
+  private DotNetObjectReference<_Footer_PE>? _dotNetRef;
 
   #endregion
 
@@ -132,11 +133,12 @@ public partial class _Footer_PE : ComponentBase
   protected override async Task OnAfterRenderAsync(bool firstRender)
   {
     // The listener is registered only once; registering on every render would stack duplicate
-    // handlers. The DotNetObjectReference is never disposed here, so it lives as long as the JS
-    // side holds it.
+    // handlers. The DotNetObjectReference is kept so Dispose can release it when the footer goes.
     if (firstRender)
-      await _jsRuntime.InvokeVoidAsync("LongPressHelper.addLongPressListener", DotNetObjectReference.Create(this));
+      await _jsRuntime.InvokeVoidAsync("LongPressHelper.addLongPressListener", _dotNetRef = DotNetObjectReference.Create(this));
   }
+
+  public void Dispose() => _dotNetRef?.Dispose();
 
   #endregion
 

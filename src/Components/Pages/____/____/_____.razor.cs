@@ -55,12 +55,14 @@ namespace sysaRen.Mobile.Components.Pages.扩展功能.体检登记
 
         /// <summary>
         /// The EditContext is tied to one model instance. Every new PE_Reg needs a new EditContext,
-        /// or validation would keep checking the old object.
+        /// or validation would keep checking the old object. The category list follows the exam
+        /// type, so it is emptied with the type.
         /// </summary>
         private void InitModel()
         {
             _model = new PE_Reg();
             _editContext = new EditContext(_model);
+            _dictPECategorys = [];
         }
 
         #region "页面布局"

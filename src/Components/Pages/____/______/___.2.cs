@@ -839,8 +839,8 @@ using sysaRen.Mobile.Maui;
         }
 
         /// <summary>
-        /// This handler is raised by DeviceService from its own context, so the render is
-        /// marshalled with InvokeAsync. Data that is not a Refraction is ignored.
+        /// This handler is raised by DeviceService from its own context, so the writes and the
+        /// render are marshalled with InvokeAsync. Data that is not a Refraction is ignored.
         /// </summary>
         private async void OnDeviceValue(object sender, object data)
         {
@@ -848,33 +848,36 @@ using sysaRen.Mobile.Maui;
             if (value == null)
                 return;
 
-            // An eye missing from the device reading leaves that eye's existing fields as they
-            // are, so a one-eye reading does not clear the other eye.
-            if (value.LeftEye != null)
+            await InvokeAsync(() =>
             {
-                _model.QG_01_L = value.LeftEye?.Sphere;
-                _model.QG_02_L = value.LeftEye?.Cylinder;
-                _model.QG_03_L = value.LeftEye?.Axis;
-                // The device's equivalent sphere is stored as received. CalcSE only runs from user
-                // edits, so values set here are not recomputed from sphere and cylinder.
-                _model.QG_04_L = value.LeftEye?.EquivalentSphere;
-                _model.QG_52_L = value.LeftEye?.CornealCurvatureRadius;
-                _model.QG_53_L = value.LeftEye?.AxialLength;
-            }
+                // An eye missing from the device reading leaves that eye's existing fields as they
+                // are, so a one-eye reading does not clear the other eye.
+                if (value.LeftEye != null)
+                {
+                    _model.QG_01_L = value.LeftEye?.Sphere;
+                    _model.QG_02_L = value.LeftEye?.Cylinder;
+                    _model.QG_03_L = value.LeftEye?.Axis;
+                    // The device's equivalent sphere is stored as received. CalcSE only runs from user
+                    // edits, so values set here are not recomputed from sphere and cylinder.
+                    _model.QG_04_L = value.LeftEye?.EquivalentSphere;
+                    _model.QG_52_L = value.LeftEye?.CornealCurvatureRadius;
+                    _model.QG_53_L = value.LeftEye?.AxialLength;
+                }
 
-            if (value.RightEye != null)
-            {
-                _model.QG_01_R = value.RightEye?.Sphere;
-                _model.QG_02_R = value.RightEye?.Cylinder;
-                _model.QG_03_R = value.RightEye?.Axis;
-                _model.QG_04_R = value.RightEye?.EquivalentSphere;
-                _model.QG_52_R = value.RightEye?.CornealCurvatureRadius;
-                _model.QG_53_R = value.RightEye?.AxialLength;
-            }
+                if (value.RightEye != null)
+                {
+                    _model.QG_01_R = value.RightEye?.Sphere;
+                    _model.QG_02_R = value.RightEye?.Cylinder;
+                    _model.QG_03_R = value.RightEye?.Axis;
+                    _model.QG_04_R = value.RightEye?.EquivalentSphere;
+                    _model.QG_52_R = value.RightEye?.CornealCurvatureRadius;
+                    _model.QG_53_R = value.RightEye?.AxialLength;
+                }
 
-            // Pupil distance is written even when both eyes are absent, so a reading without it
-            // sets QG_51 to whatever the device object carries, including null.
-            _model.QG_51 = value.PupillaryDistance;
+                // Pupil distance is written even when both eyes are absent, so a reading without it
+                // sets QG_51 to whatever the device object carries, including null.
+                _model.QG_51 = value.PupillaryDistance;
+            });
             await InvokeAsync(StateHasChanged);
         }
 

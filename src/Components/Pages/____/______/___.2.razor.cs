@@ -357,8 +357,8 @@ public class _血压 : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// Runs as an event handler from the device service. InvokeAsync moves the render onto the
-    /// component's dispatcher. Data that is not a BloodPressure is ignored.
+    /// Runs as an event handler from the device service. InvokeAsync moves the writes and the
+    /// render onto the component's dispatcher. Data that is not a BloodPressure is ignored.
     /// </summary>
     private async void OnDeviceValue(object? sender, object? data)
     {
@@ -368,9 +368,12 @@ public class _血压 : ComponentBase, IAsyncDisposable
             return;
         }
         // Device readings overwrite any values typed by hand.
-        _model.XY_01 = tResult.Systolic;
-        _model.XY_02 = tResult.Diastolic;
-        _model.XY_03 = tResult.HeartRate;
+        await InvokeAsync(() =>
+        {
+            _model.XY_01 = tResult.Systolic;
+            _model.XY_02 = tResult.Diastolic;
+            _model.XY_03 = tResult.HeartRate;
+        });
 
         await InvokeAsync(StateHasChanged);
 

@@ -821,7 +821,7 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
 
         /// <summary>
         /// This handler is async void because it is an event handler. The device may raise it
-        /// outside the renderer, so the re-render goes through InvokeAsync.
+        /// outside the renderer, so the write and the re-render go through InvokeAsync.
         /// </summary>
         private async void OnDeviceValue(object sender, object data)
         {
@@ -831,7 +831,7 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
                 return;
             }
 
-            _eDirection = vision.Direction;
+            await InvokeAsync(() => _eDirection = vision.Direction);
             await InvokeAsync(StateHasChanged);
         }
 

@@ -899,8 +899,8 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
         /// <summary>
         /// async void because it is an event handler; exceptions here are not observed by any
-        /// caller. InvokeAsync returns to the renderer's context, since the device may raise the
-        /// event on another thread.
+        /// caller. The reading is written and rendered through InvokeAsync on the renderer's
+        /// context, since the device may raise the event on another thread.
         /// </summary>
         private async void OnDeviceValue(object? sender, object? data)
         {
@@ -910,7 +910,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 return;
             }
 
-            SetAtrValue(datas);
+            await InvokeAsync(() => SetAtrValue(datas));
             await InvokeAsync(StateHasChanged);
         }
 

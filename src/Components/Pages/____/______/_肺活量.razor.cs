@@ -235,11 +235,14 @@ public partial class _肺活量 : ComponentBase, IAsyncDisposable
         // of 2900 is dropped and 3400 replaces it.
         if(data is DeviceService.VitalCapacity item)
         {
-            // 是否大于历史记录
-            if(item.VC is null || item.VC < _model.FH_01) return;
+            await InvokeAsync(() =>
+            {
+                // 是否大于历史记录
+                if(item.VC is null || item.VC < _model.FH_01) return;
 
-            _model.FH_01 = item.VC; // 肺活量单位：毫升 (ml)
-            await InvokeAsync(StateHasChanged);
+                _model.FH_01 = item.VC; // 肺活量单位：毫升 (ml)
+                StateHasChanged();
+            });
         }
     }
 

@@ -236,8 +236,10 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             if (result.Code != 200) { _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true); return; }
 
             // The server result replaces the model object entirely. The EditContext and message
-            // store must be rebuilt because they are bound to the old instance.
+            // store must be rebuilt because they are bound to the old instance, and the device
+            // reading sequence restarts for the new student.
             _model = result.Data;
+            reciveNum = 0;
 
             _editContext = new EditContext(_model);
             _messageStore = new ValidationMessageStore(_editContext);
@@ -394,8 +396,9 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
         }
 
         /// <summary>
-        /// Runs as an event handler, so it may fire on a BLE callback thread; the render is
-        /// marshalled through InvokeAsync. A null or non-decimal-null reading is dropped.
+        /// Runs as an event handler, so it may fire on a BLE callback thread; the model writes and
+        /// the render are marshalled through InvokeAsync. A null or non-decimal-null reading is
+        /// dropped.
         /// </summary>
         private async void OnDeviceValue(object sender, object data)
         {
@@ -406,49 +409,52 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
                 return;
             }
 
-            // With a single selected item, every reading overwrites that one field, so staff can
-            // re-measure freely without pressing reset.
-            if (_checkItems.Count == 1)
+            await InvokeAsync(() =>
             {
-                string currentItem = _checkItems[0];
-                switch (currentItem)
+                // With a single selected item, every reading overwrites that one field, so staff
+                // can re-measure freely without pressing reset.
+                if (_checkItems.Count == 1)
                 {
-                    case "腰围":
-                        _model.XT_03 = value;
-                        break;
-                    case "臀围":
-                        _model.XT_04 = value;
-                        break;
-                    case "胸围":
-                        _model.XT_51 = value;
-                        break;
+                    string currentItem = _checkItems[0];
+                    switch (currentItem)
+                    {
+                        case "腰围":
+                            _model.XT_03 = value;
+                            break;
+                        case "臀围":
+                            _model.XT_04 = value;
+                            break;
+                        case "胸围":
+                            _model.XT_51 = value;
+                            break;
+                    }
+                    StateHasChanged();
+                    return;
                 }
-                await InvokeAsync(StateHasChanged);
-                return;
-            }
 
-            // With several items, readings fill the selected fields in list order, one per
-            // reading. For example, with chest and hip selected, the first reading goes to chest
-            // and the second to hip. Any later readings are ignored until reciveNum is reset by
-            // 重新测量, refresh or a submit.
-            if (reciveNum < _checkItems.Count)
-            {
-                switch (_checkItems[reciveNum])
+                // With several items, readings fill the selected fields in list order, one per
+                // reading. For example, with chest and hip selected, the first reading goes to
+                // chest and the second to hip. Any later readings are ignored until reciveNum is
+                // reset by 重新测量, refresh, a submit or a new student.
+                if (reciveNum < _checkItems.Count)
                 {
-                    case "胸围":
-                        _model.XT_51 = value;
-                        break;
-                    case "腰围":
-                        _model.XT_03 = value;
-                        break;
-                    case "臀围":
-                        _model.XT_04 = value;
-                        break;
+                    switch (_checkItems[reciveNum])
+                    {
+                        case "胸围":
+                            _model.XT_51 = value;
+                            break;
+                        case "腰围":
+                            _model.XT_03 = value;
+                            break;
+                        case "臀围":
+                            _model.XT_04 = value;
+                            break;
+                    }
+                    reciveNum++;
                 }
-                reciveNum++;
-            }
 
-            await InvokeAsync(StateHasChanged);
+                StateHasChanged();
+            });
         }
 
         /// <summary>
