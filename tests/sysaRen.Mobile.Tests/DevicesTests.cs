@@ -133,6 +133,19 @@ public class DevicesTests
         Assert.Equal(62, refraction.PupillaryDistance);
     }
 
+    /// <summary>A BLE service closed (as after a print) connects again on the same instance.</summary>
+    [Fact]
+    public async Task BleServiceConnectsAgainAfterClose()
+    {
+        Configure("KR/RM-800", BleDevice("KR-RM-800"));
+        var ble = await BluetoothLEService.Create(ConfigFileHelper.gPEDevices.First(d => d.Model == "KR/RM-800"));
+        Assert.True(await ble.Connect());
+        await ble.Close();
+
+        Assert.True(await ble.Connect());
+        await ble.Close();
+    }
+
     [Fact]
     public async Task SubjectRecordPushedToTheSl100ParsesWithTheStudentsCodeAndBirthDate()
     {

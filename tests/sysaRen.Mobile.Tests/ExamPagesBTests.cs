@@ -341,4 +341,22 @@ public class ExamPagesBTests
     [InlineData(1800, 2400, false, 1800, 2400)]
     public void ScannedReportsAreScaledTo1800PixelsWide(int width, int height, bool scaled, float newWidth, float newHeight) =>
         Assert.Equal((scaled, newWidth, newHeight), CommandHelper.GetImageScale(width, height));
+
+    /// <summary>An option whose code does not convert to an int field gives the field's default.</summary>
+    [Fact]
+    public void PickerOptionWithoutANumericCodeGivesTheDefault()
+    {
+        using var context = TestApp.NewContext();
+        var values = new List<int>();
+        var radio = context.Render<sysaRen.Mobile.Components.Module.InputExRadio<int>>(p => p
+            .Add(r => r.Title, "检查情况")
+            .Add(r => r.Value, 10)
+            .Add(r => r.SelectItems, [new SelectItem { Code = "10", Name = "已检" }, new SelectItem { Code = "", Name = "未选" }])
+            .Add(r => r.ValueChanged, (int v) => values.Add(v)));
+        radio.Find("input[readonly]").Click();
+
+        radio.WaitForAssertion(() => radio.FindAll(".offcanvas .form-check").First(f => f.TextContent.Trim() == "未选").QuerySelector("input")!.Change(true));
+
+        radio.WaitForAssertion(() => Assert.Equal([0], values));
+    }
 }

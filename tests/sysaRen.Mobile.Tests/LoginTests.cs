@@ -21,6 +21,18 @@ public class LoginTests
         routes.WaitForElement("#m-index");
     }
 
+    /// <summary>Dictionaries stored after a read (as on a sign-in after a page looked them up) are read back.</summary>
+    [Fact]
+    public void DictionariesStoredAfterAReadAreReadBack()
+    {
+        TestApp.FreshInstall();
+        Assert.Empty(ConfigFileHelper.gBasicDicts);
+
+        ConfigFileHelper.gBasicDicts = [new sysaRen.Mobile.Class.Entity.Struct.BasicDict { Area = "PE" }];
+
+        Assert.Equal("PE", Assert.Single(ConfigFileHelper.gBasicDicts).Area);
+    }
+
     [Fact]
     public void WrongCredentialsShowTheServersMessageAndStayOnLogin()
     {

@@ -273,6 +273,22 @@ public class PersonalTests
         Assert.Contains("缓存清理完成！", toasts);
     }
 
+    /// <summary>Once the web view's components are gone, its layout no longer records navigation.</summary>
+    [Fact]
+    public async Task RemovedLayoutNoLongerRecordsNavigation()
+    {
+        using var context = TestApp.NewContext();
+        Home(context);
+        var back = context.Services.GetRequiredService<BackNavigationService>();
+        await context.DisposeComponentsAsync();
+        back.Push("/before");
+        back.Push("/last");
+
+        await context.Renderer.Dispatcher.InvokeAsync(() => Go(context, "/_个人中心"));
+
+        Assert.Equal("/before", back.Back());
+    }
+
     [Fact]
     public void UpdateDictionariesReloadsThemFromTheServer()
     {

@@ -429,4 +429,22 @@ public class StudentsTests
         s.Routes.WaitForAssertion(() => Assert.Equal(101, s.Routes.FindAll("main .title").Count));
         Assert.Empty(s.Routes.FindAll(".btn-custom-loadmore"));
     }
+
+    /// <summary>The picker's clear button hands the cleared value to the title-click callback too.</summary>
+    [Fact]
+    public void DictionaryPickerClearPassesTheClearedValueOn()
+    {
+        using var context = TestApp.NewContext();
+        var keys = new List<int?>();
+        var dict = context.Render<sysaRen.Mobile.Components.Module.InputExDict<int?>>(p => p
+            .Add(d => d.Title, "体检类型")
+            .Add(d => d.Value, 2)
+            .Add(d => d.SelectItems, [new SelectItem { Code = "2", Name = "学生体检" }])
+            .Add(d => d.KeyOnClick, (int? v) => keys.Add(v)));
+        dict.Find("input[readonly]").Click();
+
+        dict.WaitForAssertion(() => dict.Find(".bi-bootstrap-reboot").ParentElement!.Click());
+
+        dict.WaitForAssertion(() => Assert.Equal([(int?)null], keys));
+    }
 }
