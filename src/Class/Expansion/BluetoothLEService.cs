@@ -510,11 +510,11 @@ namespace sysaRen.Mobile.Class.Expansion
                         case DeviceService.ReceivedState.采集数据:
                             {
                                 messageBuffer.AddRange(bytes);
+                                var messageBytes = messageBuffer.ToArray();
                                 // A new header arriving before the footer is appended into the
                                 // same buffer rather than restarting the message.
-                                if (IsPackageFooter(packageFooter, messageBuffer.ToArray()))
+                                if (IsPackageFooter(packageFooter, messageBytes))
                                 {
-                                    var messageBytes = messageBuffer.ToArray();
                                     Handler_DeviceValueChanged?.Invoke(this, messageBytes);
                                     receivedState = DeviceService.ReceivedState.等待帧头;
                                     messageBuffer.Clear();
@@ -545,9 +545,9 @@ namespace sysaRen.Mobile.Class.Expansion
                         case DeviceService.ReceivedState.采集数据:
                             {
                                 messageBuffer.AddRange(bytes);
-                                if (IsPackageFooter(packageFooter, messageBuffer.ToArray()) && IsPackageContain(packageContain, messageBuffer.ToArray()))
+                                var messageBytes = messageBuffer.ToArray();
+                                if (IsPackageFooter(packageFooter, messageBytes) && IsPackageContain(packageContain, messageBytes))
                                 {
-                                    var messageBytes = messageBuffer.ToArray();
                                     Handler_DeviceValueChanged?.Invoke(this, messageBytes);
                                     receivedState = DeviceService.ReceivedState.等待帧头;
                                     messageBuffer.Clear();

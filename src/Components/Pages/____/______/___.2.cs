@@ -877,8 +877,8 @@ using sysaRen.Mobile.Maui;
                 // Pupil distance is written even when both eyes are absent, so a reading without it
                 // sets QG_51 to whatever the device object carries, including null.
                 _model.QG_51 = value.PupillaryDistance;
+                StateHasChanged();
             });
-            await InvokeAsync(StateHasChanged);
         }
 
         /// <summary>

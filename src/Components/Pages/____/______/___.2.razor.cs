@@ -373,9 +373,8 @@ public class _血压 : ComponentBase, IAsyncDisposable
             _model.XY_01 = tResult.Systolic;
             _model.XY_02 = tResult.Diastolic;
             _model.XY_03 = tResult.HeartRate;
+            StateHasChanged();
         });
-
-        await InvokeAsync(StateHasChanged);
 
     }
     private async void OnDeviceLost(object? sender, string e)

@@ -831,8 +831,11 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
                 return;
             }
 
-            await InvokeAsync(() => _eDirection = vision.Direction);
-            await InvokeAsync(StateHasChanged);
+            await InvokeAsync(() =>
+            {
+                _eDirection = vision.Direction;
+                StateHasChanged();
+            });
         }
 
         /// <summary>

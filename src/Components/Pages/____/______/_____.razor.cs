@@ -910,8 +910,11 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 return;
             }
 
-            await InvokeAsync(() => SetAtrValue(datas));
-            await InvokeAsync(StateHasChanged);
+            await InvokeAsync(() =>
+            {
+                SetAtrValue(datas);
+                StateHasChanged();
+            });
         }
 
         /// <summary>
