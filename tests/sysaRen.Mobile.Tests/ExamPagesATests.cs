@@ -325,7 +325,7 @@ public class ExamPagesATests
 
         var r = CommandHelper.CalcJZ(model);
 
-        Assert.Equal(expected, $"{r.flag},{r.flag1},{r.where},{r.both},{r.other}");
+        Assert.Equal(expected, $"{r.abnormal},{r.poorPosture},{r.scoliosis},{r.lordosis},{r.kyphosis}");
     }
 
     [Theory]

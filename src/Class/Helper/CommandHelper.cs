@@ -172,70 +172,70 @@ namespace sysaRen.Mobile.Class.Helper
             return ppdAvgResult.Value;
         }
 
-        public static (int flag, int flag1, int where, int both, int other) CalcJZ(Model.Spe_PE spePE)
+        public static (int abnormal, int poorPosture, int scoliosis, int lordosis, int kyphosis) CalcJZ(Model.Spe_PE spePE)
         {
-            int left = 0;
-            int right = 0;
-            int both = 0;
-            int where = 0;
-            int other = 0;
-            int flag;
+            int postureByMotionTest = 0;
+            int postureByProneTest = 0;
+            int lordosis = 0;
+            int scoliosis = 0;
+            int kyphosis = 0;
+            int abnormal;
             if (String.IsNullOrEmpty(spePE.JZ_01) && String.IsNullOrEmpty(spePE.JZ_42))
             {
                 if (spePE.JZ_02 == 0 && spePE.JZ_04 == 0 && spePE.JZ_06 == 0 && spePE.JZ_03 < 5 && spePE.JZ_05 < 5 && spePE.JZ_07 < 5)
-                    where = 0;
+                    scoliosis = 0;
             }
 
             // True when either JZ_01 or JZ_42 has text, or any of JZ_02/04/06 is above 0, or any
             // of JZ_03/05/07 is 5 or more.
-            bool b = !(String.IsNullOrEmpty(spePE.JZ_01) && String.IsNullOrEmpty(spePE.JZ_42)) ||
+            bool signFound = !(String.IsNullOrEmpty(spePE.JZ_01) && String.IsNullOrEmpty(spePE.JZ_42)) ||
                 spePE.JZ_02 > 0 || spePE.JZ_04 > 0 || spePE.JZ_06 > 0 ||
                 spePE.JZ_03 >= 5 || spePE.JZ_05 >= 5 || spePE.JZ_07 >= 5;
 
-            if (b && spePE.JZ_08 == 1)
+            if (signFound && spePE.JZ_08 == 1)
             {
                 if ((spePE.JZ_09 < 5 && spePE.JZ_10 < 5 && spePE.JZ_11 < 5))
-                    left = 1;
+                    postureByMotionTest = 1;
             }
 
             // The checks run in order of rising range, so the highest band reached wins: 5 to
             // below 7 gives 1, 7 to below 10 gives 2, and 10 or more gives 3.
-            if (b && spePE.JZ_08 == 1)
+            if (signFound && spePE.JZ_08 == 1)
             {
                 if (spePE.JZ_09 >= 5 && spePE.JZ_09 < 7 ||
                     spePE.JZ_10 >= 5 && spePE.JZ_10 < 7 ||
                     spePE.JZ_11 >= 5 && spePE.JZ_11 < 7
                     )
-                    where = 1;
+                    scoliosis = 1;
             }
 
-            if (b && spePE.JZ_08 == 1)
+            if (signFound && spePE.JZ_08 == 1)
             {
                 if (spePE.JZ_09 >= 7 && spePE.JZ_09 < 10 ||
                      spePE.JZ_10 >= 7 && spePE.JZ_10 < 10 ||
                      spePE.JZ_11 >= 7 && spePE.JZ_11 < 10
                     )
-                    where = 2;
+                    scoliosis = 2;
             }
 
-            if (b && spePE.JZ_08 == 1)
+            if (signFound && spePE.JZ_08 == 1)
             {
                 if (spePE.JZ_09 >= 10 || spePE.JZ_10 >= 10 || spePE.JZ_11 >= 10)
-                    where = 3;
+                    scoliosis = 3;
             }
             if (spePE.JZ_21 > 0 && spePE.JZ_22 <= 1)
-                right = 1;
+                postureByProneTest = 1;
 
             if (spePE.JZ_21 == 1 && spePE.JZ_22 == 2)
-                both = 1;
+                lordosis = 1;
 
             if (spePE.JZ_21 == 2 && spePE.JZ_22 == 3)
-                other = 1;
+                kyphosis = 1;
 
-            int flag1 = Math.Max(left, right);
-            // flag is 0 only when every indicator computed above is 0.
-            flag = flag1 == 0 && where == 0 && both == 0 && other == 0 ? 0 : 1;
-            return (flag, flag1, where, both, other);
+            int poorPosture = Math.Max(postureByMotionTest, postureByProneTest);
+            // abnormal is 0 only when every indicator computed above is 0.
+            abnormal = poorPosture == 0 && scoliosis == 0 && lordosis == 0 && kyphosis == 0 ? 0 : 1;
+            return (abnormal, poorPosture, scoliosis, lordosis, kyphosis);
         }
 
         public static int GetSPESituation(Model.Spe_PE model, string specialtyCode)
