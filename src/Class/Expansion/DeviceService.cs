@@ -676,39 +676,39 @@ namespace sysaRen.Mobile.Class.Expansion
             // Fields are taken from fixed line positions 7, 8, 11, 12 and 15. The reply must have
             // at least 16 CR-separated lines or indexing throws.
             string[] strLines = CommandHelper.StringSplit(dataText, "\r");
-            string leftText = strLines[7];
-            string rightText = strLines[8];
-            string leftDistance = strLines[11];
-            string rightDistance = strLines[12];
+            string rightLine = strLines[7];
+            string rightSELine = strLines[8];
+            string leftLine = strLines[11];
+            string leftSELine = strLines[12];
             string pDistance = strLines[15].Trim();
 
-            if (string.IsNullOrEmpty(leftDistance) || string.IsNullOrEmpty(rightDistance)
-                || string.IsNullOrEmpty(leftText) || string.IsNullOrEmpty(rightText))
+            if (string.IsNullOrEmpty(leftLine) || string.IsNullOrEmpty(leftSELine)
+                || string.IsNullOrEmpty(rightLine) || string.IsNullOrEmpty(rightSELine))
             {
                 return objRefraction;
             }
 
             // The exact lengths act as the format check. Any mismatch returns an empty Refraction.
-            if (leftDistance.Length != 15 || rightDistance.Length != 6
-                || leftText.Length != 15 || rightText.Length != 6)
+            if (leftLine.Length != 15 || leftSELine.Length != 6
+                || rightLine.Length != 15 || rightSELine.Length != 6)
             {
                 return objRefraction;
             }
 
             objRefraction.LeftEye = new Refraction.EyeData
             {
-                Sphere = ParseDecimal(leftDistance.Substring(0, 6).Replace(" ", "")) ?? 0,
-                Cylinder = ParseDecimal(leftDistance.Substring(6, 6).Replace(" ", "")) ?? 0,
-                Axis = ParseInt(leftDistance.Substring(12, 3).Replace(" ", "")) ?? 0,
-                EquivalentSphere = ParseDecimal(rightDistance.Replace(" ", "")) ?? 0,
+                Sphere = ParseDecimal(leftLine.Substring(0, 6).Replace(" ", "")) ?? 0,
+                Cylinder = ParseDecimal(leftLine.Substring(6, 6).Replace(" ", "")) ?? 0,
+                Axis = ParseInt(leftLine.Substring(12, 3).Replace(" ", "")) ?? 0,
+                EquivalentSphere = ParseDecimal(leftSELine.Replace(" ", "")) ?? 0,
             };
 
             objRefraction.RightEye = new Refraction.EyeData
             {
-                Sphere = ParseDecimal(leftText.Substring(0, 6).Replace(" ", "")) ?? 0,
-                Cylinder = ParseDecimal(leftText.Substring(6, 6).Replace(" ", "")) ?? 0,
-                Axis = ParseInt(leftText.Substring(12, 3).Replace(" ", "")) ?? 0,
-                EquivalentSphere = ParseDecimal(rightText.Replace(" ", "")) ?? 0,
+                Sphere = ParseDecimal(rightLine.Substring(0, 6).Replace(" ", "")) ?? 0,
+                Cylinder = ParseDecimal(rightLine.Substring(6, 6).Replace(" ", "")) ?? 0,
+                Axis = ParseInt(rightLine.Substring(12, 3).Replace(" ", "")) ?? 0,
+                EquivalentSphere = ParseDecimal(rightSELine.Replace(" ", "")) ?? 0,
             };
 
             // The PD is only read when its line is exactly four characters.
@@ -1468,11 +1468,11 @@ namespace sysaRen.Mobile.Class.Expansion
                 // Converts the five-point score to the decimal scale through ScoreConver, then to
                 // hundredths. For example, 4.8 gives 0.6, then 60, which is sent as hex "3C". A
                 // score missing from the table gives 0 and is sent as "00".
-                int value1 = (int)(Vision.ScoreConver.GetValueOrDefault(value, 0) * 100);
+                int acuity = (int)(Vision.ScoreConver.GetValueOrDefault(value, 0) * 100);
                 // The direction byte comes from GetRandomDirection, which also stores it in
                 // lastDirection. GetVision for K185 reports that stored direction, so a chart
                 // frame must be sent before the reply is read.
-                msg = $"D5-00-{value1.ToString("X2")}-FD-00-{GetRandomDirection()}-FF-00";
+                msg = $"D5-00-{acuity.ToString("X2")}-FD-00-{GetRandomDirection()}-FF-00";
             }
 
             if (string.IsNullOrEmpty(msg))

@@ -100,12 +100,12 @@ namespace sysaRen.Mobile.Class.Helper
         }
         #endregion
 
-        public static string ToTitle(this Entity.Struct.Search _searchModel)
+        public static string ToTitle(this Entity.Struct.Search searchModel)
         {
             // Every part falls back to "", so a null search model gives an empty title.
-            var school = _searchModel?.School?.ToDictName("ORG", "学校") ?? "";
-            var grade = _searchModel?.Grade?.ToDictName("GEN", "年级") ?? "";
-            var cls = _searchModel?.Class.ToClassName()??"";
+            var school = searchModel?.School?.ToDictName("ORG", "学校") ?? "";
+            var grade = searchModel?.Grade?.ToDictName("GEN", "年级") ?? "";
+            var cls = searchModel?.Class.ToClassName()??"";
             // The title is built as school, then " / grade", then " / class", skipping parts that
             // are empty.
             var title = school;

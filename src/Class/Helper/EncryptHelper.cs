@@ -49,8 +49,8 @@ namespace sysaRen.Mobile.Class.Helper
                 // 创建解密器
                 IBufferedCipher cipher = CipherUtilities.GetCipher(string.Format("{0}/{1}/{2}", CRYPTO_METHOD, CRYPTO_MODE, CRYPTO_PADDING));
                 cipher.Init(false, new ParametersWithIV(ParameterUtilities.CreateKeyParameter(CRYPTO_METHOD, Encoding.UTF8.GetBytes(Key)), Encoding.UTF8.GetBytes(IV)));
-                byte[] toEncryptArray = Convert.FromBase64String(encryptStr);
-                byte[] result = cipher.DoFinal(toEncryptArray);
+                byte[] encryptedBytes = Convert.FromBase64String(encryptStr);
+                byte[] result = cipher.DoFinal(encryptedBytes);
                 return Encoding.UTF8.GetString(result);
             }
             catch (Exception)
