@@ -66,7 +66,7 @@ public class Expansion
         if (activity == null) return insets;
         var rootView = activity.Window?.DecorView;
         if (rootView == null) return insets;
-        if ((int)Android.OS.Build.VERSION.SdkInt >= 30)
+        if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.R)
         {
             var compatInsets = rootView?.RootWindowInsets?.GetInsets(WindowInsets.Type.SystemBars());
             if (compatInsets == null) return insets;
@@ -116,9 +116,7 @@ public class Expansion
         //1. 缩放图像分辨率
         if (needScale)
         {
-            var width = (int)newWidth;
-            var height = (int)newHeight;
-            finalBitmap = Bitmap.CreateScaledBitmap(original, width, height, true);
+            finalBitmap = Bitmap.CreateScaledBitmap(original, (int)newWidth, (int)newHeight, true);
         }
         // 写入文件
         using var fs = System.IO.File.OpenWrite(filePath);

@@ -287,10 +287,9 @@ namespace sysaRen.Mobile.Class.Expansion
             {
                 return false;
             }
-            byte[] _data = Encoding.UTF8.GetBytes(data);
             // The write result is compared with zero, which is treated as success; any other value
             // returns false.
-            return await tCharacteristic.WriteAsync(_data) == 0;
+            return await tCharacteristic.WriteAsync(Encoding.UTF8.GetBytes(data)) == 0;
         }
         /// <summary>
         /// 蓝牙写入字节集数据

@@ -1230,9 +1230,6 @@ namespace sysaRen.Mobile.Class.Expansion
         /// </summary>
         public List<Scoliosis.ATRData>? GetScoliosis(byte[] data)
         {
-            Scoliosis objScoliosis = new Scoliosis();
-
-
             // Only model ATR-2 is decoded. Other models return null.
             if (tPEDevice?.Model == "ATR-2")
             {
@@ -1295,9 +1292,9 @@ namespace sysaRen.Mobile.Class.Expansion
                     // BitConverter reads in the platform byte order, which is low byte first on
                     // little-endian hardware. Each value takes two bytes starting at the given
                     // offset.
-                    bloodPressure.Systolic = (int)BitConverter.ToUInt16(data, 1);
-                    bloodPressure.Diastolic = (int)BitConverter.ToUInt16(data, 3);
-                    bloodPressure.HeartRate = (int)BitConverter.ToUInt16(data, 14);
+                    bloodPressure.Systolic = BitConverter.ToUInt16(data, 1);
+                    bloodPressure.Diastolic = BitConverter.ToUInt16(data, 3);
+                    bloodPressure.HeartRate = BitConverter.ToUInt16(data, 14);
                     return bloodPressure;
 
                 case "CP-S226":

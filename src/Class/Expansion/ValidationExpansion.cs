@@ -131,8 +131,7 @@ namespace sysaRen.Mobile.Class.Expansion
                     {
                         return rangeMessage;
                     }
-                    decimal d = dValue;
-                    int[] bits = decimal.GetBits(d);
+                    int[] bits = decimal.GetBits(dValue);
                     int scale = BitConverter.GetBytes(bits[3])[2];
                     if (scale > validationSet.Precision)
                     {

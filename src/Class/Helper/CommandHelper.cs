@@ -146,8 +146,8 @@ namespace sysaRen.Mobile.Class.Helper
             // Zero or negative input returns null, so the division never sees a zero.
             if (height <= 0 || weight <= 0)
                 return null;
-            var meter = height / (decimal)BmiRatio;
-            var bmiValue = weight / (meter * height / (decimal)BmiRatio);
+            var meter = height / BmiRatio;
+            var bmiValue = weight / (meter * height / BmiRatio);
             return Math.Round(bmiValue.Value, 1);
         }
 
@@ -166,10 +166,9 @@ namespace sysaRen.Mobile.Class.Helper
         public static int? CalcPPDIndurationAvg(int? h, int? v)
         {
             if (!h.HasValue || !v.HasValue)
-                return null; ;
+                return null;
             // Integer division truncates, so 10 and 13 give 11.
-            int? ppdAvgResult = (h + v) / 2;
-            return ppdAvgResult.Value;
+            return (h + v) / 2;
         }
 
         public static (int abnormal, int poorPosture, int scoliosis, int lordosis, int kyphosis) CalcJZ(Model.Spe_PE spePE)
@@ -396,8 +395,7 @@ namespace sysaRen.Mobile.Class.Helper
             // The timestamp includes milliseconds, so photos taken within the same second still
             // get different names.
             var fileName = $"camera_{DateTime.Now:yyyyMMdd_HHmmssfff}.jpg";
-            var path = Path.Combine(cacheDir, fileName);
-            return path;
+            return Path.Combine(cacheDir, fileName);
         }
         /// <summary>
         /// 获取色盲色弱图片
@@ -413,8 +411,7 @@ namespace sysaRen.Mobile.Class.Helper
             // The name is the group followed by the number, for example group "A" and number 3
             // give "A3.txt".
             var fileName = $"{group}{number}.txt";
-            var path = Path.Combine(cacheDir, fileName);
-            return path;
+            return Path.Combine(cacheDir, fileName);
         }
         /// <summary>
         /// 读取程序包中的文件

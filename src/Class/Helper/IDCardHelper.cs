@@ -9,8 +9,7 @@ namespace sysaRen.Mobile.Class.Helper
     {
         public static bool IsIDNumber(this string idNumber)
         {
-            IDCardInfo info = GetIDCardInfo(idNumber);
-            return info.IsVerify;
+            return GetIDCardInfo(idNumber).IsVerify;
         }
         public static IDCardInfo GetIDCardInfo(this string idNumber)
         {
@@ -55,8 +54,7 @@ namespace sysaRen.Mobile.Class.Helper
             {
                 sum += int.Parse(idNumber.Substring(i, 1)) * weight[i];
             }
-            int result = sum % 11;
-            return validate[result];
+            return validate[sum % 11];
         }
         public class IDCardInfo
         {
