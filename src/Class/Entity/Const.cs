@@ -45,7 +45,7 @@ public class Const
     /// </summary>
     public static string Web_Privacy { get; } = @"https://www.school-health.example/docs/privacy.html";
 
-    public static string App_Stroe { get; } = @"https://apps.apple.com/cn/app/school-health/id0000000000";
+    public static string App_Store { get; } = @"https://apps.apple.com/cn/app/school-health/id0000000000";
 
 
     /// <summary>
@@ -144,36 +144,36 @@ public class Const
     }
 
 
-    public static string Tpl_TPSL
+    public static string Tpl_TSPL
     {
         get
         {
             // Each AppendLine("\n") adds a blank line on top of the line ending, so every command
             // line is followed by blank lines.
-            StringBuilder tpl_tpsl = new StringBuilder();
-            tpl_tpsl.AppendLine("SIZE 50 mm, 30 mm"); //标签尺寸50*30毫米
-            tpl_tpsl.AppendLine("\n");
-            tpl_tpsl.AppendLine("DIRECTION 0,0"); //打印方向
-            tpl_tpsl.AppendLine("\n");
-            tpl_tpsl.AppendLine("CLS");
-            tpl_tpsl.AppendLine("\n");
+            StringBuilder tpl_tspl = new StringBuilder();
+            tpl_tspl.AppendLine("SIZE 50 mm, 30 mm"); //标签尺寸50*30毫米
+            tpl_tspl.AppendLine("\n");
+            tpl_tspl.AppendLine("DIRECTION 0,0"); //打印方向
+            tpl_tspl.AppendLine("\n");
+            tpl_tspl.AppendLine("CLS");
+            tpl_tspl.AppendLine("\n");
             // The barcode starts at y 15 with a height of 100, so it ends at about 115. The code
             // text at y 120 therefore sits just below it.
-            tpl_tpsl.AppendLine("BARCODE 20,15,\"128\",100,0,0,3,2,\"{{Code}}\"");
-            tpl_tpsl.AppendLine("\n");
-            tpl_tpsl.AppendLine("TEXT 20,120,\"2\",0,1,1, \"{{Code}}\"");
-            tpl_tpsl.AppendLine("\n");
+            tpl_tspl.AppendLine("BARCODE 20,15,\"128\",100,0,0,3,2,\"{{Code}}\"");
+            tpl_tspl.AppendLine("\n");
+            tpl_tspl.AppendLine("TEXT 20,120,\"2\",0,1,1, \"{{Code}}\"");
+            tpl_tspl.AppendLine("\n");
             // Each text row sits 30 below the one before: 120, 150, 180, 210. Moving one row
             // without the others can make rows overlap on the 30 mm label.
-            tpl_tpsl.AppendLine("TEXT 20,150,\"TSS24.BF2\",0,1,1, \"{{姓名}} / {{性别}}\"");
-            tpl_tpsl.AppendLine("\n");
-            tpl_tpsl.AppendLine("TEXT 20,180,\"TSS24.BF2\",0,1,1, \"{{学校}}\"");
-            tpl_tpsl.AppendLine("\n");
-            tpl_tpsl.AppendLine("TEXT 20,210,\"TSS24.BF2\",0,1,1, \"{{年级/专业/班级}}\"");
-            tpl_tpsl.AppendLine("\n");
+            tpl_tspl.AppendLine("TEXT 20,150,\"TSS24.BF2\",0,1,1, \"{{姓名}} / {{性别}}\"");
+            tpl_tspl.AppendLine("\n");
+            tpl_tspl.AppendLine("TEXT 20,180,\"TSS24.BF2\",0,1,1, \"{{学校}}\"");
+            tpl_tspl.AppendLine("\n");
+            tpl_tspl.AppendLine("TEXT 20,210,\"TSS24.BF2\",0,1,1, \"{{年级/专业/班级}}\"");
+            tpl_tspl.AppendLine("\n");
             // PRINT comes last so that it runs after CLS and after every element has been placed.
-            tpl_tpsl.AppendLine("PRINT 1,1");
-            return tpl_tpsl.ToString();
+            tpl_tspl.AppendLine("PRINT 1,1");
+            return tpl_tspl.ToString();
         }
     }
 

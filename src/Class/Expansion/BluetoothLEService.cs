@@ -415,14 +415,14 @@ namespace sysaRen.Mobile.Class.Expansion
             try
             {
                 var bytes = args.Characteristic.Value;
-                var packageLenth = tPEDevice.PacketLength;
+                var packageLength = tPEDevice.PacketLength;
                 // The mode checks below run one after another, so a PacketMode other than 1, 2 or
                 // 3 silently drops every chunk.
                 if (!tPEDevice.IsPacket) //不分包则每次接收到的都是完整的数据
                 {
                     // When unpacketed, a positive PacketLength filters out chunks of any other
                     // size; zero or less lets every chunk through.
-                    if (packageLenth > 0 && bytes.Length != packageLenth)
+                    if (packageLength > 0 && bytes.Length != packageLength)
                     {
                         return;
                     }
@@ -436,7 +436,7 @@ namespace sysaRen.Mobile.Class.Expansion
                 var packageMode = tPEDevice.PacketMode; //分包模式
                 #region 隔包模式
                 // Mode 1 is length-based: a message starts with a chunk carrying the header and
-                // ends once packageLenth bytes have been gathered.
+                // ends once packageLength bytes have been gathered.
                 if (packageMode == 1)
                 {
                     switch (receivedState)
@@ -446,11 +446,11 @@ namespace sysaRen.Mobile.Class.Expansion
                                 if (IsPackageHeader(packageHeader, bytes))
                                 {
                                     // A single chunk that already has the full length is passed on
-                                    // directly, cut to packageLenth as below; a shorter one starts
+                                    // directly, cut to packageLength as below; a shorter one starts
                                     // buffering.
-                                    if (bytes.Length >= packageLenth)
+                                    if (bytes.Length >= packageLength)
                                     {
-                                        Handler_DeviceValueChanged?.Invoke(this, bytes.Take(packageLenth).ToArray());
+                                        Handler_DeviceValueChanged?.Invoke(this, bytes.Take(packageLength).ToArray());
                                         receivedState = DeviceService.ReceivedState.等待帧头;
                                     }
                                     else
@@ -465,15 +465,15 @@ namespace sysaRen.Mobile.Class.Expansion
                         case DeviceService.ReceivedState.采集数据:
                             {
                                 messageBuffer.AddRange(bytes);
-                                // With packageLenth of zero or less this is true on the first
+                                // With packageLength of zero or less this is true on the first
                                 // follow-up chunk, so the message is the empty Take and is emitted
                                 // as an empty array.
-                                if (messageBuffer.Count >= packageLenth)
+                                if (messageBuffer.Count >= packageLength)
                                 {
-                                    // Bytes beyond packageLenth in the final chunk are dropped,
+                                    // Bytes beyond packageLength in the final chunk are dropped,
                                     // not carried into the next message, e.g. a 20-byte length
                                     // with 12 + 12 received yields the first 20 and discards 4.
-                                    var messageBytes = messageBuffer.Take(packageLenth).ToArray();
+                                    var messageBytes = messageBuffer.Take(packageLength).ToArray();
                                     Handler_DeviceValueChanged?.Invoke(this, messageBytes);
                                     receivedState = DeviceService.ReceivedState.等待帧头;
                                     messageBuffer.Clear();

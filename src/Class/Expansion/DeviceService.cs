@@ -1462,10 +1462,10 @@ namespace sysaRen.Mobile.Class.Expansion
 
             if (tPEDevice?.Model == "K185")
             {
-                // Converts the five-point score to the decimal scale through ScoreConver, then to
+                // Converts the five-point score to the decimal scale through ScoreConversion, then to
                 // hundredths. For example, 4.8 gives 0.6, then 60, which is sent as hex "3C". A
                 // score missing from the table gives 0 and is sent as "00".
-                int acuity = (int)(Vision.ScoreConver.GetValueOrDefault(value, 0) * 100);
+                int acuity = (int)(Vision.ScoreConversion.GetValueOrDefault(value, 0) * 100);
                 // The direction byte comes from GetRandomDirection, which also stores it in
                 // lastDirection. GetVision for K185 reports that stored direction, so a chart
                 // frame must be sent before the reply is read.
@@ -1875,7 +1875,7 @@ namespace sysaRen.Mobile.Class.Expansion
             /// Maps five-point (logarithmic) scores to decimal acuity. Keys are exact decimals with
             /// one fractional digit, so a score such as 4.85 finds no entry.
             /// </summary>
-            public static Dictionary<decimal, decimal> ScoreConver = new Dictionary<decimal, decimal>
+            public static Dictionary<decimal, decimal> ScoreConversion = new Dictionary<decimal, decimal>
             {
                 { 3.7m, 0.05m },
                 { 3.8m, 0.06m },

@@ -21,7 +21,7 @@ namespace sysaRen.Mobile.Class.Expansion
                 return BasicResult<string>.SetErrorMessage("请先在设备管理中配置打印机！");
             }
             string text = peDevice.Model == "TSPL指令"
-                ? Const.Tpl_TPSL
+                ? Const.Tpl_TSPL
                 : "{{Code}}\n{{姓名}} / {{性别}}\n{{学校}}\n{{年级/专业/班级}}\n\n\n";
             text = text.Replace("{{Code}}", guideCode.Code)
                 .Replace("{{姓名}}", guideCode.Name)

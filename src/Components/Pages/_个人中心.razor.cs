@@ -350,7 +350,7 @@ namespace sysaRen.Mobile.Components.Pages
             {
                 // On iOS updates go through the store link only; the update API is never called
                 // there, and the method returns right after opening it.
-                _ = await Launcher.OpenAsync(Const.App_Stroe);
+                _ = await Launcher.OpenAsync(Const.App_Store);
                 return;
             }
 
