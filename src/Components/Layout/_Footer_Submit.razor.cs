@@ -50,7 +50,7 @@ public class _Footer_Submit : ComponentBase
         __builder.AddAttribute(5, "class", "flex-grow-1");
         __builder.OpenComponent<Blazorise.Button>(6);
         __builder.AddComponentParameter(7, "Class", (object)"btn_submit w-100");
-        __builder.AddComponentParameter(8, "Clicked", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, SubmitOnClick)));
+        __builder.AddComponentParameter(8, "Clicked", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SubmitOnClick)));
         // Any non-empty TipMessage disables the button and replaces its label. A page blocks
         // saving by setting a message and allows it again by setting it to null or empty.
         __builder.AddComponentParameter(9, "Disabled", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(!string.IsNullOrEmpty(TipMessage)));

@@ -94,7 +94,7 @@ public class _Header : ComponentBase
         {
         __builder.OpenElement(4, "div");
         __builder.AddAttribute(5, "class", "back d-flex align-items-center");
-        __builder.AddAttribute<MouseEventArgs>(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick_Back));
+        __builder.AddAttribute<MouseEventArgs>(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick_Back));
         __builder.AddMarkupContent(7, "<i class=\"bi bi-chevron-left\"></i>");
         __builder.CloseElement();
         }
@@ -112,21 +112,21 @@ public class _Header : ComponentBase
         {
         __builder.OpenElement(16, "li");
         // If the page binds no callback, the button still shows and a tap does nothing.
-        __builder.AddAttribute<MouseEventArgs>(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, PESchoolOnClick));
+        __builder.AddAttribute<MouseEventArgs>(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, PESchoolOnClick));
         __builder.AddMarkupContent(18, "<i class=\"bi bi-geo-alt\"></i>");
         __builder.CloseElement();
         }
         if(IsDisplayPageFunction)
         {
         __builder.OpenElement(19, "li");
-        __builder.AddAttribute<MouseEventArgs>(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, PageFunctionOnClick));
+        __builder.AddAttribute<MouseEventArgs>(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, PageFunctionOnClick));
         __builder.AddMarkupContent(21, "<i class=\"bi bi-funnel\"></i>");
         __builder.CloseElement();
         }
         if(IsDisplayRefresh)
         {
         __builder.OpenElement(22, "li");
-        __builder.AddAttribute<MouseEventArgs>(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, RefreshOnClick));
+        __builder.AddAttribute<MouseEventArgs>(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RefreshOnClick));
         __builder.AddMarkupContent(24, "<i class=\"bi bi-arrow-repeat\"></i>");
         __builder.CloseElement();
         }

@@ -62,7 +62,7 @@ namespace sysaRen.Mobile.Components.Module
 
             builder.OpenComponent<Offcanvas>(8);
             builder.AddComponentParameter(9, "ShowBackdrop", true);
-            builder.AddComponentParameter(10, "Placement", default(Placement));
+            builder.AddComponentParameter(10, "Placement", Placement.Default);
             builder.AddComponentParameter(11, "Class", "offcanvas_select_checkbox rounded-4");
             builder.AddAttribute(12, "ChildContent", (RenderFragment)(offcanvasContent =>
             {

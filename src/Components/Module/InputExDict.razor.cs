@@ -146,8 +146,8 @@ public partial class InputExDict<TValue> : ComponentBase
                 footerBuilder.OpenComponent<TextEdit>(41);
                 // Immediate sends TextChanged while typing, and Debounce limits how often the
                 // search runs.
-                footerBuilder.AddComponentParameter(42, "Immediate", (bool?)true);
-                footerBuilder.AddComponentParameter(43, "Debounce", (bool?)true);
+                footerBuilder.AddComponentParameter(42, "Immediate", true);
+                footerBuilder.AddComponentParameter(43, "Debounce", true);
                 footerBuilder.AddComponentParameter(44, "Text", _searchKey);
                 footerBuilder.AddComponentParameter(45, "TextChanged", EventCallback.Factory.Create<string>(this, OnTextChanged_SearchKey));
                 footerBuilder.AddComponentParameter(46, "Class", "rounded-start-pill");

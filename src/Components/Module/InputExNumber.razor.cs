@@ -122,7 +122,7 @@ public class InputExNumber<TValue> : ComponentBase
     private void BuildNumericPicker(RenderTreeBuilder builder)
     {
         builder.OpenComponent<NumericPicker<TValue>>(10);
-        builder.AddComponentParameter(11, "IsAllowNegative", (bool?)IsAllowNegative);
+        builder.AddComponentParameter(11, "IsAllowNegative", IsAllowNegative);
         builder.AddComponentParameter(12, "Decimals", Decimals);
         builder.AddComponentParameter(13, "ReadOnly", ReadOnly);
         builder.AddComponentParameter(14, "Disabled", Disabled);

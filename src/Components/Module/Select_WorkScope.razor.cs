@@ -58,8 +58,8 @@ namespace sysaRen.Mobile.Components.Module
             builder.AddComponentParameter(1, "ShowBackdrop", true);
             builder.AddComponentParameter(2, "Placement", Blazorise.Placement.Bottom);
             builder.AddComponentParameter(3, "Class", "rounded-4");
-            builder.AddComponentParameter(4, "Closed", EventCallback.Factory.Create(this, new Func<Task>(OnClosed)));
-            builder.AddComponentParameter(5, "Opened", EventCallback.Factory.Create(this, new Func<Task>(OnOpened)));
+            builder.AddComponentParameter(4, "Closed", EventCallback.Factory.Create(this, OnClosed));
+            builder.AddComponentParameter(5, "Opened", EventCallback.Factory.Create(this, OnOpened));
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(offcanvasBuilder =>
             {
                 offcanvasBuilder.OpenComponent<OffcanvasHeader>(7);
@@ -78,7 +78,7 @@ namespace sysaRen.Mobile.Components.Module
         {
             builder.OpenComponent<EditForm>(0);
             builder.AddComponentParameter(1, "EditContext", _editContext);
-            builder.AddComponentParameter(2, "OnSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(OnSubmit_EditForm)));
+            builder.AddComponentParameter(2, "OnSubmit", EventCallback.Factory.Create<EditContext>(this, OnSubmit_EditForm));
             builder.AddAttribute(3, "ChildContent", (RenderFragment<EditContext>)(context => formBuilder =>
             {
                 formBuilder.OpenComponent<DataAnnotationsValidator>(4);

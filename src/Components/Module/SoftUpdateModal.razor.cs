@@ -86,7 +86,7 @@ namespace sysaRen.Mobile.Components.Module
                 bodyBuilder.OpenElement(7, "img");
                 bodyBuilder.AddAttribute(8, "src", "/assets/images/logo.png");
                 bodyBuilder.AddAttribute(9, "class", "rounded-circle");
-                bodyBuilder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Clicked_WebDown)));
+                bodyBuilder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Clicked_WebDown));
                 bodyBuilder.CloseElement();
                 bodyBuilder.CloseElement();
 
@@ -119,7 +119,7 @@ namespace sysaRen.Mobile.Components.Module
             {
                 builder.OpenComponent<Blazorise.Button>(0);
                 builder.AddComponentParameter(1, "Class", "btn_modal_basic btn_modal_down w-50");
-                builder.AddComponentParameter(2, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Clicked_DownLoading)));
+                builder.AddComponentParameter(2, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, Clicked_DownLoading));
                 builder.AddAttribute(3, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddMarkupContent(4, "下载并安装")));
                 builder.CloseComponent();
             }
@@ -145,7 +145,7 @@ namespace sysaRen.Mobile.Components.Module
             {
                 builder.OpenComponent<Blazorise.Button>(14);
                 builder.AddComponentParameter(15, "Class", "btn_modal_basic btn_modal_install w-50");
-                builder.AddComponentParameter(16, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(Clicked_Install)));
+                builder.AddComponentParameter(16, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, Clicked_Install));
                 builder.AddAttribute(17, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddMarkupContent(18, "安装新版本")));
                 builder.CloseComponent();
             }
