@@ -275,8 +275,7 @@ namespace sysaRen.Mobile.Components.Module
             if (File.Exists(cacheFile))
             {
                 //使用缓存
-                var cacheContent = await File.ReadAllTextAsync(cacheFile, System.Text.Encoding.UTF8);
-                imageContent = cacheContent;
+                imageContent = await File.ReadAllTextAsync(cacheFile, System.Text.Encoding.UTF8);
             }
             else
             {
@@ -295,10 +294,9 @@ namespace sysaRen.Mobile.Components.Module
                 //写到缓存
                 await File.WriteAllTextAsync(cacheFile, imageContent, System.Text.Encoding.UTF8);
             }
-            string base64 = imageContent;
             // The content is used as base64 text with no decoding or checking on this side.
             // Whatever the cache or server holds goes straight into the data URI.
-            string currentImage = "data:image;base64," + base64;
+            string currentImage = "data:image;base64," + imageContent;
 
             //使用Canvas绘制，可以旋转移动处理
             await _jsRuntime.InvokeVoidAsync("CanvasImage.initBase64", "imgCanvas", Const.CacheColorTestImageAngle, currentImage);
