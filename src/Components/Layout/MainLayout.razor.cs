@@ -68,8 +68,8 @@ public class MainLayout : LayoutComponentBase, IDisposable, IAsyncDisposable
         {
             // Physical pixels divided by density give device-independent units, e.g. 2400 / 3.0 =
             // 800.
-            double getHeight = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
-            await _jsRuntime.InvokeVoidAsync("JsFunction.setAppHeight", getHeight);
+            double appHeight = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
+            await _jsRuntime.InvokeVoidAsync("JsFunction.setAppHeight", appHeight);
             await _jsRuntime.InvokeVoidAsync("JsFunction.addScrollListener");
         }
     }

@@ -42,10 +42,10 @@ public class _Footer : ComponentBase
 
     private async Task Click_ScanCode()
     {
-        string _scanCode = await ScanCodePopup.PopupScan();
+        string scanCode = await ScanCodePopup.PopupScan();
         // A null or empty result, such as a cancelled scan, leaves the user on the current page.
-        if (string.IsNullOrEmpty(_scanCode)) return;
-        _navigationManager.NavigateTo($"/智能扫码/_体检情况?code={Uri.EscapeDataString(_scanCode)}", false, false);
+        if (string.IsNullOrEmpty(scanCode)) return;
+        _navigationManager.NavigateTo($"/智能扫码/_体检情况?code={Uri.EscapeDataString(scanCode)}", false, false);
     }
 
     private Task Click_Menu(string toUrl)

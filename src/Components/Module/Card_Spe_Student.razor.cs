@@ -63,7 +63,7 @@ namespace sysaRen.Mobile.Components.Module
             isPrintDisabled = true;
             // Dictionary codes are converted to display names so the printed guide matches the
             // card's text.
-            var rpt = await PrintService.PrintGuideCode(new GuideCode
+            var result = await PrintService.PrintGuideCode(new GuideCode
             {
                 Code = Model.Code,
                 Name = Model.Name,
@@ -77,9 +77,9 @@ namespace sysaRen.Mobile.Components.Module
             });
             // Any result code other than 200 counts as a failure, and its message is shown as a
             // warning.
-            if (rpt.Code != (int)HttpStatusCode.OK)
+            if (result.Code != (int)HttpStatusCode.OK)
             {
-                _toastService.ShowToast(rpt.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
             }
             isPrintDisabled = false;
         }

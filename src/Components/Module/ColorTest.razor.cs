@@ -56,7 +56,7 @@ namespace sysaRen.Mobile.Components.Module
                     body.OpenElement(9, "div");
                     body.AddAttribute(10, "class", "d-flex justify-content-end fixed-top");
                     body.OpenComponent<Blazorise.Button>(11);
-                    body.AddComponentParameter(12, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, CloseCliecked));
+                    body.AddComponentParameter(12, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, CloseClicked));
                     body.AddComponentParameter(13, "Class", "btn-close");
                     body.CloseComponent();
                     body.CloseElement();
@@ -131,7 +131,7 @@ namespace sysaRen.Mobile.Components.Module
                     body.CloseComponent();
                     body.AddMarkupContent(71, "\r\n                    ");
                     body.OpenComponent<Blazorise.Button>(72);
-                    body.AddComponentParameter(73, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, () => RotateCliecked()));
+                    body.AddComponentParameter(73, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, () => RotateClicked()));
                     body.AddComponentParameter(74, "Class", "btn-sm btn-rotate me-3 flex-shrink-0");
                     body.AddAttribute(75, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(76, "<i class=\"bi bi-cursor me-1\"></i>旋转")));
                     body.CloseComponent();
@@ -306,7 +306,7 @@ namespace sysaRen.Mobile.Components.Module
         /// 旋转90度
         /// </summary>
         /// <returns></returns>
-        private async Task RotateCliecked()
+        private async Task RotateClicked()
         {
             //同步旋转标识
             Const.CacheColorTestImageAngle += 90;
@@ -333,7 +333,7 @@ namespace sysaRen.Mobile.Components.Module
             await _offcanvas.Close(Blazorise.CloseReason.UserClosing);
         }
 
-        private async Task CloseCliecked()
+        private async Task CloseClicked()
         {
             await _offcanvas.Close(Blazorise.CloseReason.UserClosing);
         }

@@ -306,10 +306,10 @@ public partial class InputExDict<TValue> : ComponentBase
     /// <summary>
     /// 3 字符查询
     /// </summary>
-    /// <param name="e"></param>
-    private async Task OnTextChanged_SearchKey(string e)
+    /// <param name="searchKey"></param>
+    private async Task OnTextChanged_SearchKey(string searchKey)
     {
-        _searchKey = e;
+        _searchKey = searchKey;
 
         // An empty key restores the full list. The method returns without calling StateHasChanged
         // because the event callback already re-renders.

@@ -198,7 +198,7 @@ namespace sysaRen.Mobile.Components.Module
         /// Sets the eye caption, opens the sheet and re-enables the keys. It then optionally speaks
         /// a prompt. The prompt is awaited, so the returned task finishes only after speech.
         /// </summary>
-        public async Task ShowOffcanvas(string? studenName, string? eye)
+        public async Task ShowOffcanvas(string? studentName, string? eye)
         {
             this._eye = eye;
             // 立即显示 Offcanvas，而不是等待下一次渲染周期
@@ -210,9 +210,9 @@ namespace sysaRen.Mobile.Components.Module
             }
 
             // 启动语音播报（如果有姓名）
-            if (Helper.ConfigFileHelper.gQuickSetup.IsSpeechPETip && !string.IsNullOrEmpty(studenName))
+            if (Helper.ConfigFileHelper.gQuickSetup.IsSpeechPETip && !string.IsNullOrEmpty(studentName))
             {
-                await SpeechExpansion.VisionSpeak(studenName, eye);
+                await SpeechExpansion.VisionSpeak(studentName, eye);
             }
         }
         #endregion
@@ -220,7 +220,7 @@ namespace sysaRen.Mobile.Components.Module
         #region 方法
         private async Task Handle_KeyOnClick(decimal? selectKey)
         {
-            int nKey = -9999;
+            int confirmKey = -9999;
 
             if (_offcanvas is null)
             {
@@ -232,7 +232,7 @@ namespace sysaRen.Mobile.Components.Module
             {
                 return;
             }
-            if (selectKey == nKey)
+            if (selectKey == confirmKey)
             {
                 this._showOffcanvas = false;
                 await _offcanvas.Hide();

@@ -111,7 +111,7 @@ namespace sysaRen.Mobile.Components.Module
                     opts.CloseComponent();
                     opts.AddMarkupContent(4, "\r\n            ");
                     opts.OpenComponent<Button>(5);
-                    opts.AddComponentParameter(6, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, CloseCliecked));
+                    opts.AddComponentParameter(6, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, CloseClicked));
                     opts.AddComponentParameter(7, "Class", "btn-ruler-close");
                     opts.AddComponentParameter(8, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(0, "<i class=\"bi-x-circle\"></i>")));
                     opts.CloseComponent();
@@ -247,7 +247,7 @@ namespace sysaRen.Mobile.Components.Module
         /// <summary>
         /// 关闭按钮被点击时触发
         /// </summary>
-        private async Task CloseCliecked()
+        private async Task CloseClicked()
         {
             // Callers get the array in thoracic, thoracolumbar, lumbar order; unmeasured sections
             // are null.
