@@ -146,8 +146,8 @@ public partial class InputExDict<TValue> : ComponentBase
                 footerBuilder.OpenComponent<TextEdit>(41);
                 // Immediate sends TextChanged while typing, and Debounce limits how often the
                 // search runs.
-                footerBuilder.AddComponentParameter(42, "Immediate", (bool?)true);
-                footerBuilder.AddComponentParameter(43, "Debounce", (bool?)true);
+                footerBuilder.AddComponentParameter(42, "Immediate", true);
+                footerBuilder.AddComponentParameter(43, "Debounce", true);
                 footerBuilder.AddComponentParameter(44, "Text", _searchKey);
                 footerBuilder.AddComponentParameter(45, "TextChanged", EventCallback.Factory.Create<string>(this, OnTextChanged_SearchKey));
                 footerBuilder.AddComponentParameter(46, "Class", "rounded-start-pill");
@@ -306,10 +306,10 @@ public partial class InputExDict<TValue> : ComponentBase
     /// <summary>
     /// 3 字符查询
     /// </summary>
-    /// <param name="e"></param>
-    private async Task OnTextChanged_SearchKey(string e)
+    /// <param name="searchKey"></param>
+    private async Task OnTextChanged_SearchKey(string searchKey)
     {
-        _searchKey = e;
+        _searchKey = searchKey;
 
         // An empty key restores the full list. The method returns without calling StateHasChanged
         // because the event callback already re-renders.
