@@ -21,27 +21,27 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             __builder.OpenComponent<sysaRen.Mobile.Components.Layout._Header>(3);
             // The page title is derived from the specialty code, so changing that field also
             // changes the header.
-            __builder.AddComponentParameter(4, "Title", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(sysaRen.Mobile.Class.Helper.DictHelper.ToSpecialtysName(_specialty))));
-            __builder.AddComponentParameter(5, "IsDisplayBack", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true)));
-            __builder.AddComponentParameter(6, "RefreshOnClick", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick_Refresh))));
+            __builder.AddComponentParameter(4, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(sysaRen.Mobile.Class.Helper.DictHelper.ToSpecialtysName(_specialty)));
+            __builder.AddComponentParameter(5, "IsDisplayBack", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(6, "RefreshOnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick_Refresh)));
             __builder.CloseComponent();
             __builder.AddMarkupContent(7, "\r\n\r\n    ");
             __builder.OpenElement(8, "main");
             __builder.OpenElement(9, "div");
             __builder.AddAttribute(10, "class", "container");
             __builder.OpenComponent<sysaRen.Mobile.Components.Module.Card_Spe_Student>(11);
-            __builder.AddComponentParameter(12, "Model", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<sysaRen.Mobile.Class.Model.Spe_PE>(_model)));
+            __builder.AddComponentParameter(12, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<sysaRen.Mobile.Class.Model.Spe_PE>(_model));
             __builder.CloseComponent();
             __builder.AddMarkupContent(13, "\r\n\r\n            ");
             __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(14);
-            __builder.AddComponentParameter(15, "EditContext", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.Forms.EditContext>(_editContext)));
+            __builder.AddComponentParameter(15, "EditContext", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.Forms.EditContext>(_editContext));
             __builder.AddAttribute(16, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((context) => (__builder2) => {
                 __builder2.OpenComponent<global::Blazored.FluentValidation.FluentValidationValidator>(17);
                 // Only the rules in the rule set named by the specialty ("JY") are applied while
                 // editing. This is the same rule set that submit validates against.
-                __builder2.AddComponentParameter(18, "Options", (object)(new Action<global::FluentValidation.Internal.ValidationStrategy<object>>(options => options.IncludeRuleSets(new string[]{
+                __builder2.AddComponentParameter(18, "Options", new Action<global::FluentValidation.Internal.ValidationStrategy<object>>(options => options.IncludeRuleSets(new string[]{
                     _specialty
-                }))));
+                })));
                 __builder2.AddComponentReferenceCapture(19, (__value) => {
                     _fluentValidationValidator = (global::Blazored.FluentValidation.FluentValidationValidator)__value;
                 }
@@ -64,10 +64,10 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.OpenElement(34, "div");
                 __builder2.AddAttribute(35, "class", "position-relative input_unit");
                 __builder2.OpenComponent<global::Blazorise.TextEdit>(36);
-                __builder2.AddComponentParameter(37, "Placeholder", (object)("请录入采样编号"));
-                __builder2.AddComponentParameter(38, "Text", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_model.JY_SampleCode)));
-                __builder2.AddComponentParameter(39, "TextChanged", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.String>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.JY_SampleCode = __value, _model.JY_SampleCode)))));
-                __builder2.AddComponentParameter(40, "TextExpression", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => _model.JY_SampleCode)));
+                __builder2.AddComponentParameter(37, "Placeholder", "请录入采样编号");
+                __builder2.AddComponentParameter(38, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_model.JY_SampleCode));
+                __builder2.AddComponentParameter(39, "TextChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.String>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.JY_SampleCode = __value, _model.JY_SampleCode))));
+                __builder2.AddComponentParameter(40, "TextExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => _model.JY_SampleCode));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(41, "\r\n                                            ");
                 __builder2.OpenElement(42, "button");
@@ -86,10 +86,10 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.OpenElement(51, "div");
                 __builder2.AddAttribute(52, "class", "col-6");
                 __builder2.OpenComponent<sysaRen.Mobile.Components.Module.LabelExPE>(53);
-                __builder2.AddComponentParameter(54, "Text", (object)("丙氨酸氨基转移酶"));
+                __builder2.AddComponentParameter(54, "Text", "丙氨酸氨基转移酶");
                 // Shows the value from the previous exam next to the input. When there is no
                 // previous exam the label gets null.
-                __builder2.AddComponentParameter(55, "Value", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_02)));
+                __builder2.AddComponentParameter(55, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_02));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(56, "\r\n                                        ");
                 __builder2.OpenElement(57, "div");
@@ -105,8 +105,8 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.OpenElement(69, "div");
                 __builder2.AddAttribute(70, "class", "col-6");
                 __builder2.OpenComponent<sysaRen.Mobile.Components.Module.LabelExPE>(71);
-                __builder2.AddComponentParameter(72, "Text", (object)("胆红素"));
-                __builder2.AddComponentParameter(73, "Value", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_03)));
+                __builder2.AddComponentParameter(72, "Text", "胆红素");
+                __builder2.AddComponentParameter(73, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_03));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(74, "\r\n                                        ");
                 __builder2.OpenElement(75, "div");
@@ -122,8 +122,8 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.OpenElement(87, "div");
                 __builder2.AddAttribute(88, "class", "col-6");
                 __builder2.OpenComponent<sysaRen.Mobile.Components.Module.LabelExPE>(89);
-                __builder2.AddComponentParameter(90, "Text", (object)("血红蛋白"));
-                __builder2.AddComponentParameter(91, "Value", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_51)));
+                __builder2.AddComponentParameter(90, "Text", "血红蛋白");
+                __builder2.AddComponentParameter(91, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_51));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(92, "\r\n                                        ");
                 __builder2.OpenElement(93, "div");
@@ -139,8 +139,8 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.OpenElement(105, "div");
                 __builder2.AddAttribute(106, "class", "col-6");
                 __builder2.OpenComponent<sysaRen.Mobile.Components.Module.LabelExPE>(107);
-                __builder2.AddComponentParameter(108, "Text", (object)("乙肝表面抗原"));
-                __builder2.AddComponentParameter(109, "Value", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_52)));
+                __builder2.AddComponentParameter(108, "Text", "乙肝表面抗原");
+                __builder2.AddComponentParameter(109, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Object>(_model.Ex_PE_Last?.JY_52));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(110, "\r\n                                        ");
                 __builder2.OpenElement(111, "div");
@@ -163,11 +163,11 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                     __builder2.AddAttribute(125, "class", "col-12");
                     __builder2.AddMarkupContent(126, "<label class=\"form-label\">血常规报告</label>\r\n                                            ");
                     __builder2.OpenComponent<sysaRen.Mobile.Components.Module.DocScanButton>(127);
-                    __builder2.AddComponentParameter(128, "Type", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(2)));
-                    __builder2.AddComponentParameter(129, "PEGuid", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Guid>(_model.Guid)));
+                    __builder2.AddComponentParameter(128, "Type", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(2));
+                    __builder2.AddComponentParameter(129, "PEGuid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Guid>(_model.Guid));
                     // Scanning a report is blocked whenever the loaded record has a tip message,
                     // matching the footer's view of the record.
-                    __builder2.AddComponentParameter(130, "Disabled", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(!string.IsNullOrEmpty(_tipMessage))));
+                    __builder2.AddComponentParameter(130, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(!string.IsNullOrEmpty(_tipMessage)));
                     __builder2.AddComponentReferenceCapture(131, (__value) => {
                         _docScanButton = (sysaRen.Mobile.Components.Module.DocScanButton)__value;
                     }
@@ -182,12 +182,12 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.OpenElement(136, "div");
                 __builder2.AddAttribute(137, "class", "position-relative input_unit");
                 __builder2.OpenComponent<sysaRen.Mobile.Components.Module.InputExRadio<System.Int32>>(138);
-                __builder2.AddComponentParameter(139, "Title", (object)("检查情况"));
+                __builder2.AddComponentParameter(139, "Title", "检查情况");
                 // Exam status choices come from the general dictionary. The value 10 used above
                 // must exist among them for a loaded record to show a selection.
-                __builder2.AddComponentParameter(140, "SelectItems", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.List<sysaRen.Mobile.Class.Entity.Struct.SelectItem>>(sysaRen.Mobile.Class.Helper.DictHelper.GetSymptoms("GEN", "检查情况", false))));
-                __builder2.AddComponentParameter(141, "Value", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(_model.JY_Situation)));
-                __builder2.AddComponentParameter(142, "ValueChanged", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.Int32>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Int32>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.JY_Situation = __value, _model.JY_Situation)))));
+                __builder2.AddComponentParameter(140, "SelectItems", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.List<sysaRen.Mobile.Class.Entity.Struct.SelectItem>>(sysaRen.Mobile.Class.Helper.DictHelper.GetSymptoms("GEN", "检查情况", false)));
+                __builder2.AddComponentParameter(141, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(_model.JY_Situation));
+                __builder2.AddComponentParameter(142, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.Int32>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Int32>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.JY_Situation = __value, _model.JY_Situation))));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(143, "\r\n                                            ");
                 __builder2.AddMarkupContent(144, "<small class=\"position-absolute top-50 end-0 translate-middle-y me-2\"><i class=\"bi bi-chevron-down\"></i></small>");
@@ -200,10 +200,10 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 __builder2.AddAttribute(150, "class", "col-12");
                 __builder2.AddMarkupContent(151, "<label class=\"form-label\">其他说明</label>\r\n                                        ");
                 __builder2.OpenComponent<global::Blazorise.MemoEdit>(152);
-                __builder2.AddComponentParameter(153, "Placeholder", (object)("请输入其他说明"));
-                __builder2.AddComponentParameter(154, "Text", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_model.JY_Description)));
-                __builder2.AddComponentParameter(155, "TextChanged", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.String>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.JY_Description = __value, _model.JY_Description)))));
-                __builder2.AddComponentParameter(156, "TextExpression", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => _model.JY_Description)));
+                __builder2.AddComponentParameter(153, "Placeholder", "请输入其他说明");
+                __builder2.AddComponentParameter(154, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_model.JY_Description));
+                __builder2.AddComponentParameter(155, "TextChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.String>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.JY_Description = __value, _model.JY_Description))));
+                __builder2.AddComponentParameter(156, "TextExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => _model.JY_Description));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(157, "\r\n                                        ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._实验室.TypeInference.CreateValidationMessage_10<System.String>(__builder2, 158, 159, () => _model.JY_Description);
@@ -223,11 +223,11 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             __builder.OpenComponent<global::sysaRen.Mobile.Components.Pages.体检中心._Footer_PE>(161);
             // The footer's scan button passes an empty code so the camera popup opens.
             // StudentOnClick instead supplies the chosen code directly.
-            __builder.AddComponentParameter(162, "ScanCodeOnClick", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_ScanCode("")))));
-            __builder.AddComponentParameter(163, "StudentOnClick", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.String>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, OnClick_ScanCode))));
-            __builder.AddComponentParameter(164, "Specialty", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_specialty)));
-            __builder.AddComponentParameter(165, "SubmitOnClick", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_Submit()))));
-            __builder.AddComponentParameter(166, "TipMessage", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_tipMessage)));
+            __builder.AddComponentParameter(162, "ScanCodeOnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_ScanCode(""))));
+            __builder.AddComponentParameter(163, "StudentOnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<System.String>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, OnClick_ScanCode)));
+            __builder.AddComponentParameter(164, "Specialty", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_specialty));
+            __builder.AddComponentParameter(165, "SubmitOnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_Submit())));
+            __builder.AddComponentParameter(166, "TipMessage", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_tipMessage));
             __builder.CloseComponent();
         }
         #pragma warning restore 1998

@@ -83,7 +83,7 @@ public class _耳鼻喉 : ComponentBase
         builder.AddComponentParameter(16, "ScanCodeOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_ScanCode()));
         // Picking a student from the footer reuses the scan path with that student's code, so both
         // routes load the record the same way.
-        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnClick_ScanCode)));
+        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, OnClick_ScanCode));
         builder.AddComponentParameter(18, "Specialty", _specialty);
         builder.AddComponentParameter(19, "SubmitOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick_Submit));
         builder.AddComponentParameter(20, "TipMessage", _tipMessage);

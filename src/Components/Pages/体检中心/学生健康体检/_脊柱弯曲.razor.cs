@@ -249,7 +249,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddComponentParameter(109, "Text", "躯干旋转角度");
             // Shows the same field from the previous examination beside the current entry, for
             // comparison; empty when there is none.
-            builder.AddComponentParameter(110, "Value", (object?)_model.Ex_PE_Last?.JZ_03);
+            builder.AddComponentParameter(110, "Value", _model.Ex_PE_Last?.JZ_03);
             builder.CloseComponent();
             builder.OpenElement(112, "div");
             builder.AddAttribute(113, "class", "position-relative input_unit");
@@ -289,7 +289,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(142, "class", "col-6");
             builder.OpenComponent<LabelExPE>(143);
             builder.AddComponentParameter(144, "Text", "躯干旋转角度");
-            builder.AddComponentParameter(145, "Value", (object?)_model.Ex_PE_Last?.JZ_05);
+            builder.AddComponentParameter(145, "Value", _model.Ex_PE_Last?.JZ_05);
             builder.CloseComponent();
             builder.OpenElement(147, "div");
             builder.AddAttribute(148, "class", "position-relative input_unit");
@@ -329,7 +329,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(177, "class", "col-6");
             builder.OpenComponent<LabelExPE>(178);
             builder.AddComponentParameter(179, "Text", "躯干旋转角度");
-            builder.AddComponentParameter(180, "Value", (object?)_model.Ex_PE_Last?.JZ_07);
+            builder.AddComponentParameter(180, "Value", _model.Ex_PE_Last?.JZ_07);
             builder.CloseComponent();
             builder.OpenElement(182, "div");
             builder.AddAttribute(183, "class", "position-relative input_unit");
@@ -374,7 +374,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(212, "class", "col-4");
                 builder.OpenComponent<LabelExPE>(213);
                 builder.AddComponentParameter(214, "Text", "胸段");
-                builder.AddComponentParameter(215, "Value", (object?)_model.Ex_PE_Last?.JZ_09);
+                builder.AddComponentParameter(215, "Value", _model.Ex_PE_Last?.JZ_09);
                 builder.CloseComponent();
                 builder.OpenElement(217, "div");
                 builder.AddAttribute(218, "class", "position-relative input_unit");
@@ -395,7 +395,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(231, "class", "col-4");
                 builder.OpenComponent<LabelExPE>(232);
                 builder.AddComponentParameter(233, "Text", "腰胸段");
-                builder.AddComponentParameter(234, "Value", (object?)_model.Ex_PE_Last?.JZ_10);
+                builder.AddComponentParameter(234, "Value", _model.Ex_PE_Last?.JZ_10);
                 builder.CloseComponent();
                 builder.OpenElement(236, "div");
                 builder.AddAttribute(237, "class", "position-relative input_unit");
@@ -416,7 +416,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(250, "class", "col-4");
                 builder.OpenComponent<LabelExPE>(251);
                 builder.AddComponentParameter(252, "Text", "腰段");
-                builder.AddComponentParameter(253, "Value", (object?)_model.Ex_PE_Last?.JZ_11);
+                builder.AddComponentParameter(253, "Value", _model.Ex_PE_Last?.JZ_11);
                 builder.CloseComponent();
                 builder.OpenElement(255, "div");
                 builder.AddAttribute(256, "class", "position-relative input_unit");

@@ -85,7 +85,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         builder.OpenComponent<_Footer_PE>(15);
         // Passing an empty code makes OnClick_ScanCode open the scan popup.
         builder.AddComponentParameter(16, "ScanCodeOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_ScanCode("")));
-        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnClick_ScanCode)));
+        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, OnClick_ScanCode));
         builder.AddComponentParameter(18, "Specialty", _specialty);
         // The first submit is unverified. A verified post is made only through the modal.
         builder.AddComponentParameter(19, "SubmitOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_Submit(false)));
@@ -282,7 +282,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         // the same model again with _isVerified set to true.
         if (tResult.Code == 20000)//需要短信验证
         {
-            VibrationExtensions.Vibrate(Vibration.Default, 300);
+            Vibration.Default.Vibrate(300);
             await _verifiedModal.ShowModal(tResult.Message);
             return;
         }
@@ -294,11 +294,11 @@ public class _血压 : ComponentBase, IAsyncDisposable
 
         _toastService.ShowToast("体检信息提交成功！", "bottom", "success", 3000, true);
         // Clearing the model means a further submit is refused until the next scan.
-        await (OnClick_Refresh());
+        await OnClick_Refresh();
         // With the quick-setup option on, the scanner reopens for the next student.
         if (ConfigFileHelper.gQuickSetup.IsAutoOpenScan)
         {
-            await (OnClick_ScanCode());
+            await OnClick_ScanCode();
         }
     }
     private async Task Verified_OnSubmit()

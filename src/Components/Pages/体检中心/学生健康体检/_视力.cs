@@ -82,7 +82,7 @@ _fluentValidationValidator = (global::Blazored.FluentValidation.FluentValidation
                 __builder2.OpenElement(34, "div");
                 __builder2.AddAttribute(35, "class", "col-12");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(36);
-                __builder2.AddComponentParameter(37, "Text", (string)("戴镜类型"));
+                __builder2.AddComponentParameter(37, "Text", "戴镜类型");
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(38, "\r\n                                        ");
                 __builder2.OpenElement(39, "div");
@@ -136,7 +136,7 @@ _model.SL_01
                 __builder2.OpenElement(52, "div");
                 __builder2.AddAttribute(53, "class", "col-6");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(54);
-                __builder2.AddComponentParameter(55, "Text", (string)("右眼"));
+                __builder2.AddComponentParameter(55, "Text", "右眼");
                 // This shows the same field from the student's previous exam beside the input, for
                 // comparison. It stays blank when there is no earlier exam.
                 __builder2.AddComponentParameter(56, "Value", 
@@ -189,7 +189,7 @@ _model.SL_01
                 __builder2.OpenElement(70, "div");
                 __builder2.AddAttribute(71, "class", "col-6");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(72);
-                __builder2.AddComponentParameter(73, "Text", (string)("左眼"));
+                __builder2.AddComponentParameter(73, "Text", "左眼");
                 __builder2.AddComponentParameter(74, "Value", 
 #nullable restore
 #line 48 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
@@ -240,7 +240,7 @@ _model.SL_01
                 __builder2.OpenElement(88, "div");
                 __builder2.AddAttribute(89, "class", "col-6");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(90);
-                __builder2.AddComponentParameter(91, "Text", (string)("右眼"));
+                __builder2.AddComponentParameter(91, "Text", "右眼");
                 __builder2.AddComponentParameter(92, "Value", 
 #nullable restore
 #line 60 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
@@ -286,7 +286,7 @@ _model.SL_01
                 __builder2.OpenElement(104, "div");
                 __builder2.AddAttribute(105, "class", "col-6");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(106);
-                __builder2.AddComponentParameter(107, "Text", (string)("左眼"));
+                __builder2.AddComponentParameter(107, "Text", "左眼");
                 __builder2.AddComponentParameter(108, "Value", 
 #nullable restore
 #line 72 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
@@ -337,7 +337,7 @@ _model.SL_01
                 __builder2.OpenElement(120, "div");
                 __builder2.AddAttribute(121, "class", "col-6");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(122);
-                __builder2.AddComponentParameter(123, "Text", (string)("右眼"));
+                __builder2.AddComponentParameter(123, "Text", "右眼");
                 __builder2.AddComponentParameter(124, "Value", 
 #nullable restore
 #line 87 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
@@ -382,7 +382,7 @@ _model.SL_01
                 __builder2.OpenElement(136, "div");
                 __builder2.AddAttribute(137, "class", "col-6");
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.LabelExPE>(138);
-                __builder2.AddComponentParameter(139, "Text", (string)("左眼"));
+                __builder2.AddComponentParameter(139, "Text", "左眼");
                 __builder2.AddComponentParameter(140, "Value", 
 #nullable restore
 #line 99 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
@@ -434,7 +434,7 @@ _model.SL_01
                 // The status is a non-nullable int, so the radio type is given as int instead of
                 // being taken from the value.
                 __builder2.OpenComponent<global::sysaRen.Mobile.Components.Module.InputExRadio<int>>(157);
-                __builder2.AddComponentParameter(158, "Title", (string)("检查情况"));
+                __builder2.AddComponentParameter(158, "Title", "检查情况");
                 __builder2.AddComponentParameter(159, "SelectItems", sysaRen.Mobile.Class.Helper.DictHelper.GetSymptoms("GEN", "检查情况", false));
                 __builder2.AddComponentParameter(160, "Value", _model.SL_Situation);
                 __builder2.AddComponentParameter(161, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_Situation = __value, _model.SL_Situation)));
@@ -458,7 +458,7 @@ _model.SL_01
                 __builder2.AddAttribute(169, "class", "col-12");
                 __builder2.AddMarkupContent(170, "<label class=\"form-label\">其他说明</label>\r\n                                        ");
                 __builder2.OpenComponent<global::Blazorise.MemoEdit>(171);
-                __builder2.AddComponentParameter(172, "Placeholder", (string)("请输入其他说明"));
+                __builder2.AddComponentParameter(172, "Placeholder", "请输入其他说明");
                 __builder2.AddComponentParameter(173, "Text", _model.SL_Description);
                 __builder2.AddComponentParameter(174, "TextChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_Description = __value, _model.SL_Description)));
                 __builder2.AddComponentParameter(175, "TextExpression", (global::System.Linq.Expressions.Expression<System.Func<string>>)(() => _model.SL_Description));

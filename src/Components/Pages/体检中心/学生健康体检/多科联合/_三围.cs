@@ -85,7 +85,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             // The scan button passes an empty code, which opens the scan popup. StudentOnClick
             // supplies a code directly.
             builder.AddComponentParameter(16, "ScanCodeOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_ScanCode("")));
-            builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnClick_ScanCode)));
+            builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, OnClick_ScanCode));
             builder.AddComponentParameter(18, "SubmitOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick_Submit));
             builder.AddComponentParameter(19, "IsDisplayDevice", true);
             builder.AddComponentParameter(20, "DeviceOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick_Device));

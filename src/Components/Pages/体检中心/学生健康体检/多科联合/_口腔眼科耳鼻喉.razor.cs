@@ -88,7 +88,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
         // An empty code makes OnClick_ScanCode open the scan popup; a picked student passes its
         // code straight through.
         builder.AddComponentParameter(19, "ScanCodeOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_ScanCode("")));
-        builder.AddComponentParameter(20, "StudentOnClick", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnClick_ScanCode)));
+        builder.AddComponentParameter(20, "StudentOnClick", EventCallback.Factory.Create<string>(this, OnClick_ScanCode));
         builder.AddComponentParameter(21, "SubmitOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick_Submit));
         builder.CloseComponent();
     }
