@@ -255,7 +255,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             _model.NK_04 = _model.NK_04 ?? 0;
             // A situation of 0 from the server is turned into 10, so a fresh record opens in the
             // state that requires validation on submit.
-            _model.NK_Situation = _model.NK_Situation == 0 ? 10 : _model.NK_Situation;
+            _model.NK_Situation = _model.NK_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.NK_Situation;
 
             // A new EditContext is built because _model is now a different object; the old context
             // would keep validating the discarded instance.
@@ -283,12 +283,12 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             // Validation runs only when the situation is 10, the value a loaded record is given
             // when the server sends 0; any other situation is submitted without checking the rule
             // set.
-            if(_model.NK_Situation == 10 && !await _fluentValidationValidator!.ValidateAsync(options => { options.IncludeRuleSets(_specialty); }))
+            if(_model.NK_Situation == (int)CheckSituation.正常 && !await _fluentValidationValidator!.ValidateAsync(options => { options.IncludeRuleSets(_specialty); }))
             {
                 return;
             }
 
-            var response = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+            var response = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, true);
 
             if(response.Code != 200)
             {

@@ -322,7 +322,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             _model.KQ_12_F = _model.KQ_12_F ?? 0;
             // A stored 0 becomes 10. 10 is also the only value for which OnClick_Submit runs the
             // validator.
-            _model.KQ_Situation = _model.KQ_Situation == 0 ? 10 : _model.KQ_Situation;
+            _model.KQ_Situation = _model.KQ_Situation == (int)Class.Expansion.CheckSituation.未检 ? (int)Class.Expansion.CheckSituation.正常 : _model.KQ_Situation;
             // The EditContext is bound to a single model instance, so it must be rebuilt after
             // _model is replaced. Otherwise validation and field state would still track the old
             // object.
@@ -347,7 +347,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             }
             // Rule-set validation runs only when KQ_Situation is 10. Any other value is posted
             // without it.
-            if (_model.KQ_Situation == 10)
+            if (_model.KQ_Situation == (int)Class.Expansion.CheckSituation.正常)
             {
                 if (!await _fluentValidationValidator!.ValidateAsync(options =>
                 {

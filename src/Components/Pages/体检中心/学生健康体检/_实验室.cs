@@ -278,7 +278,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         _model = result.Data!;
         // A loaded record with status 0 is shown as 10, so a fresh record starts in the state that
         // turns on validation at submit. Any other value is kept as it came from the server.
-        _model.JY_Situation = _model.JY_Situation == 0 ? 10 : _model.JY_Situation;
+        _model.JY_Situation = _model.JY_Situation == (int)sysaRen.Mobile.Class.Expansion.CheckSituation.未检 ? (int)sysaRen.Mobile.Class.Expansion.CheckSituation.正常 : _model.JY_Situation;
         // The model instance has been replaced, so the edit context must be rebuilt. Otherwise the
         // form and its validation messages would stay tied to the old object, and the validator
         // would check stale data.
@@ -304,7 +304,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         // Field rules run only when the exam status is 10. Any other status is submitted without
         // checking the lab values. The rule set is limited to the current specialty, the same one
         // the validator component uses.
-        bool isValid = _model.JY_Situation != 10 ? true : await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
+        bool isValid = _model.JY_Situation != (int)sysaRen.Mobile.Class.Expansion.CheckSituation.正常 ? true : await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
         if (!isValid)
             return;
 
@@ -317,7 +317,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             return;
         }
 
-        var result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+        var result = await _httpClientExtension.API_SPE_Post((int)sysaRen.Mobile.Class.Expansion.EnumSubmitStatus.已检, _specialty, _model, true);
         if (result.Code != 200)
         {
             _toastService.ShowToast(result.Message!, "bottom", "warning", 3000, true);

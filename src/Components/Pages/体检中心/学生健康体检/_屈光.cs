@@ -91,7 +91,7 @@ using sysaRen.Mobile.Maui;
                          // unrelated to it. When SL_Situation is 10 and SL_01 is 3, only the
                          // orthokeratology note is shown. Otherwise the right and left values of
                          // SL_03 are shown.
-                         if (_model.SL_Situation == 10)
+                         if (_model.SL_Situation == (int)CheckSituation.正常)
                         {
                             if (_model.SL_01 == 3)
                             {
@@ -668,7 +668,7 @@ using sysaRen.Mobile.Maui;
             // on this screen. Submit runs the FluentValidation rule set only when the situation is
             // 10, so this default makes new records go through full validation unless the user
             // picks another situation.
-            _model.QG_Situation = _model.QG_Situation == 0 ? 10 : _model.QG_Situation;
+            _model.QG_Situation = _model.QG_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.QG_Situation;
             // A new EditContext is built for the new model object. The form, the validator and the
             // ValidationMessage components are bound through the EditContext, so keeping the old
             // one would leave them validating the previous student's object.
@@ -701,7 +701,7 @@ using sysaRen.Mobile.Maui;
             }
 
             // 验证
-            var vvr = _model.QG_Situation != 10;
+            var vvr = _model.QG_Situation != (int)CheckSituation.正常;
             if (!vvr)
                 vvr = await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
             if (!vvr)
@@ -714,9 +714,8 @@ using sysaRen.Mobile.Maui;
                 return;
             }
 
-            // The arguments 1 and true are passed through to API_SPE_Post unchanged. The whole
-            // model, including the fields shown read-only, is sent.
-            var result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+            // The whole model, including the fields shown read-only, is sent.
+            var result = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, true);
 
             if (result.Code != 200)
             {

@@ -264,7 +264,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
             // A stored status of 0 is shown as 10, and 10 is the only status that triggers the
             // field rules on submit, so a freshly loaded record starts out fully validated.
-            _model.XD_Situation = _model.XD_Situation == 0 ? 10 : _model.XD_Situation;
+            _model.XD_Situation = _model.XD_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.XD_Situation;
             // The record was replaced, so the form needs a new EditContext. The old one would
             // still track and validate the previous object, and the messages would not match the
             // fields shown.
@@ -289,7 +289,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             }
 
             //验证1
-            if (_model.XD_Situation == 10)
+            if (_model.XD_Situation == (int)CheckSituation.正常)
             {
                 //验证
                 bool isValid = await _fluentValidationValidator!.ValidateAsync((ValidationStrategy<object> options) =>
@@ -309,7 +309,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 return;
             }
 
-            BasicResult<string> result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+            BasicResult<string> result = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, true);
             if (result.Code != 200)
             {
                 _toastService.ShowToast(result.Message!, "bottom", "warning", 3000, true);

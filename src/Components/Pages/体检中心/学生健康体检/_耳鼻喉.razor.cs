@@ -245,7 +245,7 @@ public class _耳鼻喉 : ComponentBase
 
         // A status of 0 from the server is read as unset and shown as no abnormality found, so the
         // form opens with that option picked and validation still applies.
-        _model.EB_Situation = _model.EB_Situation == 0 ? (int)EnumSymptom.未见异常 : _model.EB_Situation;
+        _model.EB_Situation = _model.EB_Situation == (int)CheckSituation.未检 ? (int)EnumSymptom.未见异常 : _model.EB_Situation;
 
         // A new edit context is needed because the old one still tracks the replaced model and its
         // validation messages.

@@ -100,7 +100,7 @@ public partial class _肺活量 : ComponentBase, IAsyncDisposable
         _model = _cardResult.Data!;
 
         // 检查情况默认选择
-        _model.FH_Situation = _model.FH_Situation == 0 ? 10 : _model.FH_Situation;
+        _model.FH_Situation = _model.FH_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.FH_Situation;
         // 重置编辑上下文
         _editContext = new EditContext(_model);
 
@@ -121,14 +121,14 @@ public partial class _肺活量 : ComponentBase, IAsyncDisposable
         }
 
         // 验证
-        var _reusltValidate = _model.FH_Situation != 10 || await _fluentValidationValidator.ValidateAsync(options =>
+        var _reusltValidate = _model.FH_Situation != (int)CheckSituation.正常 || await _fluentValidationValidator.ValidateAsync(options =>
         {
             options.IncludeRuleSets(_specialty);
         });
         if (!_reusltValidate) return;
 
         // 提交体检信息
-        var _basicResult = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, _isVerified);
+        var _basicResult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, _isVerified);
         // 复核单开单
         if (_basicResult.Code == 20000)
         {

@@ -237,7 +237,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 			_model.XG_01 ??= 0;
 			// Exam status 0 is treated as unset and becomes 10, the status that triggers
 			// validation on submit, so a freshly loaded record starts in the validated state.
-			_model.XG_Situation = _model.XG_Situation == 0 ? 10 : _model.XG_Situation;
+			_model.XG_Situation = _model.XG_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.XG_Situation;
 			// The edit context must be rebuilt after replacing the model, otherwise validation and
 			// the validation messages would track the previous object.
 			_editContext = new(_model);
@@ -263,7 +263,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
 			// Only status 10 is validated, and only against the rule set named by the specialty
 			// code; any other status is submitted without validation.
-			if (_model.XG_Situation == 10)
+			if (_model.XG_Situation == (int)CheckSituation.正常)
 			{
 				// The same rule set as the validator's Options is passed here, so the explicit
 				// check on submit and the field messages use the same rules.
@@ -273,7 +273,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 				}
 			}
 
-			BasicResult<string> result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model);
+			BasicResult<string> result = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model);
 			if (result.Code != 200)
 			{
 				_toastService.ShowToast(result.Message, "bottom", "warning");

@@ -709,7 +709,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
             // A situation of 0 counts as unset and becomes 10; 10 is also the only situation for
             // which submit runs full validation.
-            _model.JZ_Situation = (_model.JZ_Situation == 0) ? 10 : _model.JZ_Situation;
+            _model.JZ_Situation = (_model.JZ_Situation == (int)CheckSituation.未检) ? (int)CheckSituation.正常 : _model.JZ_Situation;
 
             // A fresh EditContext is required because _model now points to the object returned by
             // the API.
@@ -739,12 +739,12 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
             // Validation runs only when the situation is 10; any other situation skips validation
             // and submits the record as entered.
-            if (_model.JZ_Situation!=10 || await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty)))
+            if (_model.JZ_Situation!=(int)CheckSituation.正常 || await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty)))
             {
                 // The conclusions are always recomputed before posting, so the submitted values
                 // come from CalcJZ rather than the visible choices.
                 AutoEvaluate();
-                var response = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+                var response = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, true);
                 if (response.Code != 200)
                 {
                     _toastService.ShowToast(response.Message, "bottom", "warning");

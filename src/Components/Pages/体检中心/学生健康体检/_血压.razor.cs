@@ -249,7 +249,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         _model = tResult.Data!;
         // A record with no status (0) is shown with status 10, the only status under which
         // OnClick_Submit runs the field validation.
-        _model.XY_Situation = (_model.XY_Situation == 0) ? 10 : _model.XY_Situation;
+        _model.XY_Situation = (_model.XY_Situation == (int)CheckSituation.未检) ? (int)CheckSituation.正常 : _model.XY_Situation;
         // A new EditContext is needed for the new model instance; otherwise validation and
         // messages would still track the old object.
         _editContext = new(_model);
@@ -268,7 +268,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         }
         // Field validation runs only when XY_Situation is 10. Any other status is posted without
         // checking the _specialty rule set, so readings may be empty.
-        var _bValid = (_model.XY_Situation != 10) ? true : await _fluentValidationValidator.ValidateAsync(options =>
+        var _bValid = (_model.XY_Situation != (int)CheckSituation.正常) ? true : await _fluentValidationValidator.ValidateAsync(options =>
         {
             options.IncludeRuleSets(_specialty);
         });
@@ -277,7 +277,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
             return;
         }
 
-        var tResult = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, _isVerified);
+        var tResult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, _isVerified);
         // The record is not stored here. The modal's submit calls Verified_OnSubmit, which posts
         // the same model again with _isVerified set to true.
         if (tResult.Code == 20000)//需要短信验证

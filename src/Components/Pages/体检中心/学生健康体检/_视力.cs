@@ -604,7 +604,7 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
             _model.SL_01 = _model.SL_01 ?? 4;
             // A zero status is turned into 10 so the form opens with the status that triggers full
             // validation on submit.
-            _model.SL_Situation = _model.SL_Situation == 0 ? 10 : _model.SL_Situation;
+            _model.SL_Situation = _model.SL_Situation == (int)global::sysaRen.Mobile.Class.Expansion.CheckSituation.未检 ? (int)global::sysaRen.Mobile.Class.Expansion.CheckSituation.正常 : _model.SL_Situation;
             // The EditContext has to be rebuilt whenever _model is replaced. If the old context
             // were kept, field tracking and validation would keep pointing at the previous
             // student's object.
@@ -643,14 +643,14 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
             // Validation runs only when the status is 10, which is also the default set on load.
             // Any other status skips the validator entirely, because the || short-circuits, and
             // the record is submitted as entered.
-            var isValid = _model.SL_Situation != 10
+            var isValid = _model.SL_Situation != (int)global::sysaRen.Mobile.Class.Expansion.CheckSituation.正常
                 || await _fluentValidationValidator.ValidateAsync(options => { options.IncludeRuleSets(new string[] { _specialty }); });
             if (!isValid)
             {
                 return;
             }
 
-            var result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, isVerified);
+            var result = await _httpClientExtension.API_SPE_Post((int)global::sysaRen.Mobile.Class.Expansion.EnumSubmitStatus.已检, _specialty, _model, isVerified);
             // Code 20000 means the server wants confirmation. The modal shows the server's
             // message, and confirming it calls Verified_OnSubmit, which runs this whole method
             // again with isVerified true.

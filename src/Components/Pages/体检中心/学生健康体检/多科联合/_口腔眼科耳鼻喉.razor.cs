@@ -393,14 +393,14 @@ public class _口腔眼科耳鼻喉 : ComponentBase
         // A stored situation of 0 becomes 10, and submit validates a section's rule set only when
         // its situation is 10, so a freshly loaded record is validated for every section unless
         // staff change the situation.
-        _model.KQ_Situation = _model.KQ_Situation == 0 ? 10 : _model.KQ_Situation;
+        _model.KQ_Situation = _model.KQ_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.KQ_Situation;
         _model.YK_01 = _model.YK_01 ?? 0;
         _model.YK_02 = _model.YK_02 ?? 0;
         _model.YK_03 = _model.YK_03 ?? 0;
         _model.YK_51 = _model.YK_51 ?? 0;
         _model.YK_52 = _model.YK_52 ?? 0;
         _model.YK_54 = _model.YK_54 ?? 0;
-        _model.YK_Situation = _model.YK_Situation == 0 ? 10 : _model.YK_Situation;
+        _model.YK_Situation = _model.YK_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.YK_Situation;
         _model.EB_01_L = _model.EB_01_L ?? 0;
         _model.EB_01_R = _model.EB_01_R ?? 0;
         _model.EB_02 = _model.EB_02 ?? 0;
@@ -408,7 +408,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
         _model.EB_04 = _model.EB_04 ?? 0;
         _model.EB_05 = _model.EB_05 ?? 0;
         _model.EB_51 = _model.EB_51 ?? 0;
-        _model.EB_Situation = _model.EB_Situation == 0 ? 10 : _model.EB_Situation;
+        _model.EB_Situation = _model.EB_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.EB_Situation;
 
 
 
@@ -440,7 +440,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
 
         // Each section is validated on its own rule set and submission stops at the first section
         // that fails, so later sections are not checked until earlier ones pass.
-        if (_model.KQ_Situation == 10)
+        if (_model.KQ_Situation == (int)CheckSituation.正常)
         {
             verification = await _fluentValidationValidator.ValidateAsync(options =>
             {
@@ -449,7 +449,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
             if (!verification)
                 return;
         }
-        if (_model.YK_Situation == 10)
+        if (_model.YK_Situation == (int)CheckSituation.正常)
         {
             verification = await _fluentValidationValidator.ValidateAsync(options =>
             {
@@ -458,7 +458,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
             if (!verification)
                 return;
         }
-        if (_model.EB_Situation == 10)
+        if (_model.EB_Situation == (int)CheckSituation.正常)
         {
             verification = await _fluentValidationValidator.ValidateAsync(options =>
             {
@@ -470,7 +470,7 @@ public class _口腔眼科耳鼻喉 : ComponentBase
 
         // All three specialties are posted together, including sections whose situation skipped
         // validation.
-        var result = await _httpClientExtension.API_SPE_Post(1, _specialtys, _model, true);
+        var result = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialtys, _model, true);
         if (result.Code != 200)
         {
             _toastService.ShowToast(result.Message, "bottom", "warning", 3000);

@@ -524,7 +524,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
                 return;
 
             // 提交体检数据
-            var validationresult = await _httpClientExtension.API_SPE_Post(1, _specialtys, _model, _isVerified);
+            var validationresult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialtys, _model, _isVerified);
             // A response code of 20000 means the server wants an identity confirmation before it
             // accepts this record. The modal is shown and the method returns without resetting.
             // Submission resumes only through Verified_OnSubmit, which re-enters this method with

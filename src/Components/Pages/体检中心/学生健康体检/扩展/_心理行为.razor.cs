@@ -98,7 +98,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.扩展
             _model.ZE_03 = _model.ZE_03 ?? 0;
             // A stored 0 is treated as unset and becomes 10, the only value for which submit runs
             // the validation rules.
-            _model.ZE_Situation = _model.ZE_Situation == 0 ? 10 : _model.ZE_Situation;
+            _model.ZE_Situation = _model.ZE_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.ZE_Situation;
             // The form binds and validates through this context, so it has to be rebuilt whenever
             // _model is replaced, or the form keeps editing the old object.
             _editContext = new EditContext(_model);
@@ -125,7 +125,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.扩展
 
             //根据检查情况，决定是否调用验证规则
             bool isValid;
-            if (_model.ZE_Situation != 10)
+            if (_model.ZE_Situation != (int)CheckSituation.正常)
             {
                 isValid = true;
             }
