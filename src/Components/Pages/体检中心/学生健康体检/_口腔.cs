@@ -405,11 +405,11 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                     item.Description = "";
                 }
             }
-            var temp = _tooths.Find(w => w.Type == value.Item1)?.Items.Find(w => w.SN == value.Item2);
-            if (temp != null)
+            var tooth = _tooths.Find(w => w.Type == value.Item1)?.Items.Find(w => w.SN == value.Item2);
+            if (tooth != null)
             {
-                temp.State = value.Item3;
-                temp.Description = value.Item4;
+                tooth.State = value.Item3;
+                tooth.Description = value.Item4;
             }
             // All six counts are recomputed from the tooth marks and overwrite whatever was typed
             // into the number fields. 乳牙 is counted with lowercase d/m/f and 恒牙 with uppercase

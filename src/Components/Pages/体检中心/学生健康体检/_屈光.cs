@@ -654,16 +654,16 @@ using sysaRen.Mobile.Maui;
             if (string.IsNullOrEmpty(code))
                 return;
 
-            var model = await _httpClientExtension.API_SPE_Get(_specialty, code);
+            var result = await _httpClientExtension.API_SPE_Get(_specialty, code);
             // On a non-200 response the current model is kept, so the previously loaded student
             // stays on screen.
-            if (model.Code != 200)
+            if (result.Code != 200)
             {
-                _toastService.ShowToast(model.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
                 return;
             }
 
-            _model = model.Data;
+            _model = result.Data;
             // A student record that comes back with QG_Situation of 0 is treated as situation 10
             // on this screen. Submit runs the FluentValidation rule set only when the situation is
             // 10, so this default makes new records go through full validation unless the user
@@ -701,10 +701,10 @@ using sysaRen.Mobile.Maui;
             }
 
             // 验证
-            var vvr = _model.QG_Situation != (int)CheckSituation.正常;
-            if (!vvr)
-                vvr = await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
-            if (!vvr)
+            var isValid = _model.QG_Situation != (int)CheckSituation.正常;
+            if (!isValid)
+                isValid = await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
+            if (!isValid)
                 return;
 
             // 体检单

@@ -269,11 +269,11 @@ public class _耳鼻喉 : ComponentBase
 
         // Validation runs only when the overall status is no abnormality found; any other status
         // skips the rule set and submits as entered.
-        bool _res = _model.EB_Situation != (int)EnumSymptom.未见异常
+        bool _isValid = _model.EB_Situation != (int)EnumSymptom.未见异常
                  ? true
                  : await _fluentValidationValidator.ValidateAsync(options => { options.IncludeRuleSets(_specialty); });
 
-        if (!_res)
+        if (!_isValid)
         {
             return;
         }

@@ -58,11 +58,11 @@ public partial class _肺活量 : ComponentBase, IAsyncDisposable
         InitModel();
 
         // 从页面参数中获取 code
-        var Code = CommandHelper.GetQueryParam(_navigationManager.Uri, "code");
+        var code = CommandHelper.GetQueryParam(_navigationManager.Uri, "code");
         // A code passed in the query string loads the student directly and skips the scan popup.
-        if (!string.IsNullOrEmpty(Code))
+        if (!string.IsNullOrEmpty(code))
         {
-            await OnClick_ScanCode(Code);
+            await OnClick_ScanCode(code);
         }
     }
 
@@ -121,11 +121,11 @@ public partial class _肺活量 : ComponentBase, IAsyncDisposable
         }
 
         // 验证
-        var _reusltValidate = _model.FH_Situation != (int)CheckSituation.正常 || await _fluentValidationValidator.ValidateAsync(options =>
+        var _isValid = _model.FH_Situation != (int)CheckSituation.正常 || await _fluentValidationValidator.ValidateAsync(options =>
         {
             options.IncludeRuleSets(_specialty);
         });
-        if (!_reusltValidate) return;
+        if (!_isValid) return;
 
         // 提交体检信息
         var _basicResult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, _isVerified);

@@ -801,7 +801,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         /// Receives three signed readings in the order thoracic, thoracolumbar, lumbar; each entry
         /// may be null when that segment was not measured.
         /// </summary>
-        private void RulerOnValueChanged(int?[] vlaues)
+        private void RulerOnValueChanged(int?[] values)
         {
             // In test mode 1 the readings are motion-test angles: the test is marked as done and
             // each non-null reading is stored as an absolute value, while a null reading keeps the
@@ -809,9 +809,9 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             if (_spineRuler.TestMode == 1)
             {
                 _model.JZ_08 = 1;
-                _model.JZ_09 = CommandHelper.ToAbs(vlaues[0]) ?? _model.JZ_09;
-                _model.JZ_10 = CommandHelper.ToAbs(vlaues[1]) ?? _model.JZ_10;
-                _model.JZ_11 = CommandHelper.ToAbs(vlaues[2]) ?? _model.JZ_11;
+                _model.JZ_09 = CommandHelper.ToAbs(values[0]) ?? _model.JZ_09;
+                _model.JZ_10 = CommandHelper.ToAbs(values[1]) ?? _model.JZ_10;
+                _model.JZ_11 = CommandHelper.ToAbs(values[2]) ?? _model.JZ_11;
             }
             else
             {
@@ -819,24 +819,24 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 // value becomes the ATR, and the sign sets the side only when ATR is at least 5.
                 // For example, -7 gives ATR 7 and side 2, +6 gives ATR 6 and side 1, and -3 gives
                 // ATR 3 and side 0.
-                if (vlaues[0] != null)
+                if (values[0] != null)
                 {
-                    var atr = CommandHelper.ToAbs(vlaues[0])!.Value;
-                    _model.JZ_02 = (atr >= 5) ? (vlaues[0] >= 0 ? 1 : 2) : 0;
+                    var atr = CommandHelper.ToAbs(values[0])!.Value;
+                    _model.JZ_02 = (atr >= 5) ? (values[0] >= 0 ? 1 : 2) : 0;
                     _model.JZ_03 = atr;
                 }
 
-                if (vlaues[1] != null)
+                if (values[1] != null)
                 {
-                    var atr = CommandHelper.ToAbs(vlaues[1])!.Value;
-                    _model.JZ_04 = (atr >= 5) ? (vlaues[1] >= 0 ? 1 : 2) : 0;
+                    var atr = CommandHelper.ToAbs(values[1])!.Value;
+                    _model.JZ_04 = (atr >= 5) ? (values[1] >= 0 ? 1 : 2) : 0;
                     _model.JZ_05 = atr;
                 }
 
-                if (vlaues[2] != null)
+                if (values[2] != null)
                 {
-                    var atr = CommandHelper.ToAbs(vlaues[2])!.Value;
-                    _model.JZ_06 = (atr >= 5) ? (vlaues[2] >= 0 ? 1 : 2) : 0;
+                    var atr = CommandHelper.ToAbs(values[2])!.Value;
+                    _model.JZ_06 = (atr >= 5) ? (values[2] >= 0 ? 1 : 2) : 0;
                     _model.JZ_07 = atr;
                 }
             }

@@ -500,8 +500,8 @@ public class _口腔眼科耳鼻喉 : ComponentBase
         await _colorTest.ShowOffcanvas();
     }
 
-    private void ColorTestOnValueChanged(int vlaue)
+    private void ColorTestOnValueChanged(int value)
     {
-        _model.YK_03 = vlaue;
+        _model.YK_03 = value;
     }
 }

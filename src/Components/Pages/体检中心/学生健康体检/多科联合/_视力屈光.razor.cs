@@ -524,22 +524,22 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
                 return;
 
             // 提交体检数据
-            var validationresult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialtys, _model, _isVerified);
+            var result = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialtys, _model, _isVerified);
             // A response code of 20000 means the server wants an identity confirmation before it
             // accepts this record. The modal is shown and the method returns without resetting.
             // Submission resumes only through Verified_OnSubmit, which re-enters this method with
             // _isVerified set to true.
-            if (validationresult.Code ==20000) // 需要身份核验确认
+            if (result.Code ==20000) // 需要身份核验确认
             {
                 Vibration.Default.Vibrate(300);
 
-                await _verifiedModal.ShowModal(validationresult.Message);
+                await _verifiedModal.ShowModal(result.Message);
 
                 return; // 等待用户扫码
             }
-            else if (validationresult.Code != 200)
+            else if (result.Code != 200)
             {
-                _toastService.ShowToast(validationresult.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
                 return;
             }
 
