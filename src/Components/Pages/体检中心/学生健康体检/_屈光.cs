@@ -791,10 +791,8 @@ using sysaRen.Mobile.Maui;
                 // In HTTP mode a single reading is fetched and applied, and the connection state
                 // is left unchanged. The "获取屈光数据" button and the student hand-off in
                 // DeviceOperation therefore stay inactive for HTTP devices.
-                var model = (await _deviceService.HttpGet()) as DeviceService.Refraction;
-                // A null or non-Refraction result reaches OnDeviceValue as null and is ignored
-                // there.
-                OnDeviceValue(null, model);
+                // A null or non-Refraction result is ignored by OnDeviceValue.
+                OnDeviceValue(null, await _deviceService.HttpGet());
             }
             else
             {

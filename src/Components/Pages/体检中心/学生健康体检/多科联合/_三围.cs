@@ -415,8 +415,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
                 // can re-measure freely without pressing reset.
                 if (_checkItems.Count == 1)
                 {
-                    string currentItem = _checkItems[0];
-                    switch (currentItem)
+                    switch (_checkItems[0])
                     {
                         case "腰围":
                             _model.XT_03 = value;
