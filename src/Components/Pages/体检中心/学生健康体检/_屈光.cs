@@ -91,7 +91,7 @@ using sysaRen.Mobile.Maui;
                          // unrelated to it. When SL_Situation is 10 and SL_01 is 3, only the
                          // orthokeratology note is shown. Otherwise the right and left values of
                          // SL_03 are shown.
-                         if (_model.SL_Situation == 10)
+                         if (_model.SL_Situation == (int)CheckSituation.正常)
                         {
                             if (_model.SL_01 == 3)
                             {
@@ -654,21 +654,21 @@ using sysaRen.Mobile.Maui;
             if (string.IsNullOrEmpty(code))
                 return;
 
-            var model = await _httpClientExtension.API_SPE_Get(_specialty, code);
+            var result = await _httpClientExtension.API_SPE_Get(_specialty, code);
             // On a non-200 response the current model is kept, so the previously loaded student
             // stays on screen.
-            if (model.Code != 200)
+            if (result.Code != 200)
             {
-                _toastService.ShowToast(model.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
                 return;
             }
 
-            _model = model.Data;
+            _model = result.Data;
             // A student record that comes back with QG_Situation of 0 is treated as situation 10
             // on this screen. Submit runs the FluentValidation rule set only when the situation is
             // 10, so this default makes new records go through full validation unless the user
             // picks another situation.
-            _model.QG_Situation = _model.QG_Situation == 0 ? 10 : _model.QG_Situation;
+            _model.QG_Situation = _model.QG_Situation == (int)CheckSituation.未检 ? (int)CheckSituation.正常 : _model.QG_Situation;
             // A new EditContext is built for the new model object. The form, the validator and the
             // ValidationMessage components are bound through the EditContext, so keeping the old
             // one would leave them validating the previous student's object.
@@ -701,10 +701,10 @@ using sysaRen.Mobile.Maui;
             }
 
             // 验证
-            var vvr = _model.QG_Situation != 10;
-            if (!vvr)
-                vvr = await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
-            if (!vvr)
+            var isValid = _model.QG_Situation != (int)CheckSituation.正常;
+            if (!isValid)
+                isValid = await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty));
+            if (!isValid)
                 return;
 
             // 体检单
@@ -714,9 +714,8 @@ using sysaRen.Mobile.Maui;
                 return;
             }
 
-            // The arguments 1 and true are passed through to API_SPE_Post unchanged. The whole
-            // model, including the fields shown read-only, is sent.
-            var result = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+            // The whole model, including the fields shown read-only, is sent.
+            var result = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, true);
 
             if (result.Code != 200)
             {
@@ -792,10 +791,8 @@ using sysaRen.Mobile.Maui;
                 // In HTTP mode a single reading is fetched and applied, and the connection state
                 // is left unchanged. The "获取屈光数据" button and the student hand-off in
                 // DeviceOperation therefore stay inactive for HTTP devices.
-                var model = (await _deviceService.HttpGet()) as DeviceService.Refraction;
-                // A null or non-Refraction result reaches OnDeviceValue as null and is ignored
-                // there.
-                OnDeviceValue(null, model);
+                // A null or non-Refraction result is ignored by OnDeviceValue.
+                OnDeviceValue(null, await _deviceService.HttpGet());
             }
             else
             {

@@ -83,7 +83,7 @@ public class _耳鼻喉 : ComponentBase
         builder.AddComponentParameter(16, "ScanCodeOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_ScanCode()));
         // Picking a student from the footer reuses the scan path with that student's code, so both
         // routes load the record the same way.
-        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnClick_ScanCode)));
+        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, OnClick_ScanCode));
         builder.AddComponentParameter(18, "Specialty", _specialty);
         builder.AddComponentParameter(19, "SubmitOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick_Submit));
         builder.AddComponentParameter(20, "TipMessage", _tipMessage);
@@ -245,7 +245,7 @@ public class _耳鼻喉 : ComponentBase
 
         // A status of 0 from the server is read as unset and shown as no abnormality found, so the
         // form opens with that option picked and validation still applies.
-        _model.EB_Situation = _model.EB_Situation == 0 ? (int)EnumSymptom.未见异常 : _model.EB_Situation;
+        _model.EB_Situation = _model.EB_Situation == (int)CheckSituation.未检 ? (int)EnumSymptom.未见异常 : _model.EB_Situation;
 
         // A new edit context is needed because the old one still tracks the replaced model and its
         // validation messages.
@@ -269,11 +269,11 @@ public class _耳鼻喉 : ComponentBase
 
         // Validation runs only when the overall status is no abnormality found; any other status
         // skips the rule set and submits as entered.
-        bool _res = _model.EB_Situation != (int)EnumSymptom.未见异常
+        bool _isValid = _model.EB_Situation != (int)EnumSymptom.未见异常
                  ? true
                  : await _fluentValidationValidator.ValidateAsync(options => { options.IncludeRuleSets(_specialty); });
 
-        if (!_res)
+        if (!_isValid)
         {
             return;
         }

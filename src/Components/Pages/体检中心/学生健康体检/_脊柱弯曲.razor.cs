@@ -249,7 +249,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddComponentParameter(109, "Text", "躯干旋转角度");
             // Shows the same field from the previous examination beside the current entry, for
             // comparison; empty when there is none.
-            builder.AddComponentParameter(110, "Value", (object?)_model.Ex_PE_Last?.JZ_03);
+            builder.AddComponentParameter(110, "Value", _model.Ex_PE_Last?.JZ_03);
             builder.CloseComponent();
             builder.OpenElement(112, "div");
             builder.AddAttribute(113, "class", "position-relative input_unit");
@@ -289,7 +289,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(142, "class", "col-6");
             builder.OpenComponent<LabelExPE>(143);
             builder.AddComponentParameter(144, "Text", "躯干旋转角度");
-            builder.AddComponentParameter(145, "Value", (object?)_model.Ex_PE_Last?.JZ_05);
+            builder.AddComponentParameter(145, "Value", _model.Ex_PE_Last?.JZ_05);
             builder.CloseComponent();
             builder.OpenElement(147, "div");
             builder.AddAttribute(148, "class", "position-relative input_unit");
@@ -329,7 +329,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             builder.AddAttribute(177, "class", "col-6");
             builder.OpenComponent<LabelExPE>(178);
             builder.AddComponentParameter(179, "Text", "躯干旋转角度");
-            builder.AddComponentParameter(180, "Value", (object?)_model.Ex_PE_Last?.JZ_07);
+            builder.AddComponentParameter(180, "Value", _model.Ex_PE_Last?.JZ_07);
             builder.CloseComponent();
             builder.OpenElement(182, "div");
             builder.AddAttribute(183, "class", "position-relative input_unit");
@@ -374,7 +374,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(212, "class", "col-4");
                 builder.OpenComponent<LabelExPE>(213);
                 builder.AddComponentParameter(214, "Text", "胸段");
-                builder.AddComponentParameter(215, "Value", (object?)_model.Ex_PE_Last?.JZ_09);
+                builder.AddComponentParameter(215, "Value", _model.Ex_PE_Last?.JZ_09);
                 builder.CloseComponent();
                 builder.OpenElement(217, "div");
                 builder.AddAttribute(218, "class", "position-relative input_unit");
@@ -395,7 +395,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(231, "class", "col-4");
                 builder.OpenComponent<LabelExPE>(232);
                 builder.AddComponentParameter(233, "Text", "腰胸段");
-                builder.AddComponentParameter(234, "Value", (object?)_model.Ex_PE_Last?.JZ_10);
+                builder.AddComponentParameter(234, "Value", _model.Ex_PE_Last?.JZ_10);
                 builder.CloseComponent();
                 builder.OpenElement(236, "div");
                 builder.AddAttribute(237, "class", "position-relative input_unit");
@@ -416,7 +416,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 builder.AddAttribute(250, "class", "col-4");
                 builder.OpenComponent<LabelExPE>(251);
                 builder.AddComponentParameter(252, "Text", "腰段");
-                builder.AddComponentParameter(253, "Value", (object?)_model.Ex_PE_Last?.JZ_11);
+                builder.AddComponentParameter(253, "Value", _model.Ex_PE_Last?.JZ_11);
                 builder.CloseComponent();
                 builder.OpenElement(255, "div");
                 builder.AddAttribute(256, "class", "position-relative input_unit");
@@ -709,7 +709,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
             // A situation of 0 counts as unset and becomes 10; 10 is also the only situation for
             // which submit runs full validation.
-            _model.JZ_Situation = (_model.JZ_Situation == 0) ? 10 : _model.JZ_Situation;
+            _model.JZ_Situation = (_model.JZ_Situation == (int)CheckSituation.未检) ? (int)CheckSituation.正常 : _model.JZ_Situation;
 
             // A fresh EditContext is required because _model now points to the object returned by
             // the API.
@@ -739,12 +739,12 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 
             // Validation runs only when the situation is 10; any other situation skips validation
             // and submits the record as entered.
-            if (_model.JZ_Situation!=10 || await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty)))
+            if (_model.JZ_Situation!=(int)CheckSituation.正常 || await _fluentValidationValidator.ValidateAsync(options => options.IncludeRuleSets(_specialty)))
             {
                 // The conclusions are always recomputed before posting, so the submitted values
                 // come from CalcJZ rather than the visible choices.
                 AutoEvaluate();
-                var response = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, true);
+                var response = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, true);
                 if (response.Code != 200)
                 {
                     _toastService.ShowToast(response.Message, "bottom", "warning");
@@ -801,7 +801,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
         /// Receives three signed readings in the order thoracic, thoracolumbar, lumbar; each entry
         /// may be null when that segment was not measured.
         /// </summary>
-        private void RulerOnValueChanged(int?[] vlaues)
+        private void RulerOnValueChanged(int?[] values)
         {
             // In test mode 1 the readings are motion-test angles: the test is marked as done and
             // each non-null reading is stored as an absolute value, while a null reading keeps the
@@ -809,9 +809,9 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
             if (_spineRuler.TestMode == 1)
             {
                 _model.JZ_08 = 1;
-                _model.JZ_09 = CommandHelper.ToAbs(vlaues[0]) ?? _model.JZ_09;
-                _model.JZ_10 = CommandHelper.ToAbs(vlaues[1]) ?? _model.JZ_10;
-                _model.JZ_11 = CommandHelper.ToAbs(vlaues[2]) ?? _model.JZ_11;
+                _model.JZ_09 = CommandHelper.ToAbs(values[0]) ?? _model.JZ_09;
+                _model.JZ_10 = CommandHelper.ToAbs(values[1]) ?? _model.JZ_10;
+                _model.JZ_11 = CommandHelper.ToAbs(values[2]) ?? _model.JZ_11;
             }
             else
             {
@@ -819,24 +819,24 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
                 // value becomes the ATR, and the sign sets the side only when ATR is at least 5.
                 // For example, -7 gives ATR 7 and side 2, +6 gives ATR 6 and side 1, and -3 gives
                 // ATR 3 and side 0.
-                if (vlaues[0] != null)
+                if (values[0] != null)
                 {
-                    var atr = CommandHelper.ToAbs(vlaues[0])!.Value;
-                    _model.JZ_02 = (atr >= 5) ? (vlaues[0] >= 0 ? 1 : 2) : 0;
+                    var atr = CommandHelper.ToAbs(values[0])!.Value;
+                    _model.JZ_02 = (atr >= 5) ? (values[0] >= 0 ? 1 : 2) : 0;
                     _model.JZ_03 = atr;
                 }
 
-                if (vlaues[1] != null)
+                if (values[1] != null)
                 {
-                    var atr = CommandHelper.ToAbs(vlaues[1])!.Value;
-                    _model.JZ_04 = (atr >= 5) ? (vlaues[1] >= 0 ? 1 : 2) : 0;
+                    var atr = CommandHelper.ToAbs(values[1])!.Value;
+                    _model.JZ_04 = (atr >= 5) ? (values[1] >= 0 ? 1 : 2) : 0;
                     _model.JZ_05 = atr;
                 }
 
-                if (vlaues[2] != null)
+                if (values[2] != null)
                 {
-                    var atr = CommandHelper.ToAbs(vlaues[2])!.Value;
-                    _model.JZ_06 = (atr >= 5) ? (vlaues[2] >= 0 ? 1 : 2) : 0;
+                    var atr = CommandHelper.ToAbs(values[2])!.Value;
+                    _model.JZ_06 = (atr >= 5) ? (values[2] >= 0 ? 1 : 2) : 0;
                     _model.JZ_07 = atr;
                 }
             }

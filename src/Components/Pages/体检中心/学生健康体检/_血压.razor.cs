@@ -85,7 +85,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         builder.OpenComponent<_Footer_PE>(15);
         // Passing an empty code makes OnClick_ScanCode open the scan popup.
         builder.AddComponentParameter(16, "ScanCodeOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_ScanCode("")));
-        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnClick_ScanCode)));
+        builder.AddComponentParameter(17, "StudentOnClick", EventCallback.Factory.Create<string>(this, OnClick_ScanCode));
         builder.AddComponentParameter(18, "Specialty", _specialty);
         // The first submit is unverified. A verified post is made only through the modal.
         builder.AddComponentParameter(19, "SubmitOnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClick_Submit(false)));
@@ -249,7 +249,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         _model = tResult.Data!;
         // A record with no status (0) is shown with status 10, the only status under which
         // OnClick_Submit runs the field validation.
-        _model.XY_Situation = (_model.XY_Situation == 0) ? 10 : _model.XY_Situation;
+        _model.XY_Situation = (_model.XY_Situation == (int)CheckSituation.未检) ? (int)CheckSituation.正常 : _model.XY_Situation;
         // A new EditContext is needed for the new model instance; otherwise validation and
         // messages would still track the old object.
         _editContext = new(_model);
@@ -268,7 +268,7 @@ public class _血压 : ComponentBase, IAsyncDisposable
         }
         // Field validation runs only when XY_Situation is 10. Any other status is posted without
         // checking the _specialty rule set, so readings may be empty.
-        var _bValid = (_model.XY_Situation != 10) ? true : await _fluentValidationValidator.ValidateAsync(options =>
+        var _bValid = (_model.XY_Situation != (int)CheckSituation.正常) ? true : await _fluentValidationValidator.ValidateAsync(options =>
         {
             options.IncludeRuleSets(_specialty);
         });
@@ -277,12 +277,12 @@ public class _血压 : ComponentBase, IAsyncDisposable
             return;
         }
 
-        var tResult = await _httpClientExtension.API_SPE_Post(1, _specialty, _model, _isVerified);
+        var tResult = await _httpClientExtension.API_SPE_Post((int)EnumSubmitStatus.已检, _specialty, _model, _isVerified);
         // The record is not stored here. The modal's submit calls Verified_OnSubmit, which posts
         // the same model again with _isVerified set to true.
         if (tResult.Code == 20000)//需要短信验证
         {
-            VibrationExtensions.Vibrate(Vibration.Default, 300);
+            Vibration.Default.Vibrate(300);
             await _verifiedModal.ShowModal(tResult.Message);
             return;
         }
@@ -294,11 +294,11 @@ public class _血压 : ComponentBase, IAsyncDisposable
 
         _toastService.ShowToast("体检信息提交成功！", "bottom", "success", 3000, true);
         // Clearing the model means a further submit is refused until the next scan.
-        await (OnClick_Refresh());
+        await OnClick_Refresh();
         // With the quick-setup option on, the scanner reopens for the next student.
         if (ConfigFileHelper.gQuickSetup.IsAutoOpenScan)
         {
-            await (OnClick_ScanCode());
+            await OnClick_ScanCode();
         }
     }
     private async Task Verified_OnSubmit()
