@@ -354,25 +354,25 @@ namespace sysaRen.Mobile.Components.Pages
                 return;
             }
 
-            var _r0 = await _httpClientExtension.API_OTHER_SoftUpgrade();
+            var response = await _httpClientExtension.API_OTHER_SoftUpgrade();
 
             // Any code other than 200 shows the server message as a warning and stops. The message
             // is assumed non-null here.
-            if (_r0.Code != 200)
+            if (response.Code != 200)
             {
-                _toastService.ShowToast(_r0.Message!, "bottom", "warning", 3000, true);
+                _toastService.ShowToast(response.Message!, "bottom", "warning", 3000, true);
                 return;
             }
 
             // A successful response with no data means no newer version exists. When data is
             // present, the update dialog opens as it does on the home page.
-            if (_r0.Data == null)
+            if (response.Data == null)
             {
                 _toastService.ShowToast("当前已是最新版本！", "bottom", "success", 3000, true);
             }
             else
             {
-                await _softUpdateModal!.ShowModal(_r0.Data);
+                await _softUpdateModal!.ShowModal(response.Data);
             }
         }
     }

@@ -279,16 +279,16 @@ namespace sysaRen.Mobile.Components.Pages.学生信息
                 return;
             }
 
-            var base_result = await _httpClientExtension.API_SPE_List(SearchModel.School, SearchModel.Grade, SearchModel.Major, SearchModel.Class, SearchModel.Year, SearchModel.Round, SearchModel.PEType, SearchModel.Name);
+            var result = await _httpClientExtension.API_SPE_List(SearchModel.School, SearchModel.Grade, SearchModel.Major, SearchModel.Class, SearchModel.Year, SearchModel.Round, SearchModel.PEType, SearchModel.Name);
             // Any code other than 200 leaves the previous data and filter untouched and only shows
             // the message.
-            if (base_result.Code != 200)
+            if (result.Code != 200)
             {
-                _toastService.ShowToast(base_result.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
                 return;
             }
 
-            _initialModel = base_result.Data;
+            _initialModel = result.Data;
             // A new search resets the filter to "全部", so the highlighted button matches _model.
             _filterStatus = 0;
             // With filter 0, _model is the same list instance as _initialModel, not a copy.

@@ -278,8 +278,8 @@ namespace sysaRen.Mobile.Components.Pages.漏检分析
                 return;
             }
             // When no specialties are selected, an empty string is sent for them.
-            var peSpecialty = (SearchModel.PESpecialtys == null ? null : DictHelper.ToPESpecialtyCodes(CommandHelper.StringSplit(SearchModel.PESpecialtys, ","))) ?? new string[0];
-            BasicResult<Misseds<List<Spe_PE>>> result = await _httpClientExtension.API_SPE_Misseds(SearchModel.School, SearchModel.Grade, SearchModel.Year, SearchModel.Round, SearchModel.PEType, string.Join(",", peSpecialty));
+            var peSpecialtyCodes = (SearchModel.PESpecialtys == null ? null : DictHelper.ToPESpecialtyCodes(CommandHelper.StringSplit(SearchModel.PESpecialtys, ","))) ?? new string[0];
+            BasicResult<Misseds<List<Spe_PE>>> result = await _httpClientExtension.API_SPE_Misseds(SearchModel.School, SearchModel.Grade, SearchModel.Year, SearchModel.Round, SearchModel.PEType, string.Join(",", peSpecialtyCodes));
 
             // On a non-200 code, a toast shows for 3 seconds and the previous data and paging are
             // kept.

@@ -132,12 +132,12 @@ namespace sysaRen.Mobile.Components.Pages.个人中心.设备管理
         /// <summary>
         /// 点击-连接设备
         /// </summary>
-        private async Task Handle_ConnOnClick(MouseEventArgs e, BluetoothLCService.ConnDevice bleDevice)
+        private async Task Handle_ConnOnClick(MouseEventArgs e, BluetoothLCService.ConnDevice blcDevice)
         {
             // Without a bound ConnOnClick, a press does nothing and the drawer stays open.
             if (ConnOnClick.HasDelegate)
             {
-                await ConnOnClick.InvokeAsync(bleDevice);
+                await ConnOnClick.InvokeAsync(blcDevice);
                 // The drawer hides only after the parent's handler has finished, so the parent
                 // saves the choice first.
                 _offcanvas?.Hide();
