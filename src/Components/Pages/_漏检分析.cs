@@ -244,7 +244,7 @@ namespace sysaRen.Mobile.Components.Pages
             // the same shared field.
             ConfigFileHelper.gSearch = this._searchModel;
             // The navigation uses neither a forced reload nor history replacement.
-            this._navigationManager.NavigateTo($"/漏检分析/_学生列表", false, false);
+            this._navigationManager.NavigateTo("/漏检分析/_学生列表", false, false);
         }
     }
 }

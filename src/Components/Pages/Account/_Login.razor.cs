@@ -122,7 +122,7 @@ public class _Login : ComponentBase
         builder.AddMarkupContent(17, InputIcon("bi-person-fill"));
         builder.OpenComponent<Blazorise.TextEdit>(18);
         builder.AddComponentParameter(19, "Placeholder", "请输入用户名");
-        builder.AddComponentParameter(20, "MaxLength", (int?)20);
+        builder.AddComponentParameter(20, "MaxLength", 20);
         builder.AddComponentParameter(21, "Text", _model.UserName);
         builder.AddComponentParameter(22, "TextChanged", EventCallback.Factory.Create<string>(this, value => { _model.UserName = value; }));
         builder.AddComponentParameter(23, "TextExpression", (Expression<Func<string>>)(() => _model.UserName!));
@@ -141,7 +141,7 @@ public class _Login : ComponentBase
         builder.AddComponentParameter(32, "Placeholder", "请输入密码");
         // Toggling _showPassword re-renders the field as plain text or masked input.
         builder.AddComponentParameter(33, "Role", _showPassword ? Blazorise.TextRole.Text : Blazorise.TextRole.Password);
-        builder.AddComponentParameter(34, "MaxLength", (int?)20);
+        builder.AddComponentParameter(34, "MaxLength", 20);
         builder.AddComponentParameter(35, "Text", _model.Password);
         builder.AddComponentParameter(36, "TextChanged", EventCallback.Factory.Create<string>(this, value => { _model.Password = value; }));
         builder.AddComponentParameter(37, "TextExpression", (Expression<Func<string>>)(() => _model.Password!));

@@ -122,7 +122,7 @@ public partial class _Footer_PE : ComponentBase, IDisposable
         break;
 
       default:
-        _deviceConnClass = $"{selectorPrefix}";
+        _deviceConnClass = selectorPrefix;
         break;
     }
 

@@ -344,7 +344,7 @@ namespace sysaRen.Mobile.Components.Pages.漏检分析
             }
             catch (Exception ex)
             {
-                _toastService.ShowToast($"文件创建失败！" + ex.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast("文件创建失败！" + ex.Message, "bottom", "warning", 3000, true);
                 // If the write fails, the share menu is not opened.
                 return;
             }
@@ -361,7 +361,7 @@ namespace sysaRen.Mobile.Components.Pages.漏检分析
             catch
             {
                 // The exception detail is dropped here; only a generic message shows.
-                _toastService.ShowToast($"文件分享失败", "bottom", "warning", 3000, true);
+                _toastService.ShowToast("文件分享失败", "bottom", "warning", 3000, true);
             }
         }
 

@@ -95,7 +95,7 @@ namespace sysaRen.Mobile.Components.Pages.个人中心.设备管理
                     body.AddMarkupContent(12, "<label class=\"form-label\">HTTP访问地址</label>");
                     body.OpenComponent<Blazorise.MemoEdit>(13);
                     body.AddComponentParameter(14, "Placeholder", "示例：http://192.168.1.2");
-                    body.AddComponentParameter(15, "Rows", (int?)6);
+                    body.AddComponentParameter(15, "Rows", 6);
                     body.AddComponentParameter(16, "Text", _model.Address);
                     // Two-way binding: typing writes straight into _model, so edits persist into
                     // the next ShowOffcanvas unless config replaces them, which it always does.

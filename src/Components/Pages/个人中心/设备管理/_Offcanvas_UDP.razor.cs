@@ -117,7 +117,7 @@ namespace sysaRen.Mobile.Components.Pages.个人中心.设备管理
                     body.AddAttribute(11, "class", "mb-3");
                     body.AddMarkupContent(12, "<label class=\"form-label\">通讯地址</label>");
                     body.OpenComponent<Blazorise.MemoEdit>(13);
-                    body.AddComponentParameter(14, "Rows", (int?)6);
+                    body.AddComponentParameter(14, "Rows", 6);
                     body.AddComponentParameter(15, "Class", "form-control-readonly");
                     // Read-only: the text reflects local addresses, so TextChanged below should
                     // not fire from user typing.

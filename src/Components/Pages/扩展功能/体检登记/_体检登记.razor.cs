@@ -272,7 +272,7 @@ namespace sysaRen.Mobile.Components.Pages.扩展功能.体检登记
             // On success the server's Data is used as the Code query value of the status page. On
             // any non-200 code the server's own message is shown, the form keeps what was entered,
             // and the page stays put.
-            var result = await _httpClientExtension.API_Post<PE_Reg>($"api/pe/reg/post", _model);
+            var result = await _httpClientExtension.API_Post<PE_Reg>("api/pe/reg/post", _model);
             if (result.Code != 200)
             {
                 _toastService.ShowToast(result.Message, "bottom", "warning", 3000, true);
