@@ -128,7 +128,7 @@ namespace sysaRen.Mobile.Components.Pages
             builder.CloseElement();
 
             // These five closes match the pe_boxs row, col, card, card-body and the outer
-            // container opened above. The two closes below it end container and main.
+            // container opened above. The two closes below it end main and the wrap div.
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();

@@ -39,8 +39,8 @@ namespace sysaRen.Mobile.Components.Pages.个人中心
         #region ==变量声明==
 
         /// <summary>
-        /// Points at the shared PE_Devices list rather than a copy, so the Config values written by
-        /// Init and SaveDevices stay on those PEDevice objects after this page is gone.
+        /// A list of its own: PE_Devices builds a new one on every read. Init copies the stored Config
+        /// values onto it, and SaveDevices writes it back to ConfigFileHelper.gPEDevices.
         /// </summary>
         private List<PEDevice> _model = PE_Devices;
 
