@@ -278,8 +278,8 @@ namespace sysaRen.Mobile.Components.Pages.漏检分析
                 return;
             }
             // When no specialties are selected, an empty string is sent for them.
-            var peSpecialty = (SearchModel.PESpecialtys == null ? null : DictHelper.ToPESpecialtyCodes(CommandHelper.StringSplit(SearchModel.PESpecialtys, ","))) ?? new string[0];
-            BasicResult<Misseds<List<Spe_PE>>> result = await _httpClientExtension.API_SPE_Misseds(SearchModel.School, SearchModel.Grade, SearchModel.Year, SearchModel.Round, SearchModel.PEType, string.Join(",", peSpecialty));
+            var peSpecialtyCodes = (SearchModel.PESpecialtys == null ? null : DictHelper.ToPESpecialtyCodes(CommandHelper.StringSplit(SearchModel.PESpecialtys, ","))) ?? new string[0];
+            BasicResult<Misseds<List<Spe_PE>>> result = await _httpClientExtension.API_SPE_Misseds(SearchModel.School, SearchModel.Grade, SearchModel.Year, SearchModel.Round, SearchModel.PEType, string.Join(",", peSpecialtyCodes));
 
             // On a non-200 code, a toast shows for 3 seconds and the previous data and paging are
             // kept.
@@ -344,7 +344,7 @@ namespace sysaRen.Mobile.Components.Pages.漏检分析
             }
             catch (Exception ex)
             {
-                _toastService.ShowToast($"文件创建失败！" + ex.Message, "bottom", "warning", 3000, true);
+                _toastService.ShowToast("文件创建失败！" + ex.Message, "bottom", "warning", 3000, true);
                 // If the write fails, the share menu is not opened.
                 return;
             }
@@ -361,7 +361,7 @@ namespace sysaRen.Mobile.Components.Pages.漏检分析
             catch
             {
                 // The exception detail is dropped here; only a generic message shows.
-                _toastService.ShowToast($"文件分享失败", "bottom", "warning", 3000, true);
+                _toastService.ShowToast("文件分享失败", "bottom", "warning", 3000, true);
             }
         }
 
