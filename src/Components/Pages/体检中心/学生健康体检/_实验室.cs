@@ -384,7 +384,6 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 }
 namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._实验室
 {
-    #line hidden
     internal static class TypeInference
     {
         public static void CreateValidationMessage_0<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg0)

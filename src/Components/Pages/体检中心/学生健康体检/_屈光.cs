@@ -2,7 +2,6 @@
 
 namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 {
-    #line hidden
     using System;
     using System.Collections.Generic;
     using System.Linq.Expressions;
@@ -28,11 +27,8 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
     using Microsoft.AspNetCore.Components.Web.Virtualization;
     using Microsoft.JSInterop;
 #nullable restore
-#line 1 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
 using sysaRen.Mobile.Maui;
 
-#line default
-#line hidden
 #nullable disable
 
     [Authorize]
@@ -67,11 +63,8 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddComponentParameter(18, "Options", (System.Action<global::FluentValidation.Internal.ValidationStrategy<System.Object>>)((options) => options.IncludeRuleSets(_specialty)));
                 __builder2.AddComponentReferenceCapture(19, (__value) => {
 #nullable restore
-#line 39 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                                         _fluentValidationValidator = (Blazored.FluentValidation.FluentValidationValidator)__value;
 
-#line default
-#line hidden
 #nullable disable
                 }
                 );
@@ -86,7 +79,6 @@ using sysaRen.Mobile.Maui;
                 __builder2.OpenElement(27, "div");
                 __builder2.AddAttribute(28, "class", "card-body");
 #nullable restore
-#line 48 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                          // The badge reflects the student's vision check. QG_Situation is
                          // unrelated to it. When SL_Situation is 10 and SL_01 is 3, only the
                          // orthokeratology note is shown. Otherwise the right and left values of
@@ -96,49 +88,35 @@ using sysaRen.Mobile.Maui;
                             if (_model.SL_01 == 3)
                             {
 
-#line default
-#line hidden
 #nullable disable
                 __builder2.AddMarkupContent(29, "<div class=\"pe_info_badge warning\">夜戴角膜塑形镜</div>");
 #nullable restore
-#line 52 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                             }
                             else
                             {
 
-#line default
-#line hidden
 #nullable disable
                 __builder2.OpenElement(30, "div");
                 __builder2.AddAttribute(31, "class", "pe_info_badge");
                 __builder2.AddMarkupContent(32, "R：");
                 __builder2.AddContent(33, 
 #nullable restore
-#line 56 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                                              _model.SL_03_R
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.AddMarkupContent(34, " / L：");
                 __builder2.AddContent(35, 
 #nullable restore
-#line 56 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                                                                      _model.SL_03_L
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
 #nullable restore
-#line 57 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                             }
                         }
 
-#line default
-#line hidden
 #nullable disable
                 __builder2.OpenElement(36, "div");
                 __builder2.AddAttribute(37, "class", "row gx-2 gy-2");
@@ -477,15 +455,12 @@ using sysaRen.Mobile.Maui;
                 __builder2.CloseComponent();
                 __builder2.CloseElement();
 #nullable restore
-#line 323 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                                     // The prescription-sheet scan row is rendered only when the
                                     // setting is on and a student is loaded. Guid.Empty marks the
                                     // blank model from InitModel.
                                     if (ConfigFileHelper.gQuickSetup.IsReportScanUpload && _model.Guid != Guid.Empty)
                                     {
 
-#line default
-#line hidden
 #nullable disable
                 __builder2.OpenElement(285, "div");
                 __builder2.AddAttribute(286, "class", "col-12");
@@ -499,22 +474,16 @@ using sysaRen.Mobile.Maui;
                 __builder2.AddComponentParameter(291, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(!string.IsNullOrEmpty(_tipMessage)));
                 __builder2.AddComponentReferenceCapture(292, (__value) => {
 #nullable restore
-#line 329 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                                                                     _docScanButton = (DocScanButton)__value;
 
-#line default
-#line hidden
 #nullable disable
                 }
                 );
                 __builder2.CloseComponent();
                 __builder2.CloseElement();
 #nullable restore
-#line 332 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                                     }
 
-#line default
-#line hidden
 #nullable disable
                 __builder2.AddMarkupContent(293, "<hr class=\"line\">\r\n                                    ");
                 __builder2.OpenElement(294, "div");
@@ -564,7 +533,6 @@ using sysaRen.Mobile.Maui;
             __builder.CloseElement();
             __builder.CloseElement();
 #nullable restore
-#line 344 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
              // The request button appears only while connected and only for model FKR-710,
              // matching the guard in DeviceSend.
              if (_deviceConnectState == ConnectState.已连接)
@@ -572,8 +540,6 @@ using sysaRen.Mobile.Maui;
                 if (_deviceService?.tPEDevice?.Model == "FKR-710")
                 {
 
-#line default
-#line hidden
 #nullable disable
                 __builder.OpenElement(321, "button");
                 __builder.AddAttribute(322, "class", "qg-opt-btn");
@@ -582,12 +548,9 @@ using sysaRen.Mobile.Maui;
                 __builder.AddMarkupContent(325, "获取屈光数据");
                 __builder.CloseElement();
 #nullable restore
-#line 350 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
                 }
             }
 
-#line default
-#line hidden
 #nullable disable
             __builder.CloseElement();
             __builder.AddMarkupContent(326, "\r\n\r\n");
@@ -608,7 +571,6 @@ using sysaRen.Mobile.Maui;
         }
         #pragma warning restore 1998
         #nullable restore
-#line 355 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
        
 #nullable disable
         /// <summary>
@@ -949,7 +911,6 @@ using sysaRen.Mobile.Maui;
         }
         #endregion
         #nullable restore
-#line 541 "sysaRen.Mobile\Components\Pages\体检中心\学生健康体检\_屈光.razor"
        
         [Inject]
         private BackNavigationService _backNavigationService { get; set; }
@@ -984,8 +945,6 @@ using sysaRen.Mobile.Maui;
         private ConnectState _deviceConnectState;
         private DeviceService _deviceService;
 
-#line default
-#line hidden
 #nullable disable
     }
 }

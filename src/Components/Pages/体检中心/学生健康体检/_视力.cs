@@ -2,8 +2,6 @@
 
 namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 {
-    #line default
-    #line hidden
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -89,27 +87,18 @@ _fluentValidationValidator = (global::Blazored.FluentValidation.FluentValidation
                 __builder2.AddAttribute(40, "class", "position-relative input_unit");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExRadio_0(__builder2, 41, 42, 
 #nullable restore
-#line 27 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
  "戴镜类型"
 
-#line default
-#line hidden
 #nullable disable
                 , 43, 
 #nullable restore
-#line 28 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
 sysaRen.Mobile.Class.Helper.DictHelper.GetSymptoms("SPE", "SYMPTOM_SL_戴镜类型",false )
 
-#line default
-#line hidden
 #nullable disable
                 , 44, 
 #nullable restore
-#line 29 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
 _model.SL_01
 
-#line default
-#line hidden
 #nullable disable
                 , 45, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_01 = __value, _model.SL_01)));
                 __builder2.AddMarkupContent(46, "\r\n                                            ");
@@ -118,11 +107,8 @@ _model.SL_01
                 __builder2.AddMarkupContent(48, "\r\n                                        ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_1(__builder2, 49, 50, 
 #nullable restore
-#line 32 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_01
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -141,11 +127,8 @@ _model.SL_01
                 // comparison. It stays blank when there is no earlier exam.
                 __builder2.AddComponentParameter(56, "Value", 
 #nullable restore
-#line 38 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                             _model.Ex_PE_Last?.SL_02_R ?? null
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseComponent();
@@ -156,19 +139,13 @@ _model.SL_01
                 // do not use the vision keyboard.
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExNumber_2(__builder2, 60, 61, 
 #nullable restore
-#line 41 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                1
 
-#line default
-#line hidden
 #nullable disable
                 , 62, 
 #nullable restore
-#line 42 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                 _model.SL_02_R
 
-#line default
-#line hidden
 #nullable disable
                 , 63, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<decimal?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_02_R = __value, _model.SL_02_R)));
                 __builder2.AddMarkupContent(64, "\r\n                                                ");
@@ -177,11 +154,8 @@ _model.SL_01
                 __builder2.AddMarkupContent(66, "\r\n                                            ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_3(__builder2, 67, 68, 
 #nullable restore
-#line 45 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_02_R
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -192,11 +166,8 @@ _model.SL_01
                 __builder2.AddComponentParameter(73, "Text", "左眼");
                 __builder2.AddComponentParameter(74, "Value", 
 #nullable restore
-#line 48 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                             _model.Ex_PE_Last?.SL_02_L ?? null
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseComponent();
@@ -205,19 +176,13 @@ _model.SL_01
                 __builder2.AddAttribute(77, "class", "position-relative input_unit");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExNumber_4(__builder2, 78, 79, 
 #nullable restore
-#line 51 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                1
 
-#line default
-#line hidden
 #nullable disable
                 , 80, 
 #nullable restore
-#line 52 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                 _model.SL_02_L
 
-#line default
-#line hidden
 #nullable disable
                 , 81, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<decimal?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_02_L = __value, _model.SL_02_L)));
                 __builder2.AddMarkupContent(82, "\r\n                                                ");
@@ -226,11 +191,8 @@ _model.SL_01
                 __builder2.AddMarkupContent(84, "\r\n                                            ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_5(__builder2, 85, 86, 
 #nullable restore
-#line 55 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_02_L
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -243,11 +205,8 @@ _model.SL_01
                 __builder2.AddComponentParameter(91, "Text", "右眼");
                 __builder2.AddComponentParameter(92, "Value", 
 #nullable restore
-#line 60 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                             _model.Ex_PE_Last?.SL_03_R ?? null
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseComponent();
@@ -256,29 +215,20 @@ _model.SL_01
                 // match the cases in OnClick_VisionInput and OnClick_VisionKey.
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExNumber_6(__builder2, 94, 95, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_VisionInput("SL_03_R")), 96, true, 97, 
 #nullable restore
-#line 65 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                              1
 
-#line default
-#line hidden
 #nullable disable
                 , 98, 
 #nullable restore
-#line 66 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                 _model.SL_03_R
 
-#line default
-#line hidden
 #nullable disable
                 , 99, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<decimal?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_03_R = __value, _model.SL_03_R)));
                 __builder2.AddMarkupContent(100, "\r\n                                        ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_7(__builder2, 101, 102, 
 #nullable restore
-#line 69 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_03_R
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -289,11 +239,8 @@ _model.SL_01
                 __builder2.AddComponentParameter(107, "Text", "左眼");
                 __builder2.AddComponentParameter(108, "Value", 
 #nullable restore
-#line 72 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                             _model.Ex_PE_Last?.SL_03_L ?? null
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseComponent();
@@ -301,29 +248,20 @@ _model.SL_01
                 // Same as the right eye, keyed by SL_03_L.
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExNumber_8(__builder2, 110, 111, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_VisionInput("SL_03_L")), 112, true, 113, 
 #nullable restore
-#line 77 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                              1
 
-#line default
-#line hidden
 #nullable disable
                 , 114, 
 #nullable restore
-#line 78 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                 _model.SL_03_L
 
-#line default
-#line hidden
 #nullable disable
                 , 115, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<decimal?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_03_L = __value, _model.SL_03_L)));
                 __builder2.AddMarkupContent(116, "\r\n                                        ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_9(__builder2, 117, 118, 
 #nullable restore
-#line 81 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_03_L
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -340,11 +278,8 @@ _model.SL_01
                 __builder2.AddComponentParameter(123, "Text", "右眼");
                 __builder2.AddComponentParameter(124, "Value", 
 #nullable restore
-#line 87 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                             _model.Ex_PE_Last?.SL_04_R ?? null
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseComponent();
@@ -352,29 +287,20 @@ _model.SL_01
                 // Corrected vision uses the vision keyboard under the id SL_04_R.
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExNumber_10(__builder2, 126, 127, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_VisionInput("SL_04_R")), 128, true, 129, 
 #nullable restore
-#line 92 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                              1
 
-#line default
-#line hidden
 #nullable disable
                 , 130, 
 #nullable restore
-#line 93 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                 _model.SL_04_R
 
-#line default
-#line hidden
 #nullable disable
                 , 131, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<decimal?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_04_R = __value, _model.SL_04_R)));
                 __builder2.AddMarkupContent(132, "\r\n                                            ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_11(__builder2, 133, 134, 
 #nullable restore
-#line 96 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_04_R
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -385,11 +311,8 @@ _model.SL_01
                 __builder2.AddComponentParameter(139, "Text", "左眼");
                 __builder2.AddComponentParameter(140, "Value", 
 #nullable restore
-#line 99 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                             _model.Ex_PE_Last?.SL_04_L ?? null
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseComponent();
@@ -397,29 +320,20 @@ _model.SL_01
                 // Corrected vision uses the vision keyboard under the id SL_04_L.
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateInputExNumber_12(__builder2, 142, 143, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => OnClick_VisionInput("SL_04_L")), 144, true, 145, 
 #nullable restore
-#line 104 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                                                                              1
 
-#line default
-#line hidden
 #nullable disable
                 , 146, 
 #nullable restore
-#line 105 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
                 _model.SL_04_L
 
-#line default
-#line hidden
 #nullable disable
                 , 147, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<decimal?>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _model.SL_04_L = __value, _model.SL_04_L)));
                 __builder2.AddMarkupContent(148, "\r\n                                            ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_13(__builder2, 149, 150, 
 #nullable restore
-#line 108 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_04_L
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -445,11 +359,8 @@ _model.SL_01
                 __builder2.AddMarkupContent(164, "\r\n                                        ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_14(__builder2, 165, 166, 
 #nullable restore
-#line 114 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_Situation
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -466,11 +377,8 @@ _model.SL_01
                 __builder2.AddMarkupContent(176, "\r\n                                        ");
                 __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力.TypeInference.CreateValidationMessage_15(__builder2, 177, 178, 
 #nullable restore
-#line 117 "E:\GitHub\PEClient\Mobile\Components\Pages\体检中心\学生健康体检\_视力.razor"
              () => _model.SL_Description
 
-#line default
-#line hidden
 #nullable disable
                 );
                 __builder2.CloseElement();
@@ -877,7 +785,6 @@ _keyboard_Vision = (global::sysaRen.Mobile.Components.Module.Keyboard_Vision)__v
 }
 namespace __Blazor.sysaRen.Mobile.Components.Pages.体检中心.学生健康体检._视力
 {
-    #line hidden
     /// <summary>
     /// These helpers open a component with TValue taken from the value passed in, so nullable model
     /// fields get inputs of the matching nullable type.
