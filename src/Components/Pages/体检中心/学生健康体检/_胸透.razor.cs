@@ -25,8 +25,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检
 {
 	[Authorize]
 	[Route("/学生健康体检/_胸透")]
-	public class
-		_胸透 : ComponentBase
+	public class _胸透 : ComponentBase
 	{
 		[Inject] private BackNavigationService _backNavigationService { get; set; } = null!;
 		[Inject] private LoadingService _loadingService { get; set; } = null!;

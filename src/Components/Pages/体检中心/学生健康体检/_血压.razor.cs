@@ -317,13 +317,13 @@ public class _血压 : ComponentBase, IAsyncDisposable
         _deviceService = _deviceService ?? new DeviceService("血压计");
         if (_deviceService.tPEDevice == null)
         {
-            _toastService.ShowToast($"请连接相应设备！", "bottom", "warning", 3000, true);
+            _toastService.ShowToast("请连接相应设备！", "bottom", "warning", 3000, true);
             return;
         }
         // Only the 未连接 state allows a new connect attempt.
         if (_deviceConnectState != ConnectState.未连接)
         {
-            _toastService.ShowToast($"设备已在连接！", "bottom", "warning", 3000, true);
+            _toastService.ShowToast("设备已在连接！", "bottom", "warning", 3000, true);
             return;
         }
 

@@ -60,7 +60,7 @@ _fluentValidationValidator = (global::Blazored.FluentValidation.FluentValidation
 
                 // The label is built before the switch, even though it is only shown for statuses
                 // 1 and 2.
-                var qg_situation_desc = $"屈光：" + sysaRen.Mobile.Class.Helper.DictHelper.ToDictName(_model.QG_Situation,  "GEN", "检查情况");
+                var qg_situation_desc = "屈光：" + sysaRen.Mobile.Class.Helper.DictHelper.ToDictName(_model.QG_Situation,  "GEN", "检查情况");
                 // The refraction badge appears only when QG_Situation is 1 or 2. Other values show
                 // nothing.
                 switch (_model.QG_Situation)

@@ -48,7 +48,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
 
         private DeviceService.ConnectState _deviceConnectState = DeviceService.ConnectState.未连接;
         private DeviceService _deviceService;
-        private int reciveNum = 0;
+        private int receivedNum = 0;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -117,7 +117,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             builder.AddMarkupContent(15, "<label class=\"form-label\">拟检项目</label>");
             builder.OpenElement(16, "div");
             builder.AddAttribute(17, "class", "sw-reset-test");
-            builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RestTest_Clicked));
+            builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ResetTest_Clicked));
             builder.AddMarkupContent(19, "重新测量");
             builder.CloseElement();
             builder.CloseElement();
@@ -219,7 +219,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
         /// </summary>
         void InitModel()
         {
-            reciveNum = 0;
+            receivedNum = 0;
             _model = new Spe_PE();
             _editContext = new EditContext(_model);
             _messageStore = new ValidationMessageStore(_editContext);
@@ -239,7 +239,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
             // store must be rebuilt because they are bound to the old instance, and the device
             // reading sequence restarts for the new student.
             _model = result.Data;
-            reciveNum = 0;
+            receivedNum = 0;
 
             _editContext = new EditContext(_model);
             _messageStore = new ValidationMessageStore(_editContext);
@@ -316,9 +316,9 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
         /// is an EventCallback bound to this component, so the page re-renders without an explicit
         /// StateHasChanged.
         /// </summary>
-        void RestTest_Clicked()
+        void ResetTest_Clicked()
         {
-            reciveNum = 0;
+            receivedNum = 0;
             _model.XT_03 = default;
             _model.XT_04 = default;
             _model.XT_51 = default;
@@ -433,11 +433,11 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
 
                 // With several items, readings fill the selected fields in list order, one per
                 // reading. For example, with chest and hip selected, the first reading goes to
-                // chest and the second to hip. Any later readings are ignored until reciveNum is
+                // chest and the second to hip. Any later readings are ignored until receivedNum is
                 // reset by 重新测量, refresh, a submit or a new student.
-                if (reciveNum < _checkItems.Count)
+                if (receivedNum < _checkItems.Count)
                 {
-                    switch (_checkItems[reciveNum])
+                    switch (_checkItems[receivedNum])
                     {
                         case "胸围":
                             _model.XT_51 = value;
@@ -449,7 +449,7 @@ namespace sysaRen.Mobile.Components.Pages.体检中心.学生健康体检.多科
                             _model.XT_04 = value;
                             break;
                     }
-                    reciveNum++;
+                    receivedNum++;
                 }
 
                 StateHasChanged();
